@@ -1,0 +1,61 @@
+// Stand-in for the AutoCAD .NET runtime types (Autodesk.AutoCAD.Runtime): not the real API,
+// only what the plug-ins call, so that they compile and run under stubs/AcadHost.
+namespace Autodesk.AutoCAD.Runtime
+{
+    public interface IExtensionApplication
+    {
+        void Initialize();
+        void Terminate();
+    }
+
+    [AttributeUsage(AttributeTargets.Assembly)]
+    public sealed class ExtensionApplicationAttribute : Attribute
+    {
+        public ExtensionApplicationAttribute(Type type) { Type = type; }
+        public Type Type { get; }
+    }
+
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class LispFunctionAttribute : Attribute
+    {
+        public LispFunctionAttribute(string globalName) { GlobalName = globalName; }
+        public string GlobalName { get; }
+    }
+
+    [Flags]
+    public enum CommandFlags { Modal = 0, Transparent = 1, UsePickSet = 2, Redraw = 4, NoPerspective = 8, NoMultiple = 16, NoTileMode = 32, NoPaperSpace = 64, NoOem = 256, Undefined = 512, InProgress = 1024, Defun = 2048, NoNewStack = 65536, NoInternalLock = 131072, DocReadLock = 524288, DocExclusiveLock = 1048576, Session = 2097152, Interruptible = 4194304, NoHistory = 8388608, NoUndoMarker = 16777216, NoBlockEditor = 33554432, NoActionRecording = 67108864, ActionMacro = 134217728, NoInferConstraint = 1073741824 }
+
+    [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
+    public sealed class CommandMethodAttribute : Attribute
+    {
+        public CommandMethodAttribute(string globalName) : this(null, globalName, CommandFlags.Modal) { }
+        public CommandMethodAttribute(string globalName, CommandFlags flags) : this(null, globalName, flags) { }
+        public CommandMethodAttribute(string groupName, string globalName, CommandFlags flags) : this(groupName, globalName, null, flags) { }
+        public CommandMethodAttribute(string groupName, string globalName, string localizedNameId, CommandFlags flags)
+        {
+            GroupName = groupName; GlobalName = globalName; LocalizedNameId = localizedNameId; Flags = flags;
+        }
+        public string GroupName { get; }
+        public string GlobalName { get; }
+        public string LocalizedNameId { get; }
+        public CommandFlags Flags { get; }
+    }
+
+    /// <summary>Type codes of the values a Lisp function takes and returns.</summary>
+    public enum LispDataType
+    {
+        None = 5000, Double = 5001, Point2d = 5002, Int16 = 5003, Angle = 5004, Text = 5005, ObjectId = 5006,
+        SelectionSet = 5007, Orientation = 5008, Point3d = 5009, Int32 = 5010, Void = 5014, ListBegin = 5016,
+        ListEnd = 5017, DottedPair = 5018, Nil = 5019, DxfCode = 5020, T_atom = 5021
+    }
+
+    public enum ErrorStatus { OK = 0, NotApplicable = 3, InvalidInput = 5, KeyNotFound = 52, NullObjectId = 89, WrongObjectType = 90, InvalidIndex = 23, UserBreak = 107, NotImplementedYet = 2, OutOfRange = 13 }
+
+    public class Exception : System.Exception
+    {
+        public Exception() { }
+        public Exception(ErrorStatus errorStatus) : base(errorStatus.ToString()) { ErrorStatus = errorStatus; }
+        public Exception(ErrorStatus errorStatus, string message) : base(message) { ErrorStatus = errorStatus; }
+        public ErrorStatus ErrorStatus { get; }
+    }
+}
