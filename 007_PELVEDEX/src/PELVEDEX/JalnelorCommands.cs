@@ -14,7 +14,7 @@ namespace PELVEDEX
 {
     public class JalnelorCommands
     {
-        private void AcDoc_EndDwgOpen(object sender, Autodesk.AutoCAD.ApplicationServices.DrawingOpenEventArgs e)//取消建块选项卡显示
+        internal void AcDoc_EndDwgOpen(object sender, Autodesk.AutoCAD.ApplicationServices.DrawingOpenEventArgs e)//取消建块选项卡显示
         {
             // Names of the tabs to hide, compared against each tab's AutomationName with case
             // ignored, so an entry in any case matches.

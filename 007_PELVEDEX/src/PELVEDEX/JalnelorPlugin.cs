@@ -22,12 +22,13 @@ namespace PELVEDEX
         #region
         public void Initialize()
         {
-
+            RibbonServices.RibbonPaletteSetCreated += (s, e) => RibCntrl_Initialized();
+            AcApp.DocumentManager.DocumentCreated += (s, e) => e.Document.EndDwgOpen += new JalnelorCommands().AcDoc_EndDwgOpen;
         }
 
         /// <summary>
-        /// Same hiding routine as in the commands class; it is not called anywhere in this class,
-        /// so the list has to be kept in step by hand.
+        /// Same hiding routine as in the commands class, run once the ribbon is created; the list
+        /// has to be kept in step by hand.
         /// </summary>
         private void RibCntrl_Initialized()//取消建块选项卡显示
         {

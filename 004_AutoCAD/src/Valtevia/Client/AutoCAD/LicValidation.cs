@@ -87,7 +87,7 @@ namespace Valtevia.Client.AutoCAD
 
       foreach (var arg in args)
       {
-        if (args is not null)
+        if (arg.Value is not null)
           output.Add(arg.Value.ToString());
       }
 
