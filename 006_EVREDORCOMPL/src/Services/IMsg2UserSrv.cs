@@ -22,5 +22,9 @@ namespace EVREDOR.COM.PL.Services
         /// Both IDs are strings here, unlike the int msgId that UpdateMessageViews takes.
         /// </summary>
         public Task<TCADMessage> GetMessage(string appUserId, string msgId);
+
+        public Task CreateClientAction(string clientUid, string name);
+        public Task CreateClientAction(AppClientM client, string name);
+        public bool IsRvtFirstAppRun();
     }
 }

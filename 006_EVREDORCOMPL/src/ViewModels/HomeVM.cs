@@ -432,6 +432,7 @@ namespace EVREDOR.COM.PL.ViewModels
             mtuWinVM.MessageObj = messageToUser;
             dialogHost.Text = messageToUser.Title;
             mtuWinVM.WindowTitle = messageToUser.Title;
+            mtuWinVM.DisplayHTML = messageToUser.Content ?? string.Empty;
             // The flag stays false while NavigateFix runs on the new view and is set to true
             // before the dialog is shown to the user.
             mtuWinVM.IsUseDefaultBrowserToNavigate = false;
@@ -448,6 +449,7 @@ namespace EVREDOR.COM.PL.ViewModels
         private void NavigateFix(MessageToUserView msgContent)
         {
             string msgUri = Directory.GetCurrentDirectory();
+            msgContent.WB_Browser.NavigateToString((msgContent.DataContext as MessageToUserWindowVM).DisplayHTML);
         }
 
         /// <summary>

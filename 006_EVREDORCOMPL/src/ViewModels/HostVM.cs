@@ -93,9 +93,7 @@ public class HostVM : BaseVM
 			if (activeWorkSpace != value)
 			{
 				activeWorkSpace = value;
-				// Raises "WSPM" rather than the property name, so bindings to WorkSpaces are not
-				// refreshed by this setter.
-				Notify("WSPM");
+				Notify("WorkSpaces");
 			}
 		}
 	}
@@ -140,6 +138,7 @@ public class HostVM : BaseVM
 		// The WPF view is placed inside the Windows Forms dialog through its element host before
 		// any workspace is created.
 		winFormDialogHost.Host1.Child = appHostView;
+		appHostView.DataContext = this;
 		dialogHostView = winFormDialogHost;
 		// Status and client data are written on every close, whichever workspace or button closed
 		// the dialog.

@@ -110,7 +110,7 @@ public class WelcomeVM : BaseWorkSpaceVM
 		AppDataSrv.Instance.SaveData(AppDataSrv.Instance.AppStatus, ResourceStrings.GetResourceString(18246));
 		HomeVM homeVM = parent.WorkSpaces.SetActive<HomeVM>() as HomeVM;
 		// Not awaited; messages load in the background after Home is shown.
-		homeVM?.UpdatePublicMessagesAsync();
+		homeVM?.UpdatePublicMessagesAsync(false);
 	}
 
 	public ICommand NoCmd

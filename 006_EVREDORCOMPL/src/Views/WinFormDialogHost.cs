@@ -29,7 +29,7 @@ namespace EVREDOR.COM.PL.Views {
     private void WindowIsClosing(object? sender, FormClosingEventArgs e) {
       FrameworkElement fe = Host1.Child as FrameworkElement;
       HostVM hostVM = fe.DataContext as HostVM;
-      BaseWorkSpaceVM activeWorkspaceVM = hostVM.WorkSpaces.ActiveWorkSpace;
+      BaseWorkSpaceVM activeWorkspaceVM = hostVM?.WorkSpaces.ActiveWorkSpace;
       WelcomeVM? welcome = activeWorkspaceVM as WelcomeVM;
       if (welcome != null) {
         e.Cancel = true;
