@@ -23,15 +23,16 @@ namespace EVREDOR.COM.PL.Views {
     }
 
     /// <summary>
-    /// Closing while the welcome workspace is active is cancelled and routed through its Yes
-    /// command, so the welcome screen decides how the window closes.
+    /// Closing while the welcome workspace is active and not yet answered is cancelled and routed
+    /// through its Yes command, so the welcome screen decides how the window closes; its No
+    /// command answers and closes.
     /// </summary>
     private void WindowIsClosing(object? sender, FormClosingEventArgs e) {
       FrameworkElement fe = Host1.Child as FrameworkElement;
       HostVM hostVM = fe.DataContext as HostVM;
       BaseWorkSpaceVM activeWorkspaceVM = hostVM?.WorkSpaces.ActiveWorkSpace;
       WelcomeVM? welcome = activeWorkspaceVM as WelcomeVM;
-      if (welcome != null) {
+      if (welcome != null && EVREDOR.COM.PL.Services.AppDataSrv.Instance.AppStatus.IsFirstUse) {
         e.Cancel = true;
         WelcomeVM welcomeVM = activeWorkspaceVM as WelcomeVM;
         welcomeVM.YesCmd.Execute("YesClose"); // будто бы нажали "Да"
