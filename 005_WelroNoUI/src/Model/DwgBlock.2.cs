@@ -4,14 +4,10 @@ using System.Windows.Media;
 
 namespace WelroNo.UI.Model
 {
-    public class DwgBlock
+    public partial class DwgBlock
     {
         private string color;
 
-        public string FileName { get; set; }
-        public string FilePath { get; set; }
-        public Bitmap Image { get; set; }
-        public string Layer { get; set; }
         public string Colour
         {
             get { return color; }
@@ -35,9 +31,6 @@ namespace WelroNo.UI.Model
                 }
             }
         }
-
-        public ImageSource ImageB  { get; set; }
-        public int ColoureType { get; set; }
 
         /// <summary>
         /// ImageB is built once from the bitmap; assigning Image later does not refresh it.

@@ -16,7 +16,7 @@ namespace WelroNo.UI.Model
   /// Represents one drawing file in the list. Setters raise PropertyChanged only when the value
   /// actually changes.
   /// </summary>
-  public class DwgBlock : INotifyPropertyChanged
+  public partial class DwgBlock : INotifyPropertyChanged
   {
     /// <summary>
     /// Empty constructor for serialization
@@ -26,16 +26,9 @@ namespace WelroNo.UI.Model
 
     }
 
-    public DwgBlock(string fileName, string filePath)
-    {
-      FileName = fileName;
-      FilePath = filePath;
-    }
-
     private string fileName;
     private string filePath;
     private string layer;
-    private string colour;
     /// <summary>
     /// The default is 0. On double-click, type 2 sends the first and third ":::" parts of Colour;
     /// other types send only the first part.
@@ -43,7 +36,7 @@ namespace WelroNo.UI.Model
     private byte _selfColouredType = 0;
     private int lastselectedcolor;
 
-    private Image image;
+    private Bitmap image;
     /// <summary>
     /// ImageB raises no change notification, so it must be set before the item is shown. Both
     /// images are excluded from XML.
@@ -110,25 +103,8 @@ namespace WelroNo.UI.Model
         OnPropertyChanged("Layer");
       }
     }
-    /// <summary>
-    /// Colour may hold several parts separated by ":::", which the double-click handler splits.
-    /// </summary>
-    public string Colour
-    {
-      get
-      {
-        return colour;
-      }
-      set
-      {
-        if (value == colour)
-          return;
-        colour = value;
-        OnPropertyChanged("Colour");
-      }
-    }
     [XmlIgnore]
-    public Image Image
+    public Bitmap Image
     {
       get
       {

@@ -4,7 +4,7 @@ using System.Windows.Controls;
 
 namespace WelroNo.UI.Model
 {
-    public class DwgBlockViewModel: ViewBase
+    public class DwgBlockViewModel: INotifyPropertyChanged
     {
         public DwgBlock drawingBlock;
         public DwgBlockViewModel(DwgBlock drawingBlock)

@@ -5,16 +5,10 @@ using System.IO;
 
 namespace WelroNo.UI.Model
 {
-    public class Library : IDataErrorInfo
+    public partial class Library : IDataErrorInfo
     {
-        public string Name { get;set; }
         public string AppName {get;set;}
-        public string Path {get;set;}
         public string Extension {get;set;}
-        public string Status {get;set;}
-        public string Layer {get;set;}
-        public string Colour {get;set;}
-        public Library(){}
         public Library(string name, string appName, string path, string extension, string status, string layer, string colour)
         {
             this.Name = name;
@@ -50,22 +44,6 @@ namespace WelroNo.UI.Model
         {
             // Name and Path must both be non-null, or Insert throws.
             return this.Path.Insert(0,this.Name).GetHashCode();
-        }
-
-        public DirectoryInfo GetPathAsDirInfo()
-        {
-            return new DirectoryInfo(Path);
-        }
-
-        public bool IsDirectoryExist()
-        {
-            var info = new DirectoryInfo(Path);
-            if (info.Exists)
-            {
-                return true;
-            }
-            else
-                return false;
         }
 
         public bool CheckFields()

@@ -13,9 +13,9 @@ using System.ComponentModel;
 namespace WelroNo.UI.Model
 {
   /// <summary>
-  /// Represents a library folder. Equality is by path alone, and only Path and Name are validated.
+  /// Represents a library folder. Equality is by path or name; Path, Name and Layer are validated.
   /// </summary>
-  public class Library : IDataErrorInfo
+  public partial class Library : IDataErrorInfo
   {
     private string _path;
     private string _name;
@@ -30,16 +30,6 @@ namespace WelroNo.UI.Model
     public Library()
     {
 
-    }
-    /// <summary>
-    /// Copies only Layer and Colour. Path and Name stay null and Status stays "1" until the caller
-    /// sets them.
-    /// </summary>
-    public Library(Library previosLib)
-    {
-      //Inheritance
-      Layer = previosLib.Layer;
-      Colour = previosLib.Colour;
     }
     public void Init(string libPath, string libName, string libLayer, string libColour)
     {
@@ -94,59 +84,8 @@ namespace WelroNo.UI.Model
       return Helper.IsFileExist(this.Path);
     }
 
-    #region Equals and GetHash are overridden
-    /// <summary>
-    /// Compares paths case-insensitively. A null Path on either side throws.
-    /// </summary>
-    public override bool Equals(object obj)
-    {
-      if (obj == null || !(obj is Library))
-        return false;
-      else
-        return this.Path.ToLower() == ((Library)obj).Path.ToLower();
-    }
-    public override int GetHashCode()
-    {
-      return Path.GetHashCode();
-    }
-    #endregion
-
     //Validation
     #region validation
-    //Validation Error of libraryviewpr
-    [XmlIgnore] //Not saving to ini like validationerrors
-    public string Error {	get { return (this as IDataErrorInfo)["Path"];	} }
-
-    /// <summary>
-    /// Returns null for a valid or unknown property. Requerying commands after each check lets
-    /// their CanExecute follow validation.
-    /// </summary>
-    public string this[string propertyName]
-    {
-      get
-      {
-        // The error message for the property with the given name.
-        string error = null;
-
-        switch (propertyName)
-        {
-          case "Path":
-            error = this.ValidateProperty(Path, "The library path required. ");
-            break;
-
-          case "Name":
-            error = this.ValidateProperty(Name, "The library name required. ");
-         
-            break;
-          default:
-            break;
-        }
-
-        CommandManager.InvalidateRequerySuggested();
-        return error;
-      }
-    }
-
     /// <summary>
     /// A string fails when null or empty, and any other value fails only when null.
     /// </summary>

@@ -293,7 +293,7 @@ namespace WelroNo.UI.View
         dlg.ShowDialog();
         if (dlg.DialogResult == true )
         {
-          Library lib = selectedTreeViewItem.Tag as Library;
+          Library lib = CurrentEditedLibrary.Tag as Library;
           this.treeview_Folders.Items.Remove(selectedTreeViewItem);
           FillListView(lib.GetPathAsDirInfo(), lib);
           selectedTreeViewItem = CurrentEditedLibrary;
