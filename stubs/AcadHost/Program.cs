@@ -101,7 +101,9 @@ namespace AcadHost
             if (!commands.TryGetValue(name, out var method)) { Console.WriteLine($"Unknown command \"{name.ToUpperInvariant()}\"."); return; }
             var doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             int sent = doc.SentStrings.Count;
+            doc.RaiseCommandWillStart(name);
             method.Invoke(Target(method, doc), null);
+            doc.RaiseCommandEnded(name);
             foreach (var text in doc.SentStrings.Skip(sent).ToList())
             {
                 Console.WriteLine($"command line: {text.TrimEnd()}");

@@ -8,6 +8,76 @@ namespace Autodesk.AutoCAD.ApplicationServices.Core
     public static partial class Application
     {
         public static DocumentCollection DocumentManager { get; } = new DocumentCollection();
+
+        /// <summary>System variables with plain defaults. USERS1 starts empty and nothing here sets it.</summary>
+        private static readonly Dictionary<string, object> SystemVariables = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase)
+        {
+            ["USERS1"] = "", ["USERS2"] = "", ["USERS3"] = "", ["USERS4"] = "", ["USERS5"] = "",
+            ["PICKFIRST"] = (short)1, ["CMDECHO"] = (short)1, ["FILEDIA"] = (short)1, ["OSMODE"] = (short)4133,
+            ["PEDITACCEPT"] = (short)0, ["LUNITS"] = (short)2, ["LUPREC"] = (short)4, ["AUNITS"] = (short)0,
+            ["AUPREC"] = (short)0, ["ANGBASE"] = 0.0, ["ANGDIR"] = (short)0, ["CANNOSCALEVALUE"] = 1.0,
+            ["DIMSCALE"] = 1.0, ["LTSCALE"] = 1.0, ["TEXTSIZE"] = 2.5, ["CLAYER"] = "0", ["TILEMODE"] = (short)1,
+            ["CTAB"] = "Model", ["DWGTITLED"] = (short)0, ["PRODUCT"] = "AutoCAD", ["ACADVER"] = "24.3s (LMS Tech)",
+        };
+
+        /// <summary>DWGNAME and DWGPREFIX follow the active drawing; the rest are kept here.</summary>
+        public static object GetSystemVariable(string name)
+        {
+            var doc = DocumentManager.MdiActiveDocument;
+            if (name.Equals("DWGNAME", StringComparison.OrdinalIgnoreCase)) return doc == null ? "" : Path.GetFileName(doc.Name);
+            if (name.Equals("DWGPREFIX", StringComparison.OrdinalIgnoreCase))
+                return doc == null || !Path.IsPathRooted(doc.Name) ? Directory.GetCurrentDirectory() + Path.DirectorySeparatorChar : Path.GetDirectoryName(doc.Name) + Path.DirectorySeparatorChar;
+            if (!SystemVariables.TryGetValue(name, out var value)) throw new ArgumentException("eInvalidInput", nameof(name));
+            return value;
+        }
+
+        public static void SetSystemVariable(string name, object value)
+        {
+            if (!SystemVariables.ContainsKey(name)) throw new ArgumentException("eInvalidInput", nameof(name));
+            SystemVariables[name] = value is int i && SystemVariables[name] is short ? (short)i : value;
+        }
+
+        /// <summary>AutoCAD's main window; nothing is shown here, so it has no handle.</summary>
+        public static Windows.Window MainWindow { get; } = new Windows.Window();
+
+        /// <summary>The options of the application (support and tool palette paths), as the COM object gives them.</summary>
+        public static object Preferences { get; } = new Interop.AcadPreferences();
+
+        public static bool? ShowModalWindow(System.Windows.Window window) => ShowModalWindow(IntPtr.Zero, window, true);
+
+        public static bool? ShowModalWindow(IntPtr owner, System.Windows.Window window, bool persistSizeAndPosition) => window.ShowDialog();
+
+        public static void ShowModelessWindow(IntPtr owner, System.Windows.Window window, bool persistSizeAndPosition) => window.Show();
+
+        public static System.Windows.Forms.DialogResult ShowModalDialog(System.Windows.Forms.Form form) => form.ShowDialog();
+
+        public static System.Windows.Forms.DialogResult ShowModalDialog(System.Windows.Forms.IWin32Window owner, System.Windows.Forms.Form form) => form.ShowDialog(owner);
+
+        public static void ShowAlertDialog(string message) => Console.WriteLine(message);
+    }
+}
+
+namespace Autodesk.AutoCAD.Windows
+{
+    /// <summary>A window of AutoCAD's own (here only the main window's handle).</summary>
+    public partial class Window
+    {
+        public IntPtr Handle => IntPtr.Zero;
+    }
+}
+
+namespace Autodesk.AutoCAD.Interop
+{
+    /// <summary>The application's options: only the Files page.</summary>
+    public partial class AcadPreferences
+    {
+        public AcadPreferencesFiles Files { get; } = new AcadPreferencesFiles();
+    }
+
+    public partial class AcadPreferencesFiles
+    {
+        public string SupportPath { get; set; } = "";
+        public string ToolPalettePath { get; set; } = "";
     }
 }
 
@@ -16,6 +86,16 @@ namespace Autodesk.AutoCAD.ApplicationServices
     public static partial class Application
     {
         public static DocumentCollection DocumentManager => Core.Application.DocumentManager;
+        public static object GetSystemVariable(string name) => Core.Application.GetSystemVariable(name);
+        public static void SetSystemVariable(string name, object value) => Core.Application.SetSystemVariable(name, value);
+        public static Windows.Window MainWindow => Core.Application.MainWindow;
+        public static object Preferences => Core.Application.Preferences;
+        public static bool? ShowModalWindow(System.Windows.Window window) => Core.Application.ShowModalWindow(window);
+        public static bool? ShowModalWindow(IntPtr owner, System.Windows.Window window, bool persistSizeAndPosition) => Core.Application.ShowModalWindow(owner, window, persistSizeAndPosition);
+        public static void ShowModelessWindow(IntPtr owner, System.Windows.Window window, bool persistSizeAndPosition) => Core.Application.ShowModelessWindow(owner, window, persistSizeAndPosition);
+        public static System.Windows.Forms.DialogResult ShowModalDialog(System.Windows.Forms.Form form) => Core.Application.ShowModalDialog(form);
+        public static System.Windows.Forms.DialogResult ShowModalDialog(System.Windows.Forms.IWin32Window owner, System.Windows.Forms.Form form) => Core.Application.ShowModalDialog(owner, form);
+        public static void ShowAlertDialog(string message) => Core.Application.ShowAlertDialog(message);
     }
 
     public delegate void DocumentCollectionEventHandler(object sender, DocumentCollectionEventArgs e);
@@ -83,6 +163,16 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public List<string> SentStrings { get; } = new List<string>();
 
         public event DrawingOpenEventHandler EndDwgOpen;
+        public event CommandEventHandler CommandWillStart;
+        public event CommandEventHandler CommandEnded;
+        public event UnknownCommandEventHandler UnknownCommand;
+
+        public DatabaseServices.TransactionManager TransactionManager => Database.TransactionManager;
+
+        /// <summary>Called by stubs/AcadHost around each command it runs, and for names it does not know.</summary>
+        public void RaiseCommandWillStart(string name) => CommandWillStart?.Invoke(this, new CommandEventArgs(name));
+        public void RaiseCommandEnded(string name) => CommandEnded?.Invoke(this, new CommandEventArgs(name));
+        public void RaiseUnknownCommand(string name) => UnknownCommand?.Invoke(this, new UnknownCommandEventArgs(name));
 
         internal void RaiseEndDwgOpen() => EndDwgOpen?.Invoke(this, new DrawingOpenEventArgs(Name));
 
@@ -92,6 +182,21 @@ namespace Autodesk.AutoCAD.ApplicationServices
         }
 
         public DocumentLock LockDocument() => new DocumentLock();
+    }
+
+    public delegate void CommandEventHandler(object sender, CommandEventArgs e);
+    public delegate void UnknownCommandEventHandler(object sender, UnknownCommandEventArgs e);
+
+    public class CommandEventArgs : EventArgs
+    {
+        public CommandEventArgs(string globalCommandName) { GlobalCommandName = globalCommandName.ToUpperInvariant(); }
+        public string GlobalCommandName { get; }
+    }
+
+    public class UnknownCommandEventArgs : EventArgs
+    {
+        public UnknownCommandEventArgs(string globalCommandName) { GlobalCommandName = globalCommandName.ToUpperInvariant(); }
+        public string GlobalCommandName { get; }
     }
 
     public sealed class DocumentLock : IDisposable

@@ -60,7 +60,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             BuildDefault(buildDefaultDrawing);
         }
 
-        public string Filename { get; private set; } = "";
+        [Newtonsoft.Json.JsonIgnore] public string Filename { get; private set; } = "";
 
         public void ReadDwgFile(string fileName, FileShare mode, bool allowCPConversion, string password)
         {

@@ -49,7 +49,7 @@ namespace Autodesk.AutoCAD.Runtime
         ListEnd = 5017, DottedPair = 5018, Nil = 5019, DxfCode = 5020, T_atom = 5021
     }
 
-    public enum ErrorStatus { OK = 0, NotApplicable = 3, InvalidInput = 5, KeyNotFound = 52, NullObjectId = 89, WrongObjectType = 90, InvalidIndex = 23, UserBreak = 107, NotImplementedYet = 2, OutOfRange = 13 }
+    public enum ErrorStatus { OK = 0, NotImplementedYet = 2, NotApplicable = 3, InvalidInput = 5, OutOfRange = 13, InvalidIndex = 23, InvalidExtents = 33, NoDatabase = 49, KeyNotFound = 52, DuplicateRecordName = 55, NullObjectId = 89, WrongObjectType = 90, WasErased = 91, UserBreak = 107, FilerError = 146, AlreadyInDb = 202, RegisteredApplicationIdNotFound = 208, OnLockedLayer = 289, PointNotOnEntity = 445, InvalidDxfCode = 27 }
 
     public class Exception : System.Exception
     {
