@@ -50,6 +50,7 @@ namespace AcadHost
             }
             try
             {
+                HostApplicationServices.ApplicationLoading += path => { if (path.EndsWith(".dll", StringComparison.OrdinalIgnoreCase)) Load(path); };
                 foreach (var plugin in plugins) Load(Path.GetFullPath(plugin));
                 RibbonServices.CreateRibbonPaletteSet(tabs);
                 var dm = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager;

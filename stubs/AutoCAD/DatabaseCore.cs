@@ -138,6 +138,14 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         public static ObjectId GetBlockModelSpaceId(Database db) => db.GetBlockTable()[BlockTableRecord.ModelSpace];
         public static ObjectId GetBlockPaperSpaceId(Database db) => db.GetBlockTable()[BlockTableRecord.PaperSpace];
+
+        /// <summary>Throws for a name that may not name a symbol (empty, too long, or with &lt;&gt;/\":;?*|,=`).</summary>
+        public static void ValidateSymbolName(string name, bool allowVerticalBar)
+        {
+            var bad = allowVerticalBar ? "<>/\\\":;?*,=`" : "<>/\\\":;?*|,=`";
+            if (string.IsNullOrEmpty(name) || name.Length > 255 || name.IndexOfAny(bad.ToCharArray()) >= 0 || name.Trim() != name)
+                throw new Runtime.Exception(ErrorStatus.InvalidInput, $"Invalid symbol name: {name}");
+        }
     }
 
     public partial class HostApplicationServices
@@ -153,6 +161,15 @@ namespace Autodesk.AutoCAD.DatabaseServices
             set => workingDatabase = value;
         }
 
+        /// <summary>The host loads the application a plug-in asks for (stubs/AcadHost registers its commands).</summary>
+        public static event Action<string> ApplicationLoading;
+
+        public void LoadApplication(string fileName, ApplicationLoadReasons reasons, bool printErrors, bool loadNow)
+        {
+            if (!File.Exists(fileName)) throw new Runtime.Exception(ErrorStatus.FilerError, $"File not found: {fileName}");
+            if (loadNow) ApplicationLoading?.Invoke(Path.GetFullPath(fileName));
+        }
+
         /// <summary>Finds a file by its name as given, else beside the drawing.</summary>
         public string FindFile(string fileName, Database database, FindFileHint hint)
         {
@@ -162,6 +179,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
             throw new Runtime.Exception(ErrorStatus.FilerError, $"File not found: {fileName}");
         }
     }
+
+    public enum ApplicationLoadReasons { OnProxyDetection = 1, OnAutoCADStartup = 2, OnCommandInvocation = 4, OnLoadRequest = 8, LoadDisabled = 16, TransparentlyLoadable = 32, OnIdleLoad = 64 }
 
     public enum FindFileHint { Default = 0, FontFile, CompiledShapeFile, TrueTypeFontFile, EmbeddedImageFile, XRefDrawing, PatternFile, ArxApplication, FontMapFile, UnderlayFile }
 
@@ -242,6 +261,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
 
         public void QueueForGraphicsFlush() { }
+        public void EnableGraphicsFlush(bool doEnable) { }
     }
 
     public partial class Database

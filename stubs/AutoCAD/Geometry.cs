@@ -97,6 +97,14 @@ namespace Autodesk.AutoCAD.Geometry
         public Vector3d GetNormal() => IsZeroLength() ? this : this / Length;
         public double DotProduct(Vector3d v) => X * v.X + Y * v.Y + Z * v.Z;
         public Vector3d CrossProduct(Vector3d v) => new Vector3d(Y * v.Z - Z * v.Y, Z * v.X - X * v.Z, X * v.Y - Y * v.X);
+        /// <summary>The angle (0 to 2π) of the vector projected on the plane, from the plane's X axis.</summary>
+        public double AngleOnPlane(Plane plane)
+        {
+            var toPlane = Matrix3d.PlaneToWorld(plane.Normal).Inverse();
+            var v = TransformBy(toPlane);
+            return (Math.Atan2(v.Y, v.X) + 2 * Math.PI) % (2 * Math.PI);
+        }
+
         public Vector3d RotateBy(double angle, Vector3d axis) => TransformBy(Matrix3d.Rotation(angle, axis, Point3d.Origin));
 
         public Vector3d TransformBy(Matrix3d m)
@@ -191,6 +199,9 @@ namespace Autodesk.AutoCAD.Geometry
 
         private static Matrix3d Frame(Point3d o, Vector3d x, Vector3d y, Vector3d z)
             => new Matrix3d(new double[] { x.X, y.X, z.X, o.X, x.Y, y.Y, z.Y, o.Y, x.Z, y.Z, z.Z, o.Z, 0, 0, 0, 1 });
+
+        /// <summary>This matrix applied after the given one (left-multiplied by this): other first, then this one.</summary>
+        public Matrix3d PreMultiplyBy(Matrix3d leftSide) => leftSide * this;
 
         public static Matrix3d operator *(Matrix3d a, Matrix3d b)
         {
