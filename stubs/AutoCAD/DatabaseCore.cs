@@ -377,7 +377,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         partial void BuildCivil();
 
-        private static readonly JsonSerializerSettings JsonSettings = new JsonSerializerSettings
+        internal static readonly JsonSerializerSettings JsonSettings = new JsonSerializerSettings
         {
             TypeNameHandling = TypeNameHandling.Auto,
             Formatting = Formatting.Indented,

@@ -264,3 +264,12 @@ namespace Autodesk.AutoCAD.EditorInput
         }
     }
 }
+
+namespace Autodesk.AutoCAD.Internal
+{
+    public static partial class Utils
+    {
+        /// <summary>Selects (highlights) the objects: they become the active editor's pickfirst set.</summary>
+        public static void SelectObjects(ObjectId[] selection) => ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor.SetImpliedSelection(selection);
+    }
+}

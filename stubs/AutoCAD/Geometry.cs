@@ -42,6 +42,7 @@ namespace Autodesk.AutoCAD.Geometry
         public Vector2d GetNormal() => Length == 0 ? this : new Vector2d(X / Length, Y / Length);
         public static Vector2d operator *(Vector2d v, double s) => new Vector2d(v.X * s, v.Y * s);
         public static Vector2d operator *(double s, Vector2d v) => v * s;
+        public static Vector2d operator /(Vector2d v, double s) => new Vector2d(v.X / s, v.Y / s);
     }
 
     public partial struct Point3d
@@ -56,6 +57,7 @@ namespace Autodesk.AutoCAD.Geometry
 
         /// <summary>The coordinate by index (0 = X, 1 = Y, 2 = Z), as the real indexed property is called.</summary>
         public double get_Coordinate(int index) => index == 0 ? X : index == 1 ? Y : Z;
+        public double this[int index] => get_Coordinate(index);
 
         public double DistanceTo(Point3d p) => (p - this).Length;
         public Vector3d GetVectorTo(Point3d p) => p - this;

@@ -49,6 +49,41 @@ namespace Autodesk.AutoCAD.Runtime
         ListEnd = 5017, DottedPair = 5018, Nil = 5019, DxfCode = 5020, T_atom = 5021
     }
 
+    public enum AngularUnitFormat { Degrees = 0, DegreesMinutesSeconds = 1, Gradians = 2, Radians = 3, SurveyorUnits = 4 }
+
+    /// <summary>Angles to and from text (radians inside; the text in the unit format asked for).</summary>
+    public static partial class Converter
+    {
+        public static string AngleToString(double value, AngularUnitFormat format, int precision)
+        {
+            var ci = System.Globalization.CultureInfo.InvariantCulture;
+            double degrees = value * 180 / Math.PI;
+            switch (format)
+            {
+                case AngularUnitFormat.Radians: return value.ToString("F" + precision, ci) + "r";
+                case AngularUnitFormat.Gradians: return (value * 200 / Math.PI).ToString("F" + precision, ci) + "g";
+                case AngularUnitFormat.DegreesMinutesSeconds:
+                    int d = (int)Math.Floor(degrees), m = (int)Math.Floor((degrees - d) * 60);
+                    double s = ((degrees - d) * 60 - m) * 60;
+                    return precision <= 0 ? $"{d}d" : precision <= 2 ? $"{d}d{m}'" : $"{d}d{m}'{s.ToString("F" + Math.Max(0, precision - 4), ci)}\"";
+                default: return degrees.ToString("F" + precision, ci);
+            }
+        }
+
+        /// <summary>Reads degrees ("45", "45d30'15\""), radians ("0.78r") or grads ("50g").</summary>
+        public static double StringToAngle(string value)
+        {
+            var ci = System.Globalization.CultureInfo.InvariantCulture;
+            var t = value.Trim().ToLowerInvariant();
+            if (t.EndsWith("r")) return double.Parse(t.TrimEnd('r'), ci);
+            if (t.EndsWith("g")) return double.Parse(t.TrimEnd('g'), ci) * Math.PI / 200;
+            var parts = t.Split(new[] { 'd', '\'', '"' }, StringSplitOptions.RemoveEmptyEntries);
+            double deg = 0;
+            for (int i = 0; i < parts.Length; i++) deg += double.Parse(parts[i], ci) / Math.Pow(60, i);
+            return deg * Math.PI / 180;
+        }
+    }
+
     public enum ErrorStatus { OK = 0, NotImplementedYet = 2, NotApplicable = 3, InvalidInput = 5, OutOfRange = 13, InvalidIndex = 23, InvalidExtents = 33, NoDatabase = 49, KeyNotFound = 52, DuplicateRecordName = 55, NullObjectId = 89, WrongObjectType = 90, WasErased = 91, UserBreak = 107, FilerError = 146, AlreadyInDb = 202, RegisteredApplicationIdNotFound = 208, OnLockedLayer = 289, PointNotOnEntity = 445, InvalidDxfCode = 27 }
 
     public class Exception : System.Exception

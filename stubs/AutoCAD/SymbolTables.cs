@@ -13,7 +13,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public enum AnnotativeStates { NotApplicable = 0, False = 1, True = 2 }
     public enum BlockScaling { Any = 0, Uniform = 1 }
 
-    public abstract partial class SymbolTable : DBObject, IEnumerable
+    public abstract partial class SymbolTable : DBObject, IEnumerable<ObjectId>
     {
         [JsonProperty] private Dictionary<string, ObjectId> records = new Dictionary<string, ObjectId>(StringComparer.OrdinalIgnoreCase);
 
@@ -45,7 +45,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
             foreach (var key in records.Where(r => r.Value == id).Select(r => r.Key).ToList()) records.Remove(key);
         }
 
-        public IEnumerator GetEnumerator() => records.Values.Where(id => !id.IsErased).GetEnumerator();
+        public IEnumerator<ObjectId> GetEnumerator() => records.Values.Where(id => !id.IsErased).ToList().GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public abstract partial class SymbolTableRecord : DBObject
@@ -94,7 +95,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     }
 
     /// <summary>A block definition, model space or paper space: its entities in drawing order.</summary>
-    public partial class BlockTableRecord : SymbolTableRecord, IEnumerable
+    public partial class BlockTableRecord : SymbolTableRecord, IEnumerable<ObjectId>
     {
         public const string ModelSpace = "*Model_Space";
         public const string PaperSpace = "*Paper_Space";
@@ -133,7 +134,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         internal override void RemoveOwned(ObjectId id) => entities.Remove(id);
 
-        public IEnumerator GetEnumerator() => entities.Where(id => id.IsValid && !id.IsErased).ToList().GetEnumerator();
+        public IEnumerator<ObjectId> GetEnumerator() => entities.Where(id => id.IsValid && !id.IsErased).ToList().GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public partial class DBDictionaryEntry
