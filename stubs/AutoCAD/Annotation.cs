@@ -342,5 +342,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public double Width { get; set; } = 1;
         public Vector3d ViewDirection { get; set; } = Vector3d.ZAxis;
         public Point3d Target { get; set; }
+        public double ViewTwist { get; set; }
     }
 }

@@ -24,7 +24,7 @@ namespace Autodesk.Civil.DatabaseServices
         public bool EraseExistingEntities { get; set; }
     }
 
-    public partial class Alignment : Entity
+    public partial class Alignment : Feature
     {
         public List<AlignmentSubEntity> Segments { get; set; } = new List<AlignmentSubEntity>();
         public double StartingStation { get; set; }
@@ -242,8 +242,34 @@ namespace Autodesk.Civil.DatabaseServices
         public double A { get; set; }
     }
 
+    public enum FeatureLinePointType { PIPoint = 0, ElevationPoint = 1, AllPoints = 2 }
+
+    /// <summary>A feature line: 3D points, each either a PI (a corner) or an elevation point.</summary>
+    public partial class FeatureLine : Feature
+    {
+        public List<Point3d> Points { get; set; } = new List<Point3d>();
+        public List<bool> IsPI { get; set; } = new List<bool>();
+
+        internal override IList<Point3d> Outline() => Points;
+
+        /// <summary>A feature line from a polyline's vertices (all PI points), on its layer.</summary>
+        public static ObjectId Create(string featureLineName, ObjectId curveId)
+        {
+            var curve = (Curve)curveId.GetObject(OpenMode.ForRead);
+            var line = new FeatureLine { Name = featureLineName, Layer = curve.Layer, Closed = curve.Closed };
+            var vertices = curve is Polyline p ? Enumerable.Range(0, p.NumberOfVertices).Select(p.GetPoint3dAt).ToList() : curve.Outline().ToList();
+            line.Points.AddRange(vertices);
+            line.IsPI.AddRange(vertices.Select(v => true));
+            var ms = (BlockTableRecord)SymbolUtilityServices.GetBlockModelSpaceId(curveId.Database).GetObject(OpenMode.ForWrite);
+            return ms.AppendEntity(line);
+        }
+
+        public Point3dCollection GetPoints(FeatureLinePointType type)
+            => new Point3dCollection(Points.Where((p, i) => type == FeatureLinePointType.AllPoints || (type == FeatureLinePointType.PIPoint) == IsPI[i]).ToArray());
+    }
+
     /// <summary>A profile: its entities follow each other in station; elevations are read off them.</summary>
-    public partial class Profile : Entity
+    public partial class Profile : Feature
     {
         public ObjectId AlignmentId { get; set; }
         public List<ProfileEntity> Items { get; set; } = new List<ProfileEntity>();
@@ -420,7 +446,7 @@ namespace Autodesk.Civil.DatabaseServices
 
     /// <summary>A profile view: its lower-left corner is at (StationStart, ElevationMin); elevations are drawn
     /// VerticalExaggeration times larger than stations.</summary>
-    public partial class ProfileView : Entity
+    public partial class ProfileView : Feature
     {
         public ObjectId AlignmentId { get; set; }
         public Point3d Location { get; set; }
@@ -492,7 +518,7 @@ namespace Autodesk.Civil.DatabaseServices
     }
 
     /// <summary>A sample line across its group's alignment: its station is where it crosses the alignment.</summary>
-    public partial class SampleLine : Entity
+    public partial class SampleLine : Feature
     {
         public ObjectId GroupId { get; set; }
         public double Station { get; set; }
@@ -527,7 +553,7 @@ namespace Autodesk.Civil.DatabaseServices
     }
 
     /// <summary>A section: the ground of a source (surface, corridor) across a sample line.</summary>
-    public partial class Section : Entity
+    public partial class Section : Feature
     {
         public string SourceName { get; set; } = "";
         public List<Point2d> OffsetElevations { get; set; } = new List<Point2d>();
@@ -535,7 +561,7 @@ namespace Autodesk.Civil.DatabaseServices
 
     /// <summary>A section view: offset runs right, elevation up (VerticalExaggeration times), from the
     /// lower-left corner at (OffsetMin, ElevationMin).</summary>
-    public partial class SectionView : Entity
+    public partial class SectionView : Feature
     {
         public ObjectId SampleLineId { get; set; }
         public Point3d Location { get; set; }

@@ -36,7 +36,7 @@ namespace Autodesk.Civil.DatabaseServices
 {
     public enum DomainType { Pipe = 1, Structure = 2 }
 
-    public partial class Corridor : Entity
+    public partial class Corridor : Feature
     {
         public List<Baseline> Baselines { get; set; } = new List<Baseline>();
 
@@ -230,7 +230,7 @@ namespace Autodesk.Civil.DatabaseServices
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public abstract partial class Part : Entity
+    public abstract partial class Part : Feature
     {
         public ObjectId NetworkId { get; set; }
         public ObjectId PartFamilyId { get; set; }

@@ -293,8 +293,9 @@ namespace Autodesk.Civil.DatabaseServices
         public string Description { get; set; } = "";
     }
 
-    /// <summary>The civil objects' base: an entity of the drawing with a name, a description and a style.</summary>
-    public abstract partial class Entity : AutoCAD.DatabaseServices.Curve
+    /// <summary>The civil objects' base: an entity of the drawing with a name, a description and a style
+    /// (named Feature here, so that files importing both namespaces still mean AutoCAD's Entity).</summary>
+    public abstract partial class Feature : AutoCAD.DatabaseServices.Curve
     {
         public string Name { get; set; } = "";
         public string Description { get; set; } = "";
@@ -312,7 +313,7 @@ namespace Autodesk.Civil.DatabaseServices
         internal CivilDocument Civil => CivilDocument.GetCivilDocument(Database);
     }
 
-    public partial class CogoPoint : Entity
+    public partial class CogoPoint : Feature
     {
         public Point3d Location { get; set; }
         public uint PointNumber { get; set; }

@@ -13,7 +13,7 @@ using Newtonsoft.Json;
 
 namespace Autodesk.Civil.DatabaseServices
 {
-    public abstract partial class Surface : Entity
+    public abstract partial class Surface : Feature
     {
         public List<SurfaceOperationAddBoundary> BoundaryOperations { get; set; } = new List<SurfaceOperationAddBoundary>();
         [JsonIgnore] internal IEnumerable<SurfaceBoundary> Boundaries => BoundaryOperations.SelectMany(o => o.Boundaries);

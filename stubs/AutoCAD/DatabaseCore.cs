@@ -286,6 +286,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId Textstyle { get; set; }
         public ObjectId Tablestyle { get; set; }
         public ObjectId CurrentSpaceId { get; set; }
+        /// <summary>Model space is the current tab.</summary>
+        [JsonIgnore] public bool TileMode
+        {
+            get => CurrentSpaceId == SymbolUtilityServices.GetBlockModelSpaceId(this);
+            set => CurrentSpaceId = value ? SymbolUtilityServices.GetBlockModelSpaceId(this) : SymbolUtilityServices.GetBlockPaperSpaceId(this);
+        }
         public int Aunits { get; set; }
         public int Auprec { get; set; }
         public int Luprec { get; set; } = 4;
@@ -484,7 +490,10 @@ namespace Autodesk.AutoCAD.Runtime
 
         internal Type Type { get; }
         public string Name => (Type.Namespace != null && Type.Namespace.StartsWith("Autodesk.Civil") ? "AeccDb" : "AcDb") + Type.Name;
-        public string DxfName => DxfNames.TryGetValue(Type, out var n) ? n : Type.Name.ToUpperInvariant();
+        /// <summary>AutoCAD's DXF names; Civil objects' are AECC_ and their words (TinSurface: AECC_TIN_SURFACE).</summary>
+        public string DxfName => DxfNames.TryGetValue(Type, out var n) ? n
+            : Type.Namespace != null && Type.Namespace.StartsWith("Autodesk.Civil") ? "AECC_" + System.Text.RegularExpressions.Regex.Replace(Type.Name, "(?<=[a-z0-9])(?=[A-Z])", "_").ToUpperInvariant()
+            : Type.Name.ToUpperInvariant();
 
         public static RXClass GetClass(Type type) => new RXClass(type);
         public bool IsDerivedFrom(RXClass other) => other.Type.IsAssignableFrom(Type);

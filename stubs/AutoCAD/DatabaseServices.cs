@@ -45,8 +45,23 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public void Add(object value) => values.Add((TypedValue)value);
         public TypedValue[] AsArray() => values.ToArray();
 
-        public IEnumerator<TypedValue> GetEnumerator() => values.GetEnumerator();
+        public ResultBufferEnumerator GetEnumerator() => new ResultBufferEnumerator(values);
+        IEnumerator<TypedValue> IEnumerable<TypedValue>.GetEnumerator() => GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+        public void Dispose() { }
+    }
+
+    public sealed partial class ResultBufferEnumerator : IEnumerator<TypedValue>
+    {
+        private readonly List<TypedValue> values;
+        private int index = -1;
+
+        internal ResultBufferEnumerator(List<TypedValue> values) { this.values = values; }
+
+        public TypedValue Current => values[index];
+        object System.Collections.IEnumerator.Current => Current;
+        public bool MoveNext() => ++index < values.Count;
+        public void Reset() => index = -1;
         public void Dispose() { }
     }
 

@@ -246,7 +246,7 @@ namespace Autodesk.AutoCAD.EditorInput
             return a == null || a.Trim().Length == 0 ? new PromptFileNameResult(PromptStatus.Cancel, "") : new PromptFileNameResult(PromptStatus.OK, a.Trim());
         }
 
-        public ViewTableRecord GetCurrentView() => new ViewTableRecord { CenterPoint = view.CenterPoint, Height = view.Height, Width = view.Width, ViewDirection = view.ViewDirection, Target = view.Target };
+        public ViewTableRecord GetCurrentView() => new ViewTableRecord { CenterPoint = view.CenterPoint, Height = view.Height, Width = view.Width, ViewDirection = view.ViewDirection, Target = view.Target, ViewTwist = view.ViewTwist };
         public void SetCurrentView(ViewTableRecord value) => view = value;
 
         /// <summary>The viewport of the current space: none in model space.</summary>
