@@ -50,6 +50,7 @@ namespace AcadHost
             }
             try
             {
+                Autodesk.AutoCAD.ApplicationServices.Core.Application.InvokeHandler = InvokeLisp;
                 HostApplicationServices.ApplicationLoading += path => { if (path.EndsWith(".dll", StringComparison.OrdinalIgnoreCase)) Load(path); };
                 foreach (var plugin in plugins) Load(Path.GetFullPath(plugin));
                 RibbonServices.CreateRibbonPaletteSet(tabs);
@@ -121,6 +122,26 @@ namespace AcadHost
             var doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             var args = items.Count == 0 ? null : new ResultBuffer(items.ToArray());
             return method.Invoke(Target(method, doc), new object[] { args });
+        }
+
+        /// <summary>Application.Invoke: calls the registered Lisp function the buffer's first value names.</summary>
+        private static ResultBuffer InvokeLisp(ResultBuffer args)
+        {
+            var items = args.AsArray();
+            var name = (string)items[0].Value;
+            if (!lispFunctions.TryGetValue(name, out var method)) throw new Autodesk.AutoCAD.Runtime.Exception(ErrorStatus.InvalidInput, $"no function definition: {name}");
+            var doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
+            var result = method.Invoke(Target(method, doc), new object[] { items.Length > 1 ? new ResultBuffer(items.Skip(1).ToArray()) : null });
+            switch (result)
+            {
+                case null: return null;
+                case ResultBuffer rb: return rb;
+                case bool b: return new ResultBuffer(new TypedValue((int)(b ? LispDataType.T_atom : LispDataType.Nil)));
+                case double d: return new ResultBuffer(new TypedValue((int)LispDataType.Double, d));
+                case short s: return new ResultBuffer(new TypedValue((int)LispDataType.Int16, s));
+                case int n: return new ResultBuffer(new TypedValue((int)LispDataType.Int32, n));
+                default: return new ResultBuffer(new TypedValue((int)LispDataType.Text, result.ToString()));
+            }
         }
 
         private static object Target(MethodInfo method, Document doc)

@@ -54,6 +54,17 @@ namespace Autodesk.AutoCAD.ApplicationServices.Core
         public static System.Windows.Forms.DialogResult ShowModalDialog(System.Windows.Forms.IWin32Window owner, System.Windows.Forms.Form form) => form.ShowDialog(owner);
 
         public static void ShowAlertDialog(string message) => Console.WriteLine(message);
+
+        /// <summary>Calls a Lisp function defined by a loaded application (the buffer's first value names it,
+        /// the rest are its arguments); stubs/AcadHost sets the handler. Nothing here evaluates Lisp.</summary>
+        public static Func<ResultBuffer, ResultBuffer> InvokeHandler { get; set; }
+
+        public static ResultBuffer Invoke(ResultBuffer args)
+        {
+            var name = args?.AsArray().FirstOrDefault().Value as string;
+            if (InvokeHandler == null || name == null) throw new Runtime.Exception(Runtime.ErrorStatus.InvalidInput, $"no function definition: {name}");
+            return InvokeHandler(args);
+        }
     }
 }
 
@@ -96,6 +107,7 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public static System.Windows.Forms.DialogResult ShowModalDialog(System.Windows.Forms.Form form) => Core.Application.ShowModalDialog(form);
         public static System.Windows.Forms.DialogResult ShowModalDialog(System.Windows.Forms.IWin32Window owner, System.Windows.Forms.Form form) => Core.Application.ShowModalDialog(owner, form);
         public static void ShowAlertDialog(string message) => Core.Application.ShowAlertDialog(message);
+        public static ResultBuffer Invoke(ResultBuffer args) => Core.Application.Invoke(args);
     }
 
     public delegate void DocumentCollectionEventHandler(object sender, DocumentCollectionEventArgs e);
