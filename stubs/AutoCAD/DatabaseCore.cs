@@ -217,10 +217,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         internal void Added(DBObject obj) => added.Add(obj);
 
+        /// <summary>Ends the transaction; what it added now belongs to the one around it (if any).</summary>
         public void Commit()
         {
             done = true;
             TransactionManager.End(this);
+            TransactionManager.TopTransaction?.added.AddRange(added);
         }
 
         public void Abort()
