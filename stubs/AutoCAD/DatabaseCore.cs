@@ -390,6 +390,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             TypeNameHandling = TypeNameHandling.Auto,
             Formatting = Formatting.Indented,
             ContractResolver = new DrawingContractResolver(),
+            Converters = { new ColorJsonConverter(), new TypedValueJsonConverter() },
         };
 
         /// <summary>Saves what the drawing holds: its objects by handle and its own settings.</summary>
@@ -422,6 +423,60 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             public Database Database { get; set; }
             public List<DBObject> Objects { get; set; }
+        }
+    }
+
+    /// <summary>A colour as text: its index ("1"), "r,g,b", "BOOK$NAME", or "ByLayer" / "ByBlock".</summary>
+    internal sealed class ColorJsonConverter : JsonConverter
+    {
+        public override bool CanConvert(Type objectType) => objectType == typeof(Colors.Color);
+
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+        {
+            var c = (Colors.Color)value;
+            writer.WriteValue(c.BookName != null ? $"{c.BookName}${c.ColorName}" : c.ColorMethod == Colors.ColorMethod.ByColor ? $"{c.Red},{c.Green},{c.Blue}"
+                : c.ColorMethod == Colors.ColorMethod.ByAci ? c.ColorIndex.ToString() : c.ColorMethod.ToString());
+        }
+
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+        {
+            var text = (string)reader.Value;
+            if (text == null) return null;
+            var book = text.Split('$');
+            var rgb = text.Split(',');
+            return book.Length == 2 ? Colors.Color.FromNames(book[1], book[0])
+                : rgb.Length == 3 ? Colors.Color.FromRgb(byte.Parse(rgb[0]), byte.Parse(rgb[1]), byte.Parse(rgb[2]))
+                : short.TryParse(text, out var index) ? Colors.Color.FromColorIndex(Colors.ColorMethod.ByAci, index)
+                : Colors.Color.FromColorIndex((Colors.ColorMethod)Enum.Parse(typeof(Colors.ColorMethod), text), 0);
+        }
+    }
+
+    /// <summary>A typed value as [code, value]; the value is read back as the type its code calls for.</summary>
+    internal sealed class TypedValueJsonConverter : JsonConverter
+    {
+        public override bool CanConvert(Type objectType) => objectType == typeof(TypedValue);
+
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+        {
+            var v = (TypedValue)value;
+            writer.WriteStartArray();
+            writer.WriteValue(v.TypeCode);
+            serializer.Serialize(writer, v.Value);
+            writer.WriteEndArray();
+        }
+
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+        {
+            var a = Newtonsoft.Json.Linq.JArray.Load(reader);
+            int code = (int)a[0];
+            var t = a[1];
+            if (t.Type == Newtonsoft.Json.Linq.JTokenType.Null) return new TypedValue(code);
+            Type type = code >= 10 && code <= 18 || code >= 1010 && code <= 1013 || code == 5002 || code == 5009 ? typeof(Point3d)
+                : code >= 38 && code <= 59 || code >= 1040 && code <= 1042 || code == 5001 || code == 5004 ? typeof(double)
+                : code >= 60 && code <= 79 || code == 1070 || code == 5003 ? typeof(short)
+                : code >= 90 && code <= 99 || code == 1071 || code == 5010 ? typeof(int)
+                : typeof(string);
+            return new TypedValue(code, t.ToObject(type, serializer));
         }
     }
 

@@ -34,8 +34,8 @@ namespace Autodesk.AutoCAD.Geometry
     {
         public Vector2d(double x, double y) { X = x; Y = y; }
 
-        public double X { get; }
-        public double Y { get; }
+        public double X { get; private set; }
+        public double Y { get; private set; }
         public double Length => Math.Sqrt(X * X + Y * Y);
         public double Angle => Math.Atan2(Y, X) < 0 ? Math.Atan2(Y, X) + 2 * Math.PI : Math.Atan2(Y, X);
 
@@ -87,9 +87,9 @@ namespace Autodesk.AutoCAD.Geometry
     {
         public Vector3d(double x, double y, double z) { X = x; Y = y; Z = z; }
 
-        public double X { get; }
-        public double Y { get; }
-        public double Z { get; }
+        public double X { get; private set; }
+        public double Y { get; private set; }
+        public double Z { get; private set; }
         public static Vector3d XAxis => new Vector3d(1, 0, 0);
         public static Vector3d YAxis => new Vector3d(0, 1, 0);
         public static Vector3d ZAxis => new Vector3d(0, 0, 1);
@@ -130,9 +130,9 @@ namespace Autodesk.AutoCAD.Geometry
         public Scale3d(double factor) : this(factor, factor, factor) { }
         public Scale3d(double x, double y, double z) { X = x; Y = y; Z = z; }
 
-        public double X { get; }
-        public double Y { get; }
-        public double Z { get; }
+        public double X { get; private set; }
+        public double Y { get; private set; }
+        public double Z { get; private set; }
     }
 
     public partial class Plane
