@@ -135,7 +135,9 @@ namespace Autodesk.AutoCAD.ApplicationServices
         private Document Open(string fileName, bool isNew)
         {
             var db = new Database(isNew || string.IsNullOrEmpty(fileName), true);
-            if (!string.IsNullOrEmpty(fileName) && File.Exists(fileName))
+            if (!string.IsNullOrEmpty(fileName) && !File.Exists(fileName))
+                throw new Runtime.Exception(Runtime.ErrorStatus.FilerError, $"Cannot find the drawing or template {fileName}.");
+            if (!string.IsNullOrEmpty(fileName))
                 db.ReadDwgFile(fileName, FileShare.ReadWrite, true, "");
             var doc = new Document(db, isNew || string.IsNullOrEmpty(fileName) ? $"Drawing{documents.Count + 1}.dwg" : fileName);
             documents.Add(doc);
