@@ -53,6 +53,8 @@ namespace Autodesk.AutoCAD.ApplicationServices.Core
 
         public static System.Windows.Forms.DialogResult ShowModalDialog(System.Windows.Forms.IWin32Window owner, System.Windows.Forms.Form form) => form.ShowDialog(owner);
 
+        public static System.Windows.Forms.DialogResult ShowModalDialog(IntPtr owner, System.Windows.Forms.Form form) => form.ShowDialog();
+
         public static void ShowAlertDialog(string message) => Console.WriteLine(message);
 
         /// <summary>Calls a Lisp function defined by a loaded application (the buffer's first value names it,
@@ -106,6 +108,7 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public static void ShowModelessWindow(IntPtr owner, System.Windows.Window window, bool persistSizeAndPosition) => Core.Application.ShowModelessWindow(owner, window, persistSizeAndPosition);
         public static System.Windows.Forms.DialogResult ShowModalDialog(System.Windows.Forms.Form form) => Core.Application.ShowModalDialog(form);
         public static System.Windows.Forms.DialogResult ShowModalDialog(System.Windows.Forms.IWin32Window owner, System.Windows.Forms.Form form) => Core.Application.ShowModalDialog(owner, form);
+        public static System.Windows.Forms.DialogResult ShowModalDialog(IntPtr owner, System.Windows.Forms.Form form) => Core.Application.ShowModalDialog(owner, form);
         public static void ShowAlertDialog(string message) => Core.Application.ShowAlertDialog(message);
         public static ResultBuffer Invoke(ResultBuffer args) => Core.Application.Invoke(args);
     }

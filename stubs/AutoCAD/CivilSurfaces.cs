@@ -101,7 +101,7 @@ namespace Autodesk.Civil.DatabaseServices
 
     public partial class SurfaceBreakline
     {
-        public Point3d[] Vertices { get; set; } = new Point3d[0];
+        public Point3dCollection Vertices { get; set; } = new Point3dCollection();
     }
 
     /// <summary>One addition of breaklines (for example from one file).</summary>
@@ -135,7 +135,7 @@ namespace Autodesk.Civil.DatabaseServices
                 if (f.Length < 4) continue;
                 if (f[0].Trim().Length > 0 || current == null) { current = new List<Point3d>(); op.Breaklines.Add(new SurfaceBreakline()); }
                 current.Add(new Point3d(TinSurface.Number(f[1]), TinSurface.Number(f[2]), TinSurface.Number(f[3])));
-                op.Breaklines[op.Breaklines.Count - 1].Vertices = current.ToArray();
+                op.Breaklines[op.Breaklines.Count - 1].Vertices = new Point3dCollection(current.ToArray());
             }
             surface.BreaklineOperations.Add(op);
             return op;
