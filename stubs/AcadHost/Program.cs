@@ -100,12 +100,16 @@ namespace AcadHost
         /// <summary>Runs a registered command, then the sent strings that name registered commands.</summary>
         public static void RunCommand(string name)
         {
-            if (!commands.TryGetValue(name, out var method)) { Console.WriteLine($"Unknown command \"{name.ToUpperInvariant()}\"."); return; }
             var doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
+            if (!commands.TryGetValue(name, out var method))
+            {
+                doc.RaiseUnknownCommand(name);
+                Console.WriteLine($"Unknown command \"{name.ToUpperInvariant()}\".");
+                return;
+            }
             int sent = doc.SentStrings.Count;
             doc.RaiseCommandWillStart(name);
             method.Invoke(Target(method, doc), null);
-            doc.RaiseCommandEnded(name);
             foreach (var text in doc.SentStrings.Skip(sent).ToList())
             {
                 Console.WriteLine($"command line: {text.TrimEnd()}");

@@ -161,8 +161,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public string Name => BlockTableRecord.IsValid ? ((BlockTableRecord)BlockTableRecord.GetObject(OpenMode.ForRead)).Name : "";
         public AttributeCollection AttributeCollection => new AttributeCollection(this);
-        public bool IsDynamicBlock => false;
-        public ObjectId DynamicBlockTableRecord => BlockTableRecord;
 
         /// <summary>From block coordinates to the drawing: scale about the block's origin, rotate, move to Position.</summary>
         public Matrix3d BlockTransform
@@ -266,7 +264,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public int Rows => rowHeights.Count;
         public int Columns => columnWidths.Count;
         public CellCollection Cells => new CellCollection(this);
-        public IList<int[]> MergedRanges => merged;
 
         internal Cell CellAt(int row, int column)
         {

@@ -181,14 +181,12 @@ namespace Autodesk.AutoCAD.ApplicationServices
 
         public event DrawingOpenEventHandler EndDwgOpen;
         public event CommandEventHandler CommandWillStart;
-        public event CommandEventHandler CommandEnded;
         public event UnknownCommandEventHandler UnknownCommand;
 
         public DatabaseServices.TransactionManager TransactionManager => Database.TransactionManager;
 
-        /// <summary>Called by stubs/AcadHost around each command it runs, and for names it does not know.</summary>
+        /// <summary>Called by stubs/AcadHost before each command it runs, and for names it does not know.</summary>
         public void RaiseCommandWillStart(string name) => CommandWillStart?.Invoke(this, new CommandEventArgs(name));
-        public void RaiseCommandEnded(string name) => CommandEnded?.Invoke(this, new CommandEventArgs(name));
         public void RaiseUnknownCommand(string name) => UnknownCommand?.Invoke(this, new UnknownCommandEventArgs(name));
 
         internal void RaiseEndDwgOpen() => EndDwgOpen?.Invoke(this, new DrawingOpenEventArgs(Name));

@@ -373,7 +373,6 @@ namespace Autodesk.Civil.DatabaseServices
         [JsonIgnore] public abstract ProfileEntityType EntityType { get; }
         [JsonIgnore] public double Length => EndStation - StartStation;
         [JsonIgnore] public uint EntityAfter => Profile?.Entities.SkipWhile(e => e != this).Skip(1).FirstOrDefault()?.EntityId ?? 0;
-        [JsonIgnore] public uint EntityBefore => Profile?.Entities.TakeWhile(e => e != this).LastOrDefault()?.EntityId ?? 0;
 
         internal virtual double ElevationAt(double station)
             => Length == 0 ? StartElevation : StartElevation + (EndElevation - StartElevation) * (station - StartStation) / Length;

@@ -362,12 +362,6 @@ namespace Autodesk.Civil.DatabaseServices
         private Surface Base => (Surface)BaseSurface.GetObject(OpenMode.ForRead);
         private Surface Comparison => (Surface)ComparisonSurface.GetObject(OpenMode.ForRead);
 
-        public static ObjectId Create(string surfaceName, ObjectId baseSurfaceId, ObjectId comparisonSurfaceId)
-        {
-            var ms = (BlockTableRecord)SymbolUtilityServices.GetBlockModelSpaceId(baseSurfaceId.Database).GetObject(OpenMode.ForWrite);
-            return ms.AppendEntity(new TinVolumeSurface { Name = surfaceName, BaseSurface = baseSurfaceId, ComparisonSurface = comparisonSurfaceId });
-        }
-
         public override void Rebuild()
         {
             var pts = new List<Point3d>();

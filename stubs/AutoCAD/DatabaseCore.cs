@@ -244,7 +244,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public Database Database { get; }
         public Transaction TopTransaction => open.Count == 0 ? null : open.Peek();
-        public int NumberOfActiveTransactions => open.Count;
 
         public Transaction StartTransaction()
         {

@@ -111,7 +111,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId LayoutId { get; set; }
         public bool IsLayout => Name != null && Name.StartsWith("*", StringComparison.Ordinal) && (Name.StartsWith(ModelSpace, StringComparison.OrdinalIgnoreCase) || Name.StartsWith(PaperSpace, StringComparison.OrdinalIgnoreCase));
         public bool IsFromExternalReference => PathName.Length > 0;
-        public bool HasAttributeDefinitions => entities.Any(id => id.IsValid && id.GetObject(OpenMode.ForRead) is AttributeDefinition);
 
         /// <summary>Adds an entity to this block: it gets its handle in the drawing and its place at the end.</summary>
         public ObjectId AppendEntity(Entity entity)
