@@ -19,7 +19,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public double Height { get; set; } = 2.5;
         public double Rotation { get; set; }
         public double WidthFactor { get; set; } = 1;
-        public double Oblique { get; set; }
         public string TextString { get; set; } = "";
         public TextHorizontalMode HorizontalMode { get; set; }
         public TextVerticalMode VerticalMode { get; set; }
@@ -73,19 +72,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public void AdjustAlignment(Database db) { }
     }
 
-    public partial class MText : Entity
-    {
-        public Point3d Location { get; set; }
-        public string Contents { get; set; } = "";
-        public double TextHeight { get; set; } = 2.5;
-        public double Width { get; set; }
-        public double Rotation { get; set; }
-        public AttachmentPoint Attachment { get; set; } = AttachmentPoint.TopLeft;
-        public ObjectId TextStyleId { get; set; }
-        internal override IList<Point3d> Outline() => new[] { Location, Location + new Vector3d(Width, -TextHeight, 0) };
-        public override void TransformBy(Matrix3d m) => Location = Location.TransformBy(m);
-    }
-
     public partial class AttributeDefinition : DBText
     {
         public AttributeDefinition() { }
@@ -96,7 +82,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public string Tag { get; set; }
         public string Prompt { get; set; }
-        public bool Constant { get; set; }
         public bool Invisible { get; set; }
         public bool Verifiable { get; set; }
         public bool LockPositionInBlock { get; set; }

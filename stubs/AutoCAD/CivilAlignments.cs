@@ -477,13 +477,6 @@ namespace Autodesk.Civil.DatabaseServices
             return station >= StationStart - 1e-9 && station <= StationEnd + 1e-9 && elevation >= ElevationMin - 1e-9 && elevation <= ElevationMax + 1e-9;
         }
 
-        public bool FindStationAndElevationAtXY(double x, double y, ref double station, ref double elevation)
-        {
-            station = StationStart + (x - Location.X);
-            elevation = ElevationMin + (y - Location.Y) / VerticalExaggeration;
-            return station >= StationStart - 1e-9 && station <= StationEnd + 1e-9;
-        }
-
         internal override IList<Point3d> Outline()
         {
             double w = StationEnd - StationStart, h = (ElevationMax - ElevationMin) * VerticalExaggeration;
@@ -555,7 +548,6 @@ namespace Autodesk.Civil.DatabaseServices
     public partial class Section : Feature
     {
         public string SourceName { get; set; } = "";
-        public List<Point2d> OffsetElevations { get; set; } = new List<Point2d>();
     }
 
     /// <summary>A section view: offset runs right, elevation up (VerticalExaggeration times), from the

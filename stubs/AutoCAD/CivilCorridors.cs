@@ -57,7 +57,6 @@ namespace Autodesk.Civil.DatabaseServices
     public abstract partial class BaseBaseline
     {
         public ObjectId AlignmentId { get; set; }
-        public ObjectId ProfileId { get; set; }
         [JsonIgnore] internal Corridor Corridor { get; set; }
 
         private Alignment Alignment => (Alignment)AlignmentId.GetObject(OpenMode.ForRead);
@@ -281,7 +280,6 @@ namespace Autodesk.Civil.DatabaseServices
         private IEnumerable<Part> Parts => CivilDocument.GetCivilDocument(Database).IdsOf<Part>().Cast<ObjectId>().Select(id => (Part)id.GetObject(OpenMode.ForRead)).Where(p => p.NetworkId == ObjectId);
 
         public ObjectIdCollection GetPipeIds() => new ObjectIdCollection(Parts.OfType<Pipe>().Select(p => p.ObjectId).ToArray());
-        public ObjectIdCollection GetStructureIds() => new ObjectIdCollection(Parts.OfType<Structure>().Select(p => p.ObjectId).ToArray());
 
         private ObjectId Append(Part part, ObjectId partFamilyId, ObjectId partSizeId)
         {
@@ -319,7 +317,6 @@ namespace Autodesk.Civil.DatabaseServices.Styles
         public string Name { get; set; } = "";
         public DomainType Domain { get; set; }
         public List<ObjectId> PartSizeIds { get; set; } = new List<ObjectId>();
-        public int PartSizeCount => PartSizeIds.Count;
         public ObjectId this[int index] => PartSizeIds[index];
     }
 

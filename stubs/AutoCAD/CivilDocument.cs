@@ -95,7 +95,6 @@ namespace Autodesk.Civil.ApplicationServices
         public StyleCollection SampleLineStyles => Of("SampleLineStyle");
         public StyleCollection AlignmentStyles => Of("AlignmentStyle");
         public StyleCollection ProfileStyles => Of("ProfileStyle");
-        public StyleCollection ProfileViewStyles => Of("ProfileViewStyle");
         public StyleCollection PartsListSet => Of(nameof(PartsList));
     }
 
@@ -280,7 +279,7 @@ namespace Autodesk.Civil.DatabaseServices
         {
             var root = new ApplicationServices.StylesRoot(this);
             foreach (var kind in new[] { nameof(MarkerStyle), nameof(ShapeStyle), nameof(LinkStyle), nameof(FeatureLineStyle), "SurfaceStyle", "SampleLineStyle",
-                "AlignmentStyle", "AlignmentLabelSet", "ProfileStyle", "ProfileLabelSet", "ProfileViewStyle", nameof(PartsList) })
+                "AlignmentStyle", "AlignmentLabelSet", "ProfileStyle", "ProfileLabelSet", nameof(PartsList) })
                 new ApplicationServices.StyleCollection(this, kind).Add("Standard");
         }
     }

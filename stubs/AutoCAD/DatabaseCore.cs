@@ -86,7 +86,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         [JsonIgnore] public ObjectId Id => ObjectId;
         [JsonIgnore] public Handle Handle => new Handle(HandleValue);
         public bool IsErased { get; set; }
-        [JsonIgnore] public bool IsNewObject => Database == null;
         [JsonIgnore] public bool IsWriteEnabled { get; private set; } = true;
         [JsonProperty] private TypedValue[] xdata;
 
@@ -252,8 +251,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return t;
         }
 
-        public Transaction StartOpenCloseTransaction() => StartTransaction();
-
         public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased) => id.GetObject(mode, openErased);
 
         internal void End(Transaction t)
@@ -287,16 +284,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId Textstyle { get; set; }
         public ObjectId Tablestyle { get; set; }
         public ObjectId CurrentSpaceId { get; set; }
-        /// <summary>Model space is the current tab.</summary>
-        [JsonIgnore] public bool TileMode
-        {
-            get => CurrentSpaceId == SymbolUtilityServices.GetBlockModelSpaceId(this);
-            set => CurrentSpaceId = value ? SymbolUtilityServices.GetBlockModelSpaceId(this) : SymbolUtilityServices.GetBlockPaperSpaceId(this);
-        }
         public int Aunits { get; set; }
         public int Auprec { get; set; }
-        public int Luprec { get; set; } = 4;
-        public UnitsValue Insunits { get; set; } = UnitsValue.Meters;
         public System.Drawing.Bitmap ThumbnailBitmap { get; set; }
 
         /// <summary>Extents of model space, from its entities (a drawing with none has none).</summary>
@@ -523,7 +512,6 @@ namespace Autodesk.AutoCAD.Runtime
     public partial class RXObject : IDisposable
     {
         public static RXClass GetClass(Type type) => RXClass.GetClass(type);
-        public RXClass GetRXClass() => RXClass.GetClass(GetType());
         public bool IsDisposed { get; private set; }
         public virtual void Dispose() { IsDisposed = true; }
     }

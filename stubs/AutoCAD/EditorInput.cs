@@ -254,7 +254,6 @@ namespace Autodesk.AutoCAD.EditorInput
 
         public void SwitchToModelSpace() => Document.Database.CurrentSpaceId = SymbolUtilityServices.GetBlockModelSpaceId(Document.Database);
         public void Regen() { }
-        public void UpdateScreen() { }
 
         /// <summary>Runs an AutoCAD command: here it is passed on to the command line like a sent string.</summary>
         public Task CommandAsync(params object[] parameter)

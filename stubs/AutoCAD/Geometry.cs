@@ -77,7 +77,6 @@ namespace Autodesk.AutoCAD.Geometry
         public static Point3d operator -(Point3d p, Vector3d v) => new Point3d(p.X - v.X, p.Y - v.Y, p.Z - v.Z);
         public static bool operator ==(Point3d a, Point3d b) => a.DistanceTo(b) <= Tolerance.Global;
         public static bool operator !=(Point3d a, Point3d b) => !(a == b);
-        public bool IsEqualTo(Point3d p) => this == p;
         public override bool Equals(object obj) => obj is Point3d p && this == p;
         public override int GetHashCode() => X.GetHashCode() ^ Y.GetHashCode() ^ Z.GetHashCode();
         public override string ToString() => FormattableString.Invariant($"({X},{Y},{Z})");
@@ -196,8 +195,6 @@ namespace Autodesk.AutoCAD.Geometry
         }
 
         public static Matrix3d PlaneToWorld(Plane plane) => Displacement(plane.PointOnPlane - Point3d.Origin) * PlaneToWorld(plane.Normal);
-
-        public static Matrix3d WorldToPlane(Vector3d normal) => PlaneToWorld(normal).Inverse();
 
         private static Matrix3d Frame(Point3d o, Vector3d x, Vector3d y, Vector3d z)
             => new Matrix3d(new double[] { x.X, y.X, z.X, o.X, x.Y, y.Y, z.Y, o.Y, x.Z, y.Z, z.Z, o.Z, 0, 0, 0, 1 });

@@ -122,7 +122,6 @@ namespace Autodesk.AutoCAD.EditorInput
 
         public PromptEntityOptions(string message) : base(message) { }
         public bool AllowNone { get; set; }
-        public bool AllowObjectOnLockedLayer { get; set; } = true;
 
         public void SetRejectMessage(string message) => rejectMessage = message;
 
@@ -139,11 +138,9 @@ namespace Autodesk.AutoCAD.EditorInput
     public partial class PromptSelectionOptions
     {
         public string MessageForAdding { get; set; } = "Select objects: ";
-        public string MessageForRemoval { get; set; } = "Remove objects: ";
         public bool SingleOnly { get; set; }
         public bool SelectEverythingInAperture { get; set; }
         public bool AllowDuplicates { get; set; }
-        public bool RejectObjectsFromNonCurrentSpace { get; set; }
         public bool RejectObjectsOnLockedLayers { get; set; }
         public KeywordCollection Keywords { get; } = new KeywordCollection();
     }
@@ -153,7 +150,6 @@ namespace Autodesk.AutoCAD.EditorInput
         public PromptSaveFileOptions(string message) : base(message) { }
         public string Filter { get; set; }
         public string InitialDirectory { get; set; }
-        public string InitialFileName { get; set; }
         public string DialogCaption { get; set; }
     }
 
@@ -229,7 +225,6 @@ namespace Autodesk.AutoCAD.EditorInput
         private readonly TypedValue[] values;
 
         public SelectionFilter(TypedValue[] value) { values = value ?? new TypedValue[0]; }
-        public TypedValue[] GetFilter() => (TypedValue[])values.Clone();
 
         internal bool Matches(Entity entity)
         {

@@ -78,19 +78,14 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Color Color { get; set; } = Color.FromColorIndex(ColorMethod.ByAci, 7);
         public bool IsFrozen { get; set; }
         public bool IsLocked { get; set; }
-        public bool IsOff { get; set; }
-        public bool IsPlottable { get; set; } = true;
-        public ObjectId LinetypeObjectId { get; set; }
         public LineWeight LineWeight { get; set; } = LineWeight.ByLineWeightDefault;
     }
 
     public partial class TextStyleTableRecord : SymbolTableRecord
     {
         public string FileName { get; set; } = "";
-        public string BigFontFileName { get; set; } = "";
         public double TextSize { get; set; }
         public double XScale { get; set; } = 1;
-        public double ObliquingAngle { get; set; }
         public bool IsShapeFile { get; set; }
     }
 
@@ -196,6 +191,5 @@ namespace Autodesk.AutoCAD.DatabaseServices
             set => Db.CurrentSpaceId = ((Layout)Layouts.GetAt(value).GetObject(OpenMode.ForRead)).BlockTableRecordId;
         }
 
-        public ObjectId GetLayoutId(string name) => Layouts.Contains(name) ? Layouts.GetAt(name) : ObjectId.Null;
     }
 }
