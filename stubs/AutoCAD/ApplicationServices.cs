@@ -13,11 +13,7 @@ namespace Autodesk.AutoCAD.ApplicationServices.Core
         private static readonly Dictionary<string, object> SystemVariables = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase)
         {
             ["USERS1"] = "", ["USERS2"] = "", ["USERS3"] = "", ["USERS4"] = "", ["USERS5"] = "",
-            ["PICKFIRST"] = (short)1, ["CMDECHO"] = (short)1, ["FILEDIA"] = (short)1, ["OSMODE"] = (short)4133,
-            ["PEDITACCEPT"] = (short)0, ["LUNITS"] = (short)2, ["LUPREC"] = (short)4, ["AUNITS"] = (short)0,
-            ["AUPREC"] = (short)0, ["ANGBASE"] = 0.0, ["ANGDIR"] = (short)0, ["CANNOSCALEVALUE"] = 1.0,
-            ["DIMSCALE"] = 1.0, ["LTSCALE"] = 1.0, ["TEXTSIZE"] = 2.5, ["CLAYER"] = "0", ["CVPORT"] = (short)2,
-            ["DWGTITLED"] = (short)0, ["PRODUCT"] = "AutoCAD", ["ACADVER"] = "24.3s (LMS Tech)",
+            ["PICKFIRST"] = (short)1, ["CMDECHO"] = (short)1, ["PEDITACCEPT"] = (short)0, ["FILEDIA"] = (short)1,
         };
 
         /// <summary>DWGNAME and DWGPREFIX follow the active drawing; the rest are kept here.</summary>
