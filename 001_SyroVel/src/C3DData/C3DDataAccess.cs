@@ -1,23 +1,43 @@
 using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.Colors;
 using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.Civil.ApplicationServices;
 using Autodesk.Civil.DatabaseServices;
 using Autodesk.Civil.Settings;
+using System.Globalization;
 using System.Runtime.CompilerServices;
+using SyroVel.Core.MVVM;
+using SyroVel.Services;
 
 namespace SyroVel.C3DData
 {
-    public static class C3DDataAccess
+    /// <summary>
+    /// The plug-in's access to the active drawing: transactions, tables, layers, xdata and the
+    /// Civil 3D objects, opened by name.
+    /// </summary>
+    public class C3DDataAccess : IC3DDataAccess
     {
+        /// <summary>
+        /// With virtualTransaction a new transaction is started even when one is open.
+        /// </summary>
+        public Transaction StartTransaction(out bool isNew, bool virtualTransaction = false) => GetTransaction(out isNew, virtualTransaction);
+
+        public Transaction GetTransaction_v2(out bool isTCommit) => GetTransaction(out isTCommit);
+
+        public Database GetDatabase() => GetDocument().Database;
+
+        public Document GetDocument() => Application.DocumentManager.MdiActiveDocument;
+
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static Transaction GetTransaction(out bool isTCommit)
+        public Transaction GetTransaction(out bool isTCommit, bool forceCommit = false)
         {
             TransactionManager tMngr = GetActiveDocTransactionMngr();
             // A transaction already open on the active document is reused so that nested calls
             // share one unit of work.
             Transaction tCurrent = tMngr.TopTransaction;
-            if (tCurrent == null)
+            if (tCurrent == null || forceCommit)
             {
                 // True tells the caller it owns the new transaction and must commit and dispose
                 // it. False means an outer caller owns it and will commit it.
@@ -29,13 +49,13 @@ namespace SyroVel.C3DData
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static BlockTable GetBlockTable(Transaction t, OpenMode mode)
+        public BlockTable GetBlockTable(Transaction t, OpenMode mode)
         {
-            return null;
+            return (BlockTable)t.GetObject(GetActiveDocBlockTableId(), mode);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static BlockTableRecord GetBlockTableRec(Transaction t, BlockTable bt, OpenMode mode)
+        public BlockTableRecord GetBlockTableRec(Transaction t, BlockTable bt, OpenMode mode)
         {
             // This always opens model space of the active document's database. The block table
             // argument is not used to find the record.
@@ -44,39 +64,239 @@ namespace SyroVel.C3DData
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static SettingsSurface GetCivilSurfaceSettings()
+        public SettingsSurface GetCivilSurfaceSettings()
         {
+            return CivilApplication.ActiveDocument.Settings.GetSettings<SettingsSurface>();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public Surface OpenSurface(string surfaceName, OpenMode mode)
+        {
+            return GetSurfaces(mode).FirstOrDefault(s => s.Name == surfaceName)!;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public ObjectId Create3DPoly(Point3dCollection points, string? layerName = null)
+        {
+            Transaction t = GetTransaction(out bool own);
+            var poly = new Polyline3d(Poly3dType.SimplePoly, points, false);
+            if (layerName != null) poly.Layer = CreateLayer(layerName);
+            ObjectId id = GetBlockTableRec(t, GetBlockTable(t, OpenMode.ForRead), OpenMode.ForWrite).AppendEntity(poly);
+            t.AddNewlyCreatedDBObject(poly, true);
+            if (own) { t.Commit(); t.Dispose(); }
+            return id;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Zoom(Point3d min, Point3d max, Point3d center = default, double factor = 1)
+        {
+            // Without an extent the view is centred on center; the factor shrinks the view, so
+            // 2 shows the drawing twice as large.
+            Editor ed = GetDocument().Editor;
+            using ViewTableRecord view = ed.GetCurrentView();
+            if (min != max)
+            {
+                center = new Point3d((min.X + max.X) / 2, (min.Y + max.Y) / 2, 0);
+                view.Width = max.X - min.X;
+                view.Height = max.Y - min.Y;
+            }
+            view.CenterPoint = new Point2d(center.X, center.Y);
+            view.Width /= factor;
+            view.Height /= factor;
+            ed.SetCurrentView(view);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public ObjectId GetActiveDocBlockTableId()
+        {
+            return GetDatabase().BlockTableId;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private TransactionManager GetActiveDocTransactionMngr()
+        {
+            return GetDatabase().TransactionManager;
+        }
+
+        /// <summary>Creates the layer when the drawing lacks it; gives its name back.</summary>
+        public string CreateLayer(string sName, int iColor = 7, bool isFrozen = false)
+        {
+            Transaction t = GetTransaction(out bool own);
+            var lt = (LayerTable)t.GetObject(GetDatabase().LayerTableId, OpenMode.ForRead);
+            if (!lt.Has(sName))
+            {
+                var ltr = new LayerTableRecord { Name = sName, Color = Color.FromColorIndex(ColorMethod.ByAci, (short)iColor), IsFrozen = isFrozen };
+                lt.UpgradeOpen();
+                lt.Add(ltr);
+                t.AddNewlyCreatedDBObject(ltr, true);
+            }
+            if (own) { t.Commit(); t.Dispose(); }
+            return sName;
+        }
+
+        public ObjectId GetOrCreateLayer(string name)
+        {
+            CreateLayer(name);
+            Transaction t = GetTransaction(out bool own);
+            ObjectId id = ((LayerTable)t.GetObject(GetDatabase().LayerTableId, OpenMode.ForRead))[name];
+            if (own) { t.Commit(); t.Dispose(); }
+            return id;
+        }
+
+        public List<LayerM> GetDrawingLayers()
+        {
+            Transaction t = GetTransaction(out bool own);
+            var layers = new List<LayerM>();
+            foreach (ObjectId id in (LayerTable)t.GetObject(GetDatabase().LayerTableId, OpenMode.ForRead))
+                layers.Add(new LayerM(((LayerTableRecord)t.GetObject(id, OpenMode.ForRead)).Name));
+            if (own) { t.Commit(); t.Dispose(); }
+            return layers;
+        }
+
+        /// <summary>Unlocks every locked layer and gives back those it unlocked.</summary>
+        public List<ObjectId> UnlockAllLayers(Database db, Transaction t)
+        {
+            var unlocked = new List<ObjectId>();
+            foreach (ObjectId id in (LayerTable)t.GetObject(db.LayerTableId, OpenMode.ForRead))
+            {
+                var ltr = (LayerTableRecord)t.GetObject(id, OpenMode.ForRead);
+                if (!ltr.IsLocked) continue;
+                ltr.UpgradeOpen();
+                ltr.IsLocked = false;
+                unlocked.Add(id);
+            }
+            return unlocked;
+        }
+
+        public void RestoreLayerLockState(List<ObjectId> layerIds, Transaction t)
+        {
+            foreach (ObjectId id in layerIds)
+                ((LayerTableRecord)t.GetObject(id, OpenMode.ForWrite)).IsLocked = true;
+        }
+
+        /// <summary>ObjectId.Null when the drawing has no text style of that name.</summary>
+        public ObjectId TextStyleID(string name)
+        {
+            Transaction t = GetTransaction(out bool own);
+            var tst = (TextStyleTable)t.GetObject(GetDatabase().TextStyleTableId, OpenMode.ForRead);
+            ObjectId id = tst.Has(name) ? tst[name] : ObjectId.Null;
+            if (own) { t.Commit(); t.Dispose(); }
+            return id;
+        }
+
+        public ObjectId GetCurrentTestStyleID() => GetDatabase().Textstyle;
+
+        /// <summary>Registers the application name when needed and gives the xdata for an entity.</summary>
+        public ResultBuffer CreateXData(string appName, string value)
+        {
+            Transaction t = GetTransaction(out bool own);
+            var rat = (RegAppTable)t.GetObject(GetDatabase().RegAppTableId, OpenMode.ForRead);
+            if (!rat.Has(appName))
+            {
+                var app = new RegAppTableRecord { Name = appName };
+                rat.UpgradeOpen();
+                rat.Add(app);
+                t.AddNewlyCreatedDBObject(app, true);
+            }
+            if (own) { t.Commit(); t.Dispose(); }
+            return new ResultBuffer(new TypedValue((int)DxfCode.ExtendedDataRegAppName, appName), new TypedValue((int)DxfCode.ExtendedDataAsciiString, value));
+        }
+
+        /// <summary>Erases the model space entities whose xdata of appName holds value; gives their count.</summary>
+        public int DeleteByXData(string appName, string value)
+        {
+            Transaction t = GetTransaction(out bool own);
+            int count = 0;
+            foreach (ObjectId id in GetBlockTableRec(t, GetBlockTable(t, OpenMode.ForRead), OpenMode.ForRead))
+            {
+                var ent = (Entity)t.GetObject(id, OpenMode.ForRead);
+                using ResultBuffer? rb = ent.GetXDataForApplication(appName);
+                if (rb == null || !rb.AsArray().Any(v => value.Equals(v.Value))) continue;
+                ent.UpgradeOpen();
+                ent.Erase();
+                count++;
+            }
+            if (own) { t.Commit(); t.Dispose(); }
+            return count;
+        }
+
+        /// <summary>The metric scale is Civil 3D's drawing scale: 500 stands for 1:500.</summary>
+        public void SetMetricScale(double scale)
+        {
+            CivilApplication.ActiveDocument.Settings.DrawingSettings.UnitZoneSettings.DrawingScale = scale;
+        }
+
+        public double GetDrawingScale() => CivilApplication.ActiveDocument.Settings.DrawingSettings.UnitZoneSettings.DrawingScale;
+
+        /// <summary>
+        /// A REG line holds a point number, X, Y and Z, split by blanks, tabs or commas. A line
+        /// with fewer fields or a value that is not a number throws FormatException.
+        /// </summary>
+        public bool TryParsRegImport(string line, out double x, out double y, out double z)
+        {
+            string[] f = line.Split(new[] { ' ', '\t', ',' }, StringSplitOptions.RemoveEmptyEntries);
+            if (f.Length < 4) throw new FormatException("REG line needs a number, X, Y and Z: " + line);
+            x = double.Parse(f[1], CultureInfo.InvariantCulture);
+            y = double.Parse(f[2], CultureInfo.InvariantCulture);
+            z = double.Parse(f[3], CultureInfo.InvariantCulture);
+            return true;
+        }
+
+        public IEnumerable<Surface> GetSurfaces() => GetSurfaces(OpenMode.ForRead);
+
+        private IEnumerable<Surface> GetSurfaces(OpenMode mode)
+        {
+            foreach (ObjectId id in CivilApplication.ActiveDocument.GetSurfaceIds())
+                yield return (Surface)id.GetObject(mode);
+        }
+
+        public TinVolumeSurface? OpenTinVolumeSurface(string surfaceName, OpenMode mode) => OpenSurface(surfaceName, mode) as TinVolumeSurface;
+
+        public Alignment? ReadAlignment(string name, OpenMode mode)
+        {
+            foreach (ObjectId id in CivilApplication.ActiveDocument.GetAlignmentIds())
+                if (id.GetObject(mode) is Alignment al && al.Name == name) return al;
             return null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public static Surface OpenSurface(string surfaceName, OpenMode mode)
+        public Profile? ReadProfile(ref Alignment alignment, string name, OpenMode mode)
         {
+            foreach (ObjectId id in alignment.GetProfileIds())
+                if (id.GetObject(mode) is Profile profile && profile.Name == name) return profile;
             return null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public static ObjectId Create3DPoly(Point3dCollection points)
+        public List<ObjectId> GetAllCorridors() => CivilApplication.ActiveDocument.CorridorCollection.Cast<ObjectId>().ToList();
+
+        public List<ObjectId> GetAllSectionViews() => ModelSpaceIds<SectionView>();
+
+        public List<ObjectId> GetAllProfileViews() => ModelSpaceIds<ProfileView>();
+
+        private List<ObjectId> ModelSpaceIds<T>() where T : DBObject
         {
-            return ObjectId.Null;
+            Transaction t = GetTransaction(out bool own);
+            var ids = new List<ObjectId>();
+            foreach (ObjectId id in GetBlockTableRec(t, GetBlockTable(t, OpenMode.ForRead), OpenMode.ForRead))
+                if (t.GetObject(id, OpenMode.ForRead) is T) ids.Add(id);
+            if (own) { t.Commit(); t.Dispose(); }
+            return ids;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public static void Zoom(Point3d min, Point3d max, Point3d center, double factor)
+        public bool SelectGridBasePoint(out double x, out double y)
         {
-
+            PromptPointResult res = GetDocument().Editor.GetPoint("\nSelect the grid base point: ");
+            x = res.Value.X;
+            y = res.Value.Y;
+            return res.Status == PromptStatus.OK;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static ObjectId GetActiveDocBlockTableId()
+        /// <summary>The angle from the base point to the picked point, in degrees.</summary>
+        public bool SelectGridBaseAngle(double x, double y, out double angle)
         {
-            return ObjectId.Null;
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static TransactionManager GetActiveDocTransactionMngr()
-        {
-            return null;
+            var opt = new PromptPointOptions("\nSelect the grid direction: ") { BasePoint = new Point3d(x, y, 0), UseBasePoint = true };
+            PromptPointResult res = GetDocument().Editor.GetPoint(opt);
+            angle = Math.Atan2(res.Value.Y - y, res.Value.X - x) * 180 / Math.PI;
+            return res.Status == PromptStatus.OK;
         }
     }
 }

@@ -1,5 +1,8 @@
 using SyroVel.Services;
 using log4net;
+using log4net.Appender;
+using log4net.Config;
+using log4net.Layout;
 using System;
 using System.IO;
 using SyroVel.Utils;
@@ -9,6 +12,22 @@ namespace SyroVel.Services
     public class LogService : ILogService
     {
         private ILog _log;
+
+        /// <summary>
+        /// The logger writes to the daily file IL_logs/yyyy_M_d.txt beside the assembly.
+        /// </summary>
+        public LogService()
+        {
+            var appender = new FileAppender
+            {
+                File = GetPathAsseblyDirectory(GetLogFilePath()),
+                LockingModel = new FileAppender.MinimalLock(),
+                Layout = new PatternLayout("%date %-5level %message%newline")
+            };
+            appender.ActivateOptions();
+            BasicConfigurator.Configure(appender);
+            _log = LogManager.GetLogger(typeof(LogService));
+        }
 
         #region -- Private Methods --
 

@@ -61,11 +61,6 @@ namespace SyroVel.C3DData.Commands
             // https://forums.autodesk.com/t5/inventor-customization/api-call-programatically-to-autocad-polycontour-linework-and/m-p/8787965
             // https://documentation.civil3d.autodesk.com/2025/en-us/SDK/Reference/ObjectARX/files/Review/PolycontourUIMacro-cs.html#
 
-            string command = "(progn (prin1)" +
-                             "(setvar \"CMDECHO\" 0)" +
-                             "(command \"-polycontour\" \"L\" \"335000,16000,0\" \"335200,16200,0\" \"\" \"\" \"000\" \"5.0\" \"4\" \"01010\" \"\" \"\" \"\" \"Y\" \"50\"))" +
-                             "(prin1)";
-
             try
             {
                 // Without a valid license the command returns before logging or queuing anything.
@@ -73,9 +68,9 @@ namespace SyroVel.C3DData.Commands
                 log.Inf("ELLERIA_CHANGE_ELEVATION -INIT- " + string.Format(MSJ_INIT, Version) + "\n");
 
                 // SendStringToExecute queues the string, and it runs after this method returns.
-                // The END entry is therefore written before the polycontour command has run, and
+                // The END entry is therefore written before PLCHANGEELEVATION has run, and
                 // that command's errors are not caught here.
-                executeCommand(command);
+                executeCommand(CMD_CHANGE_ELEVATION);
 
                 log.Inf("ELLERIA_CHANGE_ELEVATION -END- " + string.Format(MSJ_INIT, Version) + "\n");
             }

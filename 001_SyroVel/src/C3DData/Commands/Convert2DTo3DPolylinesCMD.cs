@@ -80,7 +80,7 @@ namespace SyroVel.C3DData.Commands
                 srvLog.Inf(INF_CM_END + String.Format(ASSEMBLY, Version) + SD.INLINE_SEPARATOR);
 
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 // Only the message is logged and the exception is swallowed, so the host sees no
                 // error.

@@ -75,7 +75,7 @@ namespace SyroVel.C3DData.Commands
                 // host tool finishes running it.
                 srvLog.Inf(INF_CM_END + String.Format(ASSEMBLY, Version) + SD.INLINE_SEPARATOR);
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 srvLog.Err(CMD_FAILED + ex.Message + SD.INLINE_SEPARATOR);
             }

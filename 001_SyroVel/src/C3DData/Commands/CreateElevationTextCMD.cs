@@ -122,9 +122,9 @@ namespace SyroVel.C3DData.Commands
                     string.Format(CommandVersionMessage, Version) +
                     SD.EXCEPTION_BREAK_LINE);
 
-                // The reserved command name and its argument are sent as one string, which the
-                // editor runs once the current command has ended.
-                SendCommand(SD.RESERVED_PLADDTEXT + " " + SD.VALMENO_MS_LORRITO_CIVIL3DIL_CREATE_DEM_FROM_FILE_COMMAND);
+                // The string loads the contour routine when needed and starts PLADDTEXT; the
+                // editor runs it once the current command has ended.
+                SendCommand(LoadPlAddTextLisp);
 
                 _log.Inf(
                    SD.LOG_END_OF_COMMAND + ": " +

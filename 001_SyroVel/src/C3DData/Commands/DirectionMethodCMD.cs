@@ -67,7 +67,7 @@ namespace SyroVel.C3DData.Commands
                 RunDirectionMethod(_lspCommand);
                 _log.Inf("End of command: " + "LorriTo Civil3DIL Direction Method, version: " + Version + "\n");   // Log end command
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 _log.Err("Failed to operate the command." + ex.Message + "\n");   // Log error
             }

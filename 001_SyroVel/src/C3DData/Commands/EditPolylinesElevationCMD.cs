@@ -58,7 +58,7 @@ namespace SyroVel.C3DData.Commands
                 // runs.
                 _log.Inf("End of command: " + "LorriTo Civil3DIL Edit Polylines Elevation, version: " + Version + "\n");   // Log end command
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 _log.Err("Failed to operate the command." + ex.Message + "\n");   // Log error
             }

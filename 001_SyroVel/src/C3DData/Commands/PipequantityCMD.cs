@@ -59,10 +59,6 @@ namespace SyroVel.C3DData.Commands
                 _ = AssemblyDirectory;
                 string drwName = GetCurrentFilePath();
 
-                // This assignment replaces the path found above, so the support folder always
-                // comes from this fixed drawing path.
-                drwName = @"C:\TA\dwg\ТЛ_03_VOD-41_06-0001-0111_PD_K_100_CEL_02_K8_L_003_003.dwg";
-
                 // The folder has to be on the support path before the queued commands run, so that
                 // files in it can be found there.
                 ACLoadDynamicApp(Path.GetDirectoryName(drwName));

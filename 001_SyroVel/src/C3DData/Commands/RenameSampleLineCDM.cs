@@ -78,7 +78,7 @@ namespace SyroVel.C3DData.Commands
                 // runs.
                 _logService.Inf("End of command: " + string.Format(_cmdHeader, Version) + "\n");
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 _logService.Err("Failed to operate the command." + ex.Message + "\n");
             }

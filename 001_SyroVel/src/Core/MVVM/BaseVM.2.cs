@@ -8,7 +8,7 @@ namespace SyroVel.Core.MVVM
     /// Hides the toolkit's PropertyChanged with its own event and re-implements
     /// INotifyPropertyChanged, so bindings subscribe to this event.
     /// </summary>
-    public class BaseVM : ViewModelBase, INotifyPropertyChanged
+    public partial class BaseVM : ViewModelBase, INotifyPropertyChanged
     {
         public new event PropertyChangedEventHandler? PropertyChanged;
 

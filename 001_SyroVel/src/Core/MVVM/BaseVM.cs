@@ -21,26 +21,6 @@ public abstract partial class BaseVM : INotifyPropertyChanged, IDisposable
         set { if (_dispatcher != value) { _dispatcher = value; Notify(); } }
     }
 
-    public event PropertyChangedEventHandler? PropertyChanged;
-
-    //OnPropertyChangedメソッドの呼び出しが必要。
-    protected virtual void OnPropertyChanged(string propertyName)
-    {
-        // Reading the event once means a handler removed between the check and the call cannot
-        // cause a null call.
-        var temp = PropertyChanged;
-        temp?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-    }
-    protected virtual void Notify([CallerMemberName] string propertyName = "")
-    {
-        PropertyChangedEventHandler? propertyChanged = PropertyChanged;
-        if (propertyChanged != null)
-        {
-            PropertyChangedEventArgs e = new PropertyChangedEventArgs(propertyName);
-            propertyChanged(this, e);
-        }
-    }
-
     /// <summary>
     /// As async void, its exceptions, including a missing dispatcher, cannot be caught by the
     /// caller.
@@ -70,14 +50,9 @@ public abstract partial class BaseVM : INotifyPropertyChanged, IDisposable
 
     private SafeHandle _handle = new SafeFileHandle(IntPtr.Zero, true);
 
-    public void Dispose()
-    {
-        Dispose(true);
-        GC.SuppressFinalize(this);
-    }
     private bool _disposedValue;
 
-    protected virtual void Dispose(bool disposing)
+    protected override void Dispose(bool disposing)
     {
         // Repeated Dispose calls stop here, so the handle is released once.
         if (this._disposedValue) return;

@@ -16,7 +16,7 @@ namespace SyroVel.PL.Models
     /// <summary>
     /// Base model that raises PropertyChanged and disposes the handle it may hold.
     /// </summary>
-    public class BaseM : INotifyPropertyChanged, IDisposable
+    public class BaseM : SyroVel.Core.MVVM.BaseM
     {
         protected Dispatcher dispatcher;
         private PropertyChangedEventHandler propertyChangedEvent;

@@ -5,5 +5,7 @@ namespace SyroVel.PL.Core.Interfaces {
     /// </summary>
     public interface ICommandInfo {
         string GetDialogTitle();
+        double Width { get; }
+        double Height { get; }
     }
 }

@@ -1,0 +1,116 @@
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
+using Autodesk.Civil.DatabaseServices;
+using Autodesk.Civil.Settings;
+using System.Reflection;
+using System.Windows.Forms;
+using SyroVel.PL;
+using SyroVel.Core.MVVM;
+
+namespace SyroVel.Services
+{
+    public interface ILogService
+    {
+        void Inf(string msg);
+        void Dbg(string msg);
+        void Err(string msg);
+        void Wrn(string msg);
+        string LogFileName();
+    }
+
+    public interface ILicService
+    {
+        bool CheckLic();
+    }
+
+    /// <summary>Message boxes and file dialogs. An owner is the calling WPF window, taken as object so
+    /// that the service loads where WPF is missing.</summary>
+    public interface IDialogService
+    {
+        void ShowErr(string title, string msg);
+        void ShowWrn(string title, string msg);
+        DialogResult ShowWrn(string title, string msg, MessageBoxButtons buttons);
+        void ShowMsg(string title, string msg);
+        void ShowAlertDialog(string msg);
+        void ShowAlertDialog(string title, string msg);
+        string OpenFileDialog(List<string> filters, string? initPath);
+        string OpenFileDialog(string initDir, string title, string filter);
+        string OpenFileDialog_1(List<string> filters, string? initPath, object? owner);
+        string SaveFileDialog_1(List<string> filters, string dir, string defaultName, object? owner);
+        string SaveFileDialogByPath(List<string> filters, string path);
+        string SaveFileDialogByPath_1(List<string> filters, string path, object? owner);
+        string? SaveFileDialogShow(string title, string filter);
+        HostForm CreateCmdHostDialog(int width, int height, string title);
+    }
+
+    public enum HReadFromCmdSettingFileResult { NoError, ErrorFileNotFound, ErrorDeserialize }
+
+    public interface IDataIOService
+    {
+        void Write<T>(object obj, string path);
+        T Read<T>(string path);
+        void WriteAll<T>(T obj, string path);
+        string GetHelpCmdRtfFile(string name);
+        HReadFromCmdSettingFileResult ReadFromCmdSettingFile(string path, out object? settings);
+        void WriteToCmdSettingFile(string path, object settings);
+    }
+
+    public interface IC3DDataAccess
+    {
+        Transaction StartTransaction(out bool isNew, bool virtualTransaction = false);
+        Transaction GetTransaction(out bool isTCommit, bool forceCommit = false);
+        Transaction GetTransaction_v2(out bool isTCommit);
+        Database GetDatabase();
+        Autodesk.AutoCAD.ApplicationServices.Document GetDocument();
+        ObjectId GetActiveDocBlockTableId();
+        BlockTable GetBlockTable(Transaction t, OpenMode mode);
+        BlockTableRecord GetBlockTableRec(Transaction t, BlockTable bt, OpenMode mode);
+        string CreateLayer(string sName, int iColor = 7, bool isFrozen = false);
+        ObjectId GetOrCreateLayer(string name);
+        List<LayerM> GetDrawingLayers();
+        List<ObjectId> UnlockAllLayers(Database db, Transaction t);
+        void RestoreLayerLockState(List<ObjectId> layerIds, Transaction t);
+        ObjectId TextStyleID(string name);
+        ObjectId GetCurrentTestStyleID();
+        ResultBuffer CreateXData(string appName, string value);
+        int DeleteByXData(string appName, string value);
+        void SetMetricScale(double scale);
+        double GetDrawingScale();
+        bool TryParsRegImport(string line, out double x, out double y, out double z);
+        SettingsSurface GetCivilSurfaceSettings();
+        Surface OpenSurface(string surfaceName, OpenMode mode);
+        IEnumerable<Surface> GetSurfaces();
+        TinVolumeSurface? OpenTinVolumeSurface(string surfaceName, OpenMode mode);
+        Alignment? ReadAlignment(string name, OpenMode mode);
+        Profile? ReadProfile(ref Alignment alignment, string name, OpenMode mode);
+        List<ObjectId> GetAllCorridors();
+        List<ObjectId> GetAllSectionViews();
+        List<ObjectId> GetAllProfileViews();
+        ObjectId Create3DPoly(Point3dCollection points, string? layerName = null);
+        void Zoom(Point3d min, Point3d max, Point3d center = default, double factor = 1);
+        bool SelectGridBasePoint(out double x, out double y);
+        bool SelectGridBaseAngle(double x, double y, out double angle);
+    }
+
+    public interface IPLSrv
+    {
+        bool ShowHelpCmd(PL.ViewModels.HelpCmdVM vm);
+    }
+
+    public interface IUpdateTemplatesWebService
+    {
+        Task<T> GetMetaData<T>();
+        Task<bool> SaveFile(string dir, string name);
+    }
+
+    public interface IPktService
+    {
+        void CompareLocalPktWithRemoteData();
+    }
+
+    public interface IDllService
+    {
+        void LoadCommandLibs();
+        string GetAssemblyInformation(Assembly assembly);
+    }
+}

@@ -1,0 +1,75 @@
+using System.Reflection;
+using SyroVel.C3DData;
+using SyroVel.C3DData.Commands;
+using SyroVel.Utils;
+using Xunit;
+
+namespace SyroVel.Tests;
+
+public class CommandTests
+{
+    [Fact]
+    public void GatedCommandEndsAtTheLicenceCheck()
+    {
+        var doc = Drawing.Active;
+        doc.SentStrings.Clear();
+        new C3DDataAccess().SetMetricScale(1000);
+        new MScaleCMD().Execute();
+        Assert.Equal(new[] { "(expand-installedapps) " }, doc.SentStrings);
+        Assert.Equal(1000, new C3DDataAccess().GetDrawingScale());
+    }
+
+    // Behind the licence check each command sends the string that loads and starts its Lisp
+    // program; a field name is read from the command, other text is the command's local string.
+    [Theory]
+    [InlineData(typeof(AddDeltaElevCMD), "executeCommand", "CMD_CHANGE_ELEVATION", "PLCHANGEELEVATION")]
+    [InlineData(typeof(CreateElevationTextCMD), "SendCommand", "LoadPlAddTextLisp", "PLADDTEXT")]
+    [InlineData(typeof(CheckOutboundsCMD), "SendCommand", "_lispCmd", "mt_id_obj_err")]
+    [InlineData(typeof(Convert2DTo3DPolylinesCMD), "OperateCommand", "CommandEnd", "_AeccConvertPlines")]
+    [InlineData(typeof(Convert3DTo2DPolylinesCMD), "OperateCommand", "CommandEnd", "_AeccConvert3dPolys")]
+    [InlineData(typeof(DirectionMethodCMD), "RunDirectionMethod", "_lspCommand", "direction_method")]
+    [InlineData(typeof(EditPolylinesElevationCMD), "EditPolylinesElevation", "_lspCommand", "_AeccEditPlineElevs")]
+    [InlineData(typeof(PipequantityCMD), "SendCommand", "pipeQuantityCmd", "mt_pipe_quantity")]
+    [InlineData(typeof(PolylinesElevByTextsCMD), "RunCommand", "commandLisp", ")")]
+    [InlineData(typeof(ProfileDivisionCMD), "RunCommand", "commandLisp", "MT_profile_division")]
+    [InlineData(typeof(RenameSampleLineCDM), "ExecuteRenameSampleLine", "ISR_rename_sl", "ISR_rename_sl")]
+    [InlineData(typeof(RoadToRoadCMD), "InvokeAcCmd", "ACCMD_INIT", "R2R-SampleLines")]
+    [InlineData(typeof(RotateTextTo180CMD), "InvokeAcCmd", "ACCMD_INIT", "t180")]
+    [InlineData(typeof(SetPolylinesElevCMD), "InvokeAcCmd", "ACCMD_INIT", "PLSETELEVATION")]
+    [InlineData(typeof(StrIsStrPlusStr2CMD), "SendCmd", "t+t", "t+t")]
+    [InlineData(typeof(StructureQuantityCMD), "callAcadCMD", "startStructureCMD", "mt_structure_quantity")]
+    [InlineData(typeof(TextAngleByElementCMD), "execCmd", "tbe", "tbe")]
+    [InlineData(typeof(TextAngleByScreenCMD), "execCmd", "tbs", "tbs")]
+    public void CommandSendsItsLispStart(Type command, string sender, string text, string expected)
+    {
+        const BindingFlags any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
+        var doc = Drawing.Active;
+        object cmd = Activator.CreateInstance(command);
+        if (command.GetField(text, any) is FieldInfo field) text = (string)field.GetValue(cmd);
+        doc.SentStrings.Clear();
+        command.GetMethod(sender, any).Invoke(cmd, new object[] { text });
+        Assert.Single(doc.SentStrings);
+        Assert.Contains(expected, doc.SentStrings[0]);
+    }
+
+    [Fact]
+    public void LoadStartLispLoadsEachFileAndSendsItsDefinitions()
+    {
+        var doc = Drawing.Active;
+        string dir = Directory.CreateDirectory(Path.Combine(AppPath.AppDataC3DILDir, "LispFiles")).FullName;
+        File.WriteAllText(Path.Combine(dir, "a.lsp"), "(DEFUN C:A ()\n(princ)\n)\n");
+        doc.SentStrings.Clear();
+        new LoadAndStartLispCMD().Execute();
+        Assert.Contains(doc.SentStrings, s => s.StartsWith("(load \"a\""));
+        Assert.Contains("(DEFUN C:A ()(princ))\n", doc.SentStrings);
+    }
+
+    [Fact]
+    public void NewDrawingTemplateShipsBesideThePlugIn()
+    {
+        string template = Path.Combine(PathUtils.AssemblyDirectory, SyroVel.Strings.Static.NEW_DRAWING_TEMPLATE);
+        Assert.True(File.Exists(template), template);
+        var doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.Add(template);
+        Assert.NotNull(doc.Database.BlockTableId);
+    }
+}
