@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 
 namespace SyroVel.PL.Models.RotatePointsByObjects;
 
-public class RotatePointsByObjectsCollectionsM : BaseM
+public partial class RotatePointsByObjectsCollectionsM : BaseM
 {
     #region private members
 
