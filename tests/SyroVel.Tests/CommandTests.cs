@@ -62,6 +62,7 @@ public class CommandTests
         new LoadAndStartLispCMD().Execute();
         Assert.Contains(doc.SentStrings, s => s.StartsWith("(load \"a\""));
         Assert.Contains("(DEFUN C:A ()(princ))\n", doc.SentStrings);
+        File.Delete(Path.Combine(dir, "a.lsp"));
     }
 
     [Fact]

@@ -91,6 +91,9 @@ public class ServiceTests
         Assert.Equal(HReadFromCmdSettingFileResult.NoError, io.ReadFromCmdSettingFile(path, out object back));
         Assert.Equal(500, ((Dictionary<string, double>)back)["Scale"]);
         Assert.Equal(HReadFromCmdSettingFileResult.ErrorFileNotFound, io.ReadFromCmdSettingFile(path + ".none", out _));
+        io.ExportJson(new Core.Results.Settings("T", new Version(1, 2), 300, 400, null, 100, 200), path);
+        var window = io.ReadSettingsFile(path);
+        Assert.Equal(("T", new Version(1, 2), 300d, 400d, 100d, 200d), (window.Title, window.Version, window.Height, window.Width, window.MinHeight, window.MinWidth));
     }
 
     [Fact]

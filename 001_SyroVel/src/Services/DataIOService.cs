@@ -1,4 +1,6 @@
 using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using SyroVel.Core.Results;
 using SyroVel.Utils;
 
 namespace SyroVel.Services
@@ -8,16 +10,25 @@ namespace SyroVel.Services
     {
         private const string HelpFolder = "Help";
 
+        /// <summary>Versions are kept as text ("2024.1.1"), so they read back.</summary>
+        private static readonly JsonConverter[] Converters = { new VersionConverter() };
+
+        private static readonly JsonSerializerSettings Typed = new() { TypeNameHandling = TypeNameHandling.Objects, Converters = Converters };
+
         public void Write<T>(object obj, string path)
         {
             PathUtils.CreateDirIfNotExist(PathUtils.GetDirPathByFilePath(path));
-            File.WriteAllText(path, JsonConvert.SerializeObject(obj, Formatting.Indented));
+            File.WriteAllText(path, JsonConvert.SerializeObject(obj, Formatting.Indented, Converters));
         }
 
         /// <summary>A missing file throws; an empty one gives default(T).</summary>
-        public T Read<T>(string path) => JsonConvert.DeserializeObject<T>(File.ReadAllText(path))!;
+        public T Read<T>(string path) => JsonConvert.DeserializeObject<T>(File.ReadAllText(path), Converters)!;
 
         public void WriteAll<T>(T obj, string path) => Write<T>(obj!, path);
+
+        public void ExportJson(Settings settings, string path) => Write<Settings>(settings, path);
+
+        public AppSettings ReadSettingsFile(string path) => Read<AppSettings>(path);
 
         public string GetHelpCmdRtfFile(string name) => Path.Combine(PathUtils.AssemblyDirectory, HelpFolder, name);
 
@@ -27,7 +38,7 @@ namespace SyroVel.Services
             if (!File.Exists(path)) return HReadFromCmdSettingFileResult.ErrorFileNotFound;
             try
             {
-                settings = JsonConvert.DeserializeObject(File.ReadAllText(path), new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Objects });
+                settings = JsonConvert.DeserializeObject(File.ReadAllText(path), Typed);
                 return settings == null ? HReadFromCmdSettingFileResult.ErrorDeserialize : HReadFromCmdSettingFileResult.NoError;
             }
             catch (JsonException)
@@ -40,7 +51,7 @@ namespace SyroVel.Services
         public void WriteToCmdSettingFile(string path, object settings)
         {
             PathUtils.CreateDirIfNotExist(PathUtils.GetDirPathByFilePath(path));
-            File.WriteAllText(path, JsonConvert.SerializeObject(settings, Formatting.Indented, new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Objects }));
+            File.WriteAllText(path, JsonConvert.SerializeObject(settings, Formatting.Indented, Typed));
         }
     }
 }

@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using SyroVel.PL;
 using SyroVel.Core.MVVM;
+using SyroVel.Core.Results;
 
 namespace SyroVel.Services
 {
@@ -53,6 +54,8 @@ namespace SyroVel.Services
         string GetHelpCmdRtfFile(string name);
         HReadFromCmdSettingFileResult ReadFromCmdSettingFile(string path, out object? settings);
         void WriteToCmdSettingFile(string path, object settings);
+        void ExportJson(Settings settings, string path);
+        AppSettings ReadSettingsFile(string path);
     }
 
     public interface IC3DDataAccess

@@ -71,8 +71,6 @@ namespace SyroVel.Commands
 
 // Namespaces the files import that hold nothing of their own yet.
 namespace SyroVel.Setup { }
-namespace SyroVel.Settings { }
-namespace SyroVel.Settings.AppOptions { }
 namespace SyroVel.Services.Dialogs { }
 namespace SyroVel.PL.Models.PSCMD { }
 namespace SyroVel.Ext { }

@@ -6,7 +6,6 @@ using SyroVel.PL.Models.RoadSlopeCalc;
 using SyroVel.PL.ViewModels;
 using SyroVel.PL.Views;
 using SyroVel.Services;
-using SyroVel.Settings;
 using SyroVel.Utils;
 using System;
 using System.IO;

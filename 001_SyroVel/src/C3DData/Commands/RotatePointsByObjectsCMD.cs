@@ -5,7 +5,6 @@ using SyroVel.PL.Models.RotatePointsByObjects;
 using SyroVel.PL.ViewModels;
 using SyroVel.PL.Views;
 using SyroVel.Services;
-using SyroVel.Settings;
 using SyroVel.Utils;
 using System;
 using System.IO;

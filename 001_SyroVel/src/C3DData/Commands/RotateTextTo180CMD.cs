@@ -1,8 +1,6 @@
 using Autodesk.AutoCAD.ApplicationServices.Core;
 using Autodesk.AutoCAD.Runtime;
 using SyroVel.Services;
-using SyroVel.Settings;
-using SyroVel.Settings.AppOptions;
 using SyroVel.Setup;
 using SyroVel.Utils;
 using System;
