@@ -9,6 +9,18 @@ namespace SyroVel.Tests;
 public class CommandTests
 {
     [Fact]
+    public void StartBuildsEveryCommandObject()
+    {
+        _ = Drawing.Active;
+        Type[] types;
+        try { types = typeof(App).Assembly.GetTypes(); }
+        catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+        var commands = types.Where(t => t.Namespace == typeof(IC3DCMD).Namespace && !t.IsInterface && typeof(IC3DCMD).IsAssignableFrom(t)).ToList();
+        Assert.Contains(typeof(MScaleCMD), commands);
+        commands.ForEach(t => Assert.NotNull(Activator.CreateInstance(t)));
+    }
+
+    [Fact]
     public void GatedCommandEndsAtTheLicenceCheck()
     {
         var doc = Drawing.Active;
