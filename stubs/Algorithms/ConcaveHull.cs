@@ -44,7 +44,7 @@ namespace ConcaveHull
         {
             var sorted = nodes.OrderBy(n => n.x).ThenBy(n => n.y).ToList();
             var hull = new List<Node>();
-            for (int pass = 0; pass < 2; pass++)
+            for (int pass = 0; pass < 2 && sorted.Count > 2; pass++)
             {
                 int start = hull.Count;
                 foreach (Node n in sorted)
@@ -55,6 +55,7 @@ namespace ConcaveHull
                 hull.RemoveAt(hull.Count - 1);
                 sorted.Reverse();
             }
+            if (sorted.Count <= 2) hull = sorted;
             hull_edges = hull.Select((n, i) => new Line(n, hull[(i + 1) % hull.Count])).ToList();
             unused_nodes = nodes.Except(hull).ToList();
         }

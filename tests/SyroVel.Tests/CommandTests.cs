@@ -1,4 +1,7 @@
 using System.Reflection;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
+using Autodesk.AutoCAD.Runtime;
 using SyroVel.C3DData;
 using SyroVel.C3DData.Commands;
 using SyroVel.Utils;
@@ -75,6 +78,16 @@ public class CommandTests
         Assert.Contains(doc.SentStrings, s => s.StartsWith("(load \"a\""));
         Assert.Contains("(DEFUN C:A ()(princ))\n", doc.SentStrings);
         File.Delete(Path.Combine(dir, "a.lsp"));
+    }
+
+    [Fact]
+    public void ConvexHullLispGivesTheOutlineOfThePoints()
+    {
+        _ = Drawing.Active;
+        var points = new[] { new Point2d(0, 0), new Point2d(10, 0), new Point2d(10, 10), new Point2d(0, 10), new Point2d(5, 5) };
+        var args = new ResultBuffer(points.Select(p => new TypedValue((int)LispDataType.Point2d, p)).ToArray());
+        var hull = new ConvexHullCMD().GetPointsBoundary(args).AsArray().Select(v => (Point2d)v.Value).ToList();
+        Assert.Equal(points.Take(4).OrderBy(p => p.X).ThenBy(p => p.Y), hull.OrderBy(p => p.X).ThenBy(p => p.Y));
     }
 
     [Fact]

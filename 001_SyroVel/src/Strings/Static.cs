@@ -25,6 +25,16 @@ namespace SyroVel.Strings
         public const string ERROR_COMMAND_EXECUTION = "Failed to operate the command: ";
         public const string ERR_DETAIL_ERR_MSG = "Error details:";
 
+        public const string MESSAGE_VALIDATE_LIC = "licence check";
+        public const string MESSAGE_LIC_INVALID = "no valid licence";
+
+        public const string VALMENO_MS_LORRITO_CIVIL3DIL_CONVEX_HULL = "LorriTo Civil3DIL Convex Hull";
+        public const string VALMENO_MS_LORRITO_CIVIL3DIL_CONVEX_HULL_VERSION = "LorriTo Civil3DIL Convex Hull, version";
+        public const string VALMENO_MS_NUMBER_OF_POINTS = "\nNumber of points: ";
+        public const string LORRITO_CIVIL3DIL_CONVEX_HULL_ERROR = "\nFailed to build the convex hull.\n";
+        public const string MESSAGE_LISP_CONVEX_HULL = "(ELLERIA_ConvexHull) takes 2D points";
+        public const string ERROR_PARSING_XPOINT = "Failed to read a point";
+
         public const string LISP_UDSF_CREATENEWDRAWINGCMD_VAR = "_CreateNewDrawing";
         /// <summary>Relative to the plug-in's folder.</summary>
         public const string NEW_DRAWING_TEMPLATE = "Data/Template.dwt";
