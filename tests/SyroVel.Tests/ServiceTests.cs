@@ -24,8 +24,9 @@ public class ServiceTests
         Assert.True(own);
         Assert.False(innerOwn);
         Assert.Same(outer, inner);
-        Assert.NotSame(outer, _c3d.GetTransaction(out bool forced, true));
-        Assert.True(forced);
+        using Transaction forced = _c3d.GetTransaction(out bool forcedOwn, true);
+        Assert.NotSame(outer, forced);
+        Assert.True(forcedOwn);
     }
 
     [Fact]
