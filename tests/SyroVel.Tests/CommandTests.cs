@@ -95,7 +95,10 @@ public class CommandTests
     {
         string template = Path.Combine(PathUtils.AssemblyDirectory, SyroVel.Strings.Static.NEW_DRAWING_TEMPLATE);
         Assert.True(File.Exists(template), template);
-        var doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.Add(template);
-        Assert.NotNull(doc.Database.BlockTableId);
+        var documents = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager;
+        var doc = documents.Add(template);
+        documents.MdiActiveDocument = doc;
+        Assert.Same(doc, Drawing.Active);
+        Assert.False(doc.Database.BlockTableId.IsNull);
     }
 }
