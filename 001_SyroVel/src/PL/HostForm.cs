@@ -29,7 +29,12 @@ namespace SyroVel.PL
             Controls.Add(eHost);
         }
 
-        bool? IDialogHost.DialogResult { get; set; }
+        /// <summary>The form's own result: OK is true, None is no result, any other is false.</summary>
+        bool? IDialogHost.DialogResult
+        {
+            get => DialogResult == System.Windows.Forms.DialogResult.None ? null : DialogResult == System.Windows.Forms.DialogResult.OK;
+            set => DialogResult = value == null ? System.Windows.Forms.DialogResult.None : value.Value ? System.Windows.Forms.DialogResult.OK : System.Windows.Forms.DialogResult.Cancel;
+        }
 
         public bool HasResult() => ((IDialogHost)this).DialogResult.HasValue;
     }
