@@ -13,6 +13,7 @@ using System.Text;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
+using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Ribbon;
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.Windows;
@@ -82,12 +83,17 @@ namespace AcadHost
             catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
             foreach (var method in types.SelectMany(t => SafeMethods(t)))
             {
-                foreach (var cmd in method.GetCustomAttributes<CommandMethodAttribute>()) commands[cmd.GlobalName] = method;
-                foreach (var fn in method.GetCustomAttributes<LispFunctionAttribute>()) lispFunctions[fn.GlobalName] = method;
+                // A method whose signature names a type that can't load here (WPF under Mono) is passed over.
+                try
+                {
+                    foreach (var cmd in method.GetCustomAttributes<CommandMethodAttribute>()) commands[cmd.GlobalName] = method;
+                    foreach (var fn in method.GetCustomAttributes<LispFunctionAttribute>()) lispFunctions[fn.GlobalName] = method;
+                }
+                catch (System.Exception) { }
             }
             var declared = asm.GetCustomAttributes<ExtensionApplicationAttribute>().Select(a => a.Type).ToList();
             var apps = declared.Count > 0 ? declared
-                : types.Where(t => typeof(IExtensionApplication).IsAssignableFrom(t) && !t.IsAbstract).ToList();
+                : types.Where(t => !t.IsAbstract && t.GetInterfaces().Contains(typeof(IExtensionApplication))).ToList();
             foreach (var app in apps) ((IExtensionApplication)Activator.CreateInstance(app)).Initialize();
         }
 
@@ -191,6 +197,14 @@ namespace AcadHost
                     values.Add(n >= short.MinValue && n <= short.MaxValue ? new TypedValue((int)LispDataType.Int16, (short)n) : new TypedValue((int)LispDataType.Int32, n));
                 else if (double.TryParse(token, NumberStyles.Float, CultureInfo.InvariantCulture, out var d)) values.Add(new TypedValue((int)LispDataType.Double, d));
                 else throw new System.Exception($"unsupported Lisp value: {token}");
+                // A list of two or three numbers reaches .NET as a point, as AutoCAD hands it on.
+                int end = values.Count - 1, count = end - values.FindLastIndex(v => v.TypeCode == (short)LispDataType.ListBegin) - 1;
+                if (token == ")" && (count == 2 || count == 3) && values.Skip(end - count).Take(count).All(v => v.Value is short || v.Value is int || v.Value is double))
+                {
+                    var xyz = values.Skip(end - count).Take(count).Select(v => Convert.ToDouble(v.Value)).ToArray();
+                    values.RemoveRange(end - count - 1, count + 2);
+                    values.Add(count == 2 ? new TypedValue((int)LispDataType.Point2d, new Point2d(xyz[0], xyz[1])) : new TypedValue((int)LispDataType.Point3d, new Point3d(xyz[0], xyz[1], xyz[2])));
+                }
             }
             return values;
         }
@@ -208,6 +222,9 @@ namespace AcadHost
                 case TypedValue tv when tv.TypeCode == (short)LispDataType.T_atom: return "T";
                 case TypedValue tv: return Format(tv.Value);
                 case string s: return "\"" + s + "\"";
+                case Point2d p: return Format(new ResultBuffer(new TypedValue(0, p.X), new TypedValue(0, p.Y)).AsArray());
+                case Point3d p: return Format(new ResultBuffer(new TypedValue(0, p.X), new TypedValue(0, p.Y), new TypedValue(0, p.Z)).AsArray());
+                case TypedValue[] list: return "(" + string.Join(" ", list.Select(v => Format(v))) + ")";
                 case IFormattable f: return f.ToString(null, CultureInfo.InvariantCulture);
                 default: return value.ToString();
             }
