@@ -438,6 +438,9 @@ namespace Autodesk.Civil.DatabaseServices
             return (1 - fu) * (1 - fv) * Node(i, j) + fu * (1 - fv) * Node(i + 1, j) + (1 - fu) * fv * Node(i, j + 1) + fu * fv * Node(i + 1, j + 1);
         }
 
+        /// <summary>The grid covers its base surface.</summary>
+        internal override IList<Point3d> Outline() => ((Surface)BaseSurface.GetObject(OpenMode.ForRead)).Outline();
+
         public GridSurfaceProperties GetGridProperties() => new GridSurfaceProperties { SpacingX = SpacingX, SpacingY = SpacingY, Orientation = Orientation };
 
         /// <summary>Cut and fill over the cells whose four nodes are all on both surfaces.</summary>

@@ -105,6 +105,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public string PathName { get; set; } = "";
         public ObjectId LayoutId { get; set; }
         public bool IsLayout => Name != null && Name.StartsWith("*", StringComparison.Ordinal) && (Name.StartsWith(ModelSpace, StringComparison.OrdinalIgnoreCase) || Name.StartsWith(PaperSpace, StringComparison.OrdinalIgnoreCase));
+        public bool IsAnonymous => Name != null && Name.StartsWith("*", StringComparison.Ordinal) && !IsLayout;
         public bool IsFromExternalReference => PathName.Length > 0;
 
         /// <summary>Adds an entity to this block: it gets its handle in the drawing and its place at the end.</summary>

@@ -298,5 +298,62 @@ namespace SyroVel.C3DData
             angle = Math.Atan2(res.Value.Y - y, res.Value.X - x) * 180 / Math.PI;
             return res.Status == PromptStatus.OK;
         }
+
+        /// <summary>One row per profile of every alignment of the drawing.</summary>
+        public PL.Models.CLElev.CLElevCollectionsM GetCLElevData()
+        {
+            var colls = new PL.Models.CLElev.CLElevCollectionsM();
+            Transaction t = GetTransaction(out bool own);
+            foreach (ObjectId id in CivilApplication.ActiveDocument.GetAlignmentIds())
+            {
+                var al = (Alignment)t.GetObject(id, OpenMode.ForRead);
+                foreach (ObjectId pid in al.GetProfileIds())
+                    colls.AxisAndProfileColl.Add(new PL.Models.CLElev.CLElevProfileM { Title = al.Name, Text = ((Profile)t.GetObject(pid, OpenMode.ForRead)).Name });
+            }
+            if (own) { t.Commit(); t.Dispose(); }
+            return colls;
+        }
+
+        public PL.Models.CompVolAnnot.CompVolAnnotCollectionsM GetCompVolAnnotData()
+            => new() { TINVolumeColl = new(GetSurfaces().OfType<TinVolumeSurface>().Select(s => new PL.Models.Common.SurfaceM(s.Name))) };
+
+        public PL.Models.CompVolGridAnnot.CompVolGridAnnotCollectionsM GetCompVolGridAnnotData()
+            => new() { TINVolumeColl = new(GetSurfaces().OfType<TinVolumeSurface>().Select(s => new PL.Models.Common.SurfaceM(s.Name))) };
+
+        /// <summary>The names of the drawing's point groups, alignments and surfaces.</summary>
+        public PL.Models.PointsVSSurfaceCompare.PointsVSSurfaceCompareCollectionsM GetPointsVSSurfaceCompareData()
+        {
+            var colls = new PL.Models.PointsVSSurfaceCompare.PointsVSSurfaceCompareCollectionsM();
+            Transaction t = GetTransaction(out bool own);
+            foreach (ObjectId id in CivilApplication.ActiveDocument.PointGroups)
+                colls.PointGroupColl.Add(((PointGroup)t.GetObject(id, OpenMode.ForRead)).Name);
+            foreach (ObjectId id in CivilApplication.ActiveDocument.GetAlignmentIds())
+                colls.AlignmentColl.Add(((Alignment)t.GetObject(id, OpenMode.ForRead)).Name);
+            foreach (Surface surface in GetSurfaces())
+                colls.SurfaceColl.Add(surface.Name);
+            if (own) { t.Commit(); t.Dispose(); }
+            return colls;
+        }
+
+        /// <summary>The drawing's layers, block definitions (no layouts, anonymous or external ones),
+        /// the profiles of every alignment and the surfaces.</summary>
+        public PL.Models.Objects2Sections.Objects2SectionsCollectionsM GetObjects2SectionsData()
+        {
+            var colls = new PL.Models.Objects2Sections.Objects2SectionsCollectionsM { LayerColl = new(GetDrawingLayers()) };
+            Transaction t = GetTransaction(out bool own);
+            foreach (ObjectId id in GetBlockTable(t, OpenMode.ForRead))
+                if (t.GetObject(id, OpenMode.ForRead) is BlockTableRecord btr && !btr.IsLayout && !btr.IsAnonymous && !btr.IsFromExternalReference)
+                    colls.BlockColl.Add(new PL.Models.Objects2Sections.BlockM(btr.Name));
+            foreach (ObjectId id in CivilApplication.ActiveDocument.GetAlignmentIds())
+            {
+                var al = (Alignment)t.GetObject(id, OpenMode.ForRead);
+                foreach (ObjectId pid in al.GetProfileIds())
+                    colls.ProfileColl.Add(new PL.Models.Common.ProfileM(((Profile)t.GetObject(pid, OpenMode.ForRead)).Name) { AlignmentName = al.Name });
+            }
+            foreach (Surface surface in GetSurfaces())
+                colls.SurfaceColl.Add(new PL.Models.Common.SurfaceM(surface.Name));
+            if (own) { t.Commit(); t.Dispose(); }
+            return colls;
+        }
     }
 }

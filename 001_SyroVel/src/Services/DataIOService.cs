@@ -21,6 +21,8 @@ namespace SyroVel.Services
             File.WriteAllText(path, JsonConvert.SerializeObject(obj, Formatting.Indented, Converters));
         }
 
+        public void Write(object obj, string path) => Write<object>(obj, path);
+
         /// <summary>A missing file throws; an empty one gives default(T).</summary>
         public T Read<T>(string path) => JsonConvert.DeserializeObject<T>(File.ReadAllText(path), Converters)!;
 
@@ -31,6 +33,9 @@ namespace SyroVel.Services
         public AppSettings ReadSettingsFile(string path) => Read<AppSettings>(path);
 
         public string GetHelpCmdRtfFile(string name) => Path.Combine(PathUtils.AssemblyDirectory, HelpFolder, name);
+
+        /// <summary>The general help file, the one the base dialog's help opens.</summary>
+        public string GetHelpCmdRtfFile() => GetHelpCmdRtfFile("HelpCmd.rtf");
 
         public HReadFromCmdSettingFileResult ReadFromCmdSettingFile(string path, out object? settings)
         {

@@ -49,9 +49,11 @@ namespace SyroVel.Services
     public interface IDataIOService
     {
         void Write<T>(object obj, string path);
+        void Write(object obj, string path);
         T Read<T>(string path);
         void WriteAll<T>(T obj, string path);
         string GetHelpCmdRtfFile(string name);
+        string GetHelpCmdRtfFile();
         HReadFromCmdSettingFileResult ReadFromCmdSettingFile(string path, out object? settings);
         void WriteToCmdSettingFile(string path, object settings);
         void ExportJson(Settings settings, string path);
@@ -93,11 +95,23 @@ namespace SyroVel.Services
         void Zoom(Point3d min, Point3d max, Point3d center = default, double factor = 1);
         bool SelectGridBasePoint(out double x, out double y);
         bool SelectGridBaseAngle(double x, double y, out double angle);
+        PL.Models.CLElev.CLElevCollectionsM GetCLElevData();
+        PL.Models.CompVolAnnot.CompVolAnnotCollectionsM GetCompVolAnnotData();
+        PL.Models.CompVolGridAnnot.CompVolGridAnnotCollectionsM GetCompVolGridAnnotData();
+        PL.Models.PointsVSSurfaceCompare.PointsVSSurfaceCompareCollectionsM GetPointsVSSurfaceCompareData();
+        PL.Models.Objects2Sections.Objects2SectionsCollectionsM GetObjects2SectionsData();
     }
 
     public interface IPLSrv
     {
         bool ShowHelpCmd(PL.ViewModels.HelpCmdVM vm);
+        bool ShowCLElev(PL.ViewModels.CLElevVM vm);
+        bool ShowCompVolAnnot(PL.ViewModels.CompVolAnnotVM vm);
+        bool ShowCompVolGridAnnot(PL.ViewModels.CompVolGridAnnotVM vm);
+        bool ShowGridAnnot(PL.ViewModels.GridAnnotVM vm);
+        bool ShowViewGridAnnot(PL.ViewModels.ViewGridAnnotVM vm);
+        bool ShowPointsVSSurfaceCompare(PL.ViewModels.PointsVSSurfaceCompareVM vm);
+        bool ShowObjects2Sections(PL.ViewModels.Objects2SectionsVM vm);
     }
 
     public interface IUpdateTemplatesWebService

@@ -14,22 +14,22 @@ namespace SyroVel.Services
     public struct TINVolTriang // Triangle from triangular decomposition of digital terrain model (DTM)
     {
         /// <summary>
-        /// Vertex #1 includes lP1, a double, while the other two point fields are ints.
+        /// Vertex #1 includes P1, a double, while the other two point fields are ints.
         /// </summary>
-        public double dx1, dy1, dZ1, lP1; // triangle vertex #1
-        public double dx2, dy2, dZ2; // triangle vertex # 2
-        public double dX3, dY3, dZ3; // triangle vertex #3
-        public double dArea; // Triangle's horizontal surface area
-        public double d3DArea; // Triangle's 3D surface area
-        public double dCutArea; // Triangle's 2D surface area below reference surface
-        public double dFullArea; // Triangles full 2D surface area
-        public double dCutVol; // Volume below reference surface
-        public double dFillVol; // Volume above reference surface
-        public int lP2; // Point #2
-        public int lP3; // Point #3
+        public double x1, y1, Z1, P1; // triangle vertex #1
+        public double x2, y2, Z2; // triangle vertex # 2
+        public double X3, Y3, Z3; // triangle vertex #3
+        public double Area; // Triangle's horizontal surface area
+        public double ThreeDArea; // Triangle's 3D surface area
+        public double CutArea; // Triangle's 2D surface area below reference surface
+        public double FullArea; // Triangles full 2D surface area
+        public double CutVol; // Volume below reference surface
+        public double FillVol; // Volume above reference surface
+        public int P2; // Point #2
+        public int P3; // Point #3
         /// <summary>
         /// Held as a short, so only values within Int16 range fit.
         /// </summary>
-        public short iDeterminant; // Determinant of triangle derived from vertice's coordinates
+        public short Determinant; // Determinant of triangle derived from vertice's coordinates
     }
 }

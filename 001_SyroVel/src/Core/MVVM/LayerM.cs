@@ -21,6 +21,19 @@ namespace SyroVel.Core.MVVM
             set => _tag = value;
         }
 
+        /// <summary>The name as a list shows it.</summary>
+        public string? Title {
+            get => Name;
+            set => Name = value;
+        }
+
+        private bool _isChecked;
+
+        public bool IsChecked {
+            get => _isChecked;
+            set { _isChecked = value; Notify(nameof(IsChecked)); }
+        }
+
         public LayerM() { }
 
         public LayerM(string? layerName): this() {

@@ -2,7 +2,6 @@
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
-using SyroVel.BL.Services.C3D;
 using SyroVel.PL.Core.Interfaces;
 using SyroVel.PL.Models;
 using SyroVel.PL.Models.CLElev;
@@ -33,6 +32,7 @@ namespace SyroVel.PL.ViewModels
 
         #region Fields
         private readonly string _settingsPath;
+        private readonly string _nl = Environment.NewLine;
         private string _layerName;
         private string _title = $"{SD.APP_NAME}{TitleSuffix}";
         private Version _version = new Version(2, 0, 0, 0);

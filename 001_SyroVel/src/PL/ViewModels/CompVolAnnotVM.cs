@@ -16,6 +16,7 @@ using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 using Surface = Autodesk.Civil.DatabaseServices.Surface;
 using Entity = Autodesk.AutoCAD.DatabaseServices.Entity;
 using SyroVel.Utils;
+using SyroVel.Services;
 
 namespace SyroVel.PL.ViewModels
 {
@@ -61,7 +62,7 @@ namespace SyroVel.PL.ViewModels
         {
             get
             {
-                var comboBox = Window.FindName(nameof(CompVolAnnotWndV.ComboBoxTVS)) as System.Windows.Controls.ComboBox;
+                var comboBox = Window.FindName(nameof(Views.CompVolAnnotDialog.ComboBoxTVS)) as System.Windows.Controls.ComboBox;
 
                 if (comboBox == null)
                 {

@@ -385,6 +385,7 @@ namespace SyroVel.PL.ViewModels
             // The application name must be registered in the drawing before entities can carry
             // extended data under it, so this runs before drawing.
             WriteRegApp(CURRESPTITLEXDATANAME);
+            WriteRegApp(DASHEDXDATANAME);
             DrawGridAnnot_v2(SelectedGridVolumeSurface.Name);
 
             // Settings are saved only on a successful run. Cancel closes the dialog without

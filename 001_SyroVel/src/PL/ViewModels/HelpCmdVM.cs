@@ -29,6 +29,7 @@ namespace SyroVel.PL.ViewModels
     public class HelpCmdVM : BaseDialogVM, ICommandInfo
     {
         private const string _titleDialog = " - Help";
+        public const string TITLE_HELP = "Help - ";
 
         #region properties
 

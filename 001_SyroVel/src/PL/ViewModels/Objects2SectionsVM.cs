@@ -5,10 +5,10 @@ using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.Civil.ApplicationServices;
 using Autodesk.Civil.DatabaseServices;
-using SyroVel.PL.Commands.Objects2Sections;
 using SyroVel.PL.Core.Interfaces;
 using SyroVel.PL.Models.Common;
 using SyroVel.PL.Models.Objects2Sections;
+using SyroVel.Core.MVVM;
 using CommunityToolkit.Mvvm.Input;
 using System;
 using System.Collections.Generic;
@@ -530,9 +530,7 @@ public class Objects2SectionsVM : BaseDialogVM, ICommandInfo
             if (item.IsChecked)
             {
                 f = true;
-                // This uses ToString instead of Title like the other handlers, so the layer names
-                // passed on may differ.
-                names.Add(item.ToString());
+                names.Add(item.Title);
             }
         }
         if (!f)

@@ -517,7 +517,7 @@ namespace SyroVel.PL.ViewModels
             // The row count comes from the clipboard copy, but the cell text is read from the
             // grid's generated cells. A row that is not realised on screen may give no TextBlock,
             // and the cast then yields null.
-            System.Windows.Controls.DataGrid dataGrd = (System.Windows.Controls.DataGrid)Window.FindName("dataGrd");
+            System.Windows.Controls.DataGrid dataGrd = (System.Windows.Controls.DataGrid)Window.FindName("ThisDataGrid");
             System.Data.DataTable dt = ReadAndXtractTable(dataGrd);
 
             foreach (DataRow dr in dt.Rows)
@@ -683,7 +683,7 @@ namespace SyroVel.PL.ViewModels
             else return;
 
             //get the data from the datagrid
-            System.Windows.Controls.DataGrid dg = (System.Windows.Controls.DataGrid)Window.FindName("dataGrd");
+            System.Windows.Controls.DataGrid dg = (System.Windows.Controls.DataGrid)Window.FindName("ThisDataGrid");
             System.Data.DataTable dt = ReadAndXtractTable(dg);
 
             //export the data to a csv file

@@ -1,6 +1,5 @@
 using System.Windows;
 
-using SyroVel.Core.Catalogs.Texts;
 using SyroVel.Core.MVVM;
 using SyroVel.PL.Models.SurfacePointsAnnotation;
 using SyroVel.Utils;

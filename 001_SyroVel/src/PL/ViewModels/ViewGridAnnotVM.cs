@@ -4,7 +4,6 @@ using System.IO;
 using System.Windows;
 using SyroVel.PL.Core.Interfaces;
 using SyroVel.PL.Models.ViewGridAnnot;
-using SyroVel.PL.Services;
 using SyroVel.Utils;
 using CommunityToolkit.Mvvm.Input;
 using ICommand = System.Windows.Input.ICommand;
@@ -250,7 +249,6 @@ namespace SyroVel.PL.ViewModels {
                     if (oVp == null) throw new Exception("Unexpected Object Returned; Object not a Viewport");
 
 
-                    // bDrawNortz is always true here and has no setting of its own.
                     ViewPortCoordsFrameM vm = new ViewPortCoordsFrameM()
                     {
                         oVp = oVp,
@@ -259,7 +257,7 @@ namespace SyroVel.PL.ViewModels {
                         bDrawSymbols = Settings.IsGridSymbols,
                         bDrawLines = Settings.IsGridLines,
                         bAddPortPaperSpaceToModelSpace = Settings.IsAddPortPaperSpaceToModelSpace,
-                        bDrawNortz = true,
+                        bDrawNortz = Settings.IsAddNorthArrow,
                         dTextSize = dTextSize
                     };
                     vm.PaperSpaceCoordGrid();

@@ -105,7 +105,7 @@ namespace SyroVel.PL.Models.ViewGridAnnot
             set
             {
                 SetProperty(ref isAddPortPaperSpaceToModelSpace, value);
-                OnPropertyChanged(nameof(IsAddNorthArrow));
+                OnPropertyChanged(nameof(IsAddPortPaperSpaceToModelSpace));
             }
         }
 

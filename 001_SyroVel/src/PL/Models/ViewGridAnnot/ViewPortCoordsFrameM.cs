@@ -2,7 +2,6 @@ using Autodesk.AutoCAD.Colors;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
-using SyroVel.Core.Factories;
 using SyroVel.Core.MVVM;
 using SyroVel.Services;
 using SyroVel.Utils;

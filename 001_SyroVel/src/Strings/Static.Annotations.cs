@@ -1,0 +1,34 @@
+using System.Globalization;
+using System.IO;
+
+namespace SyroVel.Strings
+{
+    /// <summary>Texts of the surface, volume, viewport, profile and section annotation commands.</summary>
+    public static partial class Static
+    {
+        public const string NamePointsVSSurfaceCompare = "Points vs Surface Compare";
+        /// <summary>Title ending of the points against surface command.</summary>
+        public const string KSpacePointVsSurface = " - " + NamePointsVSSurfaceCompare;
+        /// <summary>Title ending of the viewport grid command.</summary>
+        public const string VIEWPORTGRID_SETTING = " - View Grid Annotation";
+        public const string HELPCMD_points_vs_surface_compare = "PointsVSSurfaceCompare.rtf";
+        public const string All_Help_Title = "Help -";
+        public const string Info_HelpFileNotFound = " - help file not found";
+        public const string Err_openPoint = "Failed to read a point:";
+        public const string Err_PointsVSSurface_FeelGrid = "Failed to fill the points grid";
+        public const string P7 = "\nTable insertion point: ";
+        /// <summary>Between the header names of an exported CSV file.</summary>
+        public const string SeparatorCSV = ",";
+        /// <summary>Numbers in an exported CSV file.</summary>
+        public static readonly CultureInfo CSV_Locale = CultureInfo.InvariantCulture;
+    }
+}
+
+namespace SyroVel
+{
+    public static partial class MSG
+    {
+        /// <summary>Begins the log line of a failed run.</summary>
+        public const string DPROCESS_FIELD = "Process failed: ";
+    }
+}
