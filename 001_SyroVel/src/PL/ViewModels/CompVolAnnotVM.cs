@@ -417,7 +417,7 @@ namespace SyroVel.PL.ViewModels
                         ImportPoints(ref pointsOutput, ref n, ref TVRP);
                     }
 
-                    MakeReport(ref allTriags, numOfTri, ref pointsOutput, ref n, comparisonSurface, baseSurface, ref TVRP);
+                    MakeReport(ref allTriags, numOfTri, ref pointsOutput, ref n, baseSurface, comparisonSurface, ref TVRP);
                 }
 
                 if (commit)
@@ -481,8 +481,8 @@ namespace SyroVel.PL.ViewModels
 
                 string a = "", b1 = "", c = "", d = "";
 
-                a = "Total Cut Volume = " + Precisionstring(9, "F4", totalCutVol) + " Total Full Area = " + Precisionstring(10, "F4", totalCutArea);
-                b1 = "Total Fill Volume = " + Precisionstring(9, "F4", totalFillVol) + " Total Cut Area = " + Precisionstring(10, "F4", totalFullArea);
+                a = "Total Cut Volume = " + Precisionstring(9, "F4", totalCutVol) + " Total Full Area = " + Precisionstring(10, "F4", totalFullArea);
+                b1 = "Total Fill Volume = " + Precisionstring(9, "F4", totalFillVol) + " Total Cut Area = " + Precisionstring(10, "F4", totalCutArea);
                 // The ratio divides by total fill volume, so that line is built and written only
                 // when fill is positive.
                 if (totalFillVol > 0)
@@ -591,7 +591,7 @@ namespace SyroVel.PL.ViewModels
 
                     tbl.Cells[2, 1].TextHeight = TextHeight * scale;
                     tbl.Cells[2, 1].Alignment = CellAlignment.MiddleCenter;
-                    tbl.Cells[2, 1].TextString = Precisionstring(0, "F4", totalCutArea);
+                    tbl.Cells[2, 1].TextString = Precisionstring(0, "F4", totalFillVol);
                     TableBorders(tbl.Cells[2, 1], scale * 1.5, scale);
 
                     tbl.Cells[3, 0].TextHeight = TextHeight * scale;
@@ -601,7 +601,7 @@ namespace SyroVel.PL.ViewModels
 
                     tbl.Cells[3, 1].TextHeight = TextHeight * scale;
                     tbl.Cells[3, 1].Alignment = CellAlignment.MiddleCenter;
-                    tbl.Cells[3, 1].TextString = Precisionstring(0, "F4", totalFillVol);
+                    tbl.Cells[3, 1].TextString = Precisionstring(0, "F4", totalCutArea);
                     TableBorders(tbl.Cells[3, 1], scale * 1.5, scale);
 
                     tbl.Cells[4, 0].TextHeight = TextHeight * scale;

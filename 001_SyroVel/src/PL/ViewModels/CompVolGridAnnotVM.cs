@@ -263,7 +263,7 @@ namespace SyroVel.PL.ViewModels
                 if (!string.IsNullOrEmpty(Settings.SurfaceStaticsticSelected))
                 {
                     var surfM = Collections.SurfaceStaticsticColl.Where(item => item == Settings.SurfaceStaticsticSelected);
-                    if (SurfaceStaticsticSelected != null && SurfaceStaticsticSelected.Count() > 0)
+                    if (surfM != null && surfM.Count() > 0)
                     {
                         SurfaceStaticsticSelected = surfM.First();
                     }
@@ -393,7 +393,7 @@ namespace SyroVel.PL.ViewModels
             Window?.Close();
             double angleDeg = 0;
             _c3dSrv.SelectGridBaseAngle(Settings.Grid_Base_Point_X, Settings.Grid_Base_Point_Y, out angleDeg);
-            Settings.Angle = angleDeg;
+            Settings.Angle = angleDeg * Math.PI / 180;
             _plSrv.ShowCompVolGridAnnot(this);
         }
 
@@ -420,7 +420,7 @@ namespace SyroVel.PL.ViewModels
             Settings.Grid_Base_Point_Y = Y;
             double angleDeg = 0;
             _c3dSrv.SelectGridBaseAngle(Settings.Grid_Base_Point_X, Settings.Grid_Base_Point_Y, out angleDeg);
-            Settings.Angle = angleDeg;
+            Settings.Angle = angleDeg * Math.PI / 180;
             _plSrv.ShowCompVolGridAnnot(this);
         }
 
@@ -1207,7 +1207,7 @@ namespace SyroVel.PL.ViewModels
                             // it is missing, the write throws an IOException
                             // (DirectoryNotFoundException) and lands in the retry prompt.
                             string dir = Path() + @"\Volume_report\";
-                            if (Settings.IsExcelFormat)
+                            if (!Settings.IsExcelFormat)
                             {
                                 WriteToCsvFile(reporter, $"{dir}{tinVolumeSurf.Name}_по_отметкам.csv");
                                 WriteToCsvFile(reporter1, $"{dir}{tinVolumeSurf.Name}_по_объёмам.csv");
@@ -1386,7 +1386,7 @@ namespace SyroVel.PL.ViewModels
             }
             else if (double.TryParse(strValue, out double doubleValue))
             {
-                return longValue;
+                return doubleValue;
             }
             else
             {
