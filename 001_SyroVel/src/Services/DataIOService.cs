@@ -15,13 +15,11 @@ namespace SyroVel.Services
 
         private static readonly JsonSerializerSettings Typed = new() { TypeNameHandling = TypeNameHandling.Objects, Converters = Converters };
 
-        public void Write<T>(object obj, string path)
+        public void Write<T>(T obj, string path)
         {
             PathUtils.CreateDirIfNotExist(PathUtils.GetDirPathByFilePath(path));
             File.WriteAllText(path, JsonConvert.SerializeObject(obj, Formatting.Indented, Converters));
         }
-
-        public void Write(object obj, string path) => Write<object>(obj, path);
 
         /// <summary>A missing file throws; an empty one gives default(T).</summary>
         public T Read<T>(string path) => JsonConvert.DeserializeObject<T>(File.ReadAllText(path), Converters)!;

@@ -1,18 +1,18 @@
 using SyroVel.Core.MVVM;
 
-namespace SyroVel.PL.Models.PointsVSSurfaceCompare
+namespace SyroVel.PL.Models.PointsVSSurfaceCompare;
+
+/// <summary>
+/// A COGO point with its station and offset on an alignment and the surface elevation under it.
+/// </summary>
+public class PointsVSSurfaceCompareM : BaseM
 {
-    /// <summary>One point of the group against the surface: station and offset stay empty when the
-    /// point is off the alignment, surface elevation and difference when it is off the surface.</summary>
-    public class PointsVSSurfaceCompareM : BaseM
-    {
-        public int Number { get; set; }
-        public double X { get; set; }
-        public double Y { get; set; }
-        public double? Station { get; set; }
-        public double? Offset { get; set; }
-        public double PointElev { get; set; }
-        public double? SurfaceElev { get; set; }
-        public double? Difference { get; set; }
-    }
+    public int Number { get; set; }
+    public double X { get; set; }
+    public double Y { get; set; }
+    public double PointElev { get; set; }
+    public double Station { get; set; }
+    public double Offset { get; set; }
+    public double SurfaceElev { get; set; }
+    public double Difference { get; set; }
 }
