@@ -59,7 +59,7 @@ namespace SyroVel.Services
         AppSettings ReadSettingsFile(string path);
     }
 
-    public interface IC3DDataAccess
+    public partial interface IC3DDataAccess
     {
         Transaction StartTransaction(out bool isNew, bool virtualTransaction = false);
         Transaction GetTransaction(out bool isTCommit, bool forceCommit = false);
@@ -101,7 +101,7 @@ namespace SyroVel.Services
         PL.Models.Objects2Sections.Objects2SectionsCollectionsM GetObjects2SectionsData();
     }
 
-    public interface IPLSrv
+    public partial interface IPLSrv
     {
         bool ShowHelpCmd(PL.ViewModels.HelpCmdVM vm);
         bool ShowCLElev(PL.ViewModels.CLElevVM vm);

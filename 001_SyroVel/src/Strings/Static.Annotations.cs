@@ -6,6 +6,10 @@ namespace SyroVel.Strings
     /// <summary>Texts of the surface, volume, viewport, profile and section annotation commands.</summary>
     public static partial class Static
     {
+        /// <summary>The block that labels a surface point (number, both elevations, difference).</summary>
+        public const string ANNOT_NAME = "SurfacePointsAnnotation";
+        /// <summary>The text style of the surface point labels, when the drawing has it.</summary>
+        public const string TEXT_STYLE_NAME = "Civil3DIL";
         public const string NamePointsVSSurfaceCompare = "Points vs Surface Compare";
         /// <summary>Title ending of the points against surface command.</summary>
         public const string KSpacePointVsSurface = " - " + NamePointsVSSurfaceCompare;
@@ -26,9 +30,32 @@ namespace SyroVel.Strings
 
 namespace SyroVel
 {
+    /// <summary>Settings file names of the commands.</summary>
+    public static partial class Include
+    {
+        public const string SurfacePointsAnnotationSettingsFile = "SurfacePointsAnnotationSettings.data";
+    }
+
     public static partial class MSG
     {
         /// <summary>Begins the log line of a failed run.</summary>
         public const string DPROCESS_FIELD = "Process failed: ";
+    }
+}
+
+namespace SyroVel.Utils
+{
+    public static partial class AppPath
+    {
+        /// <summary>Settings folder of the surface points annotation: the user's application data folder, sub-folder GARVERA.</summary>
+        public static string AppDataGARVERADir =>
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "GARVERA");
+    }
+
+    /// <summary>Log message pieces.</summary>
+    public static partial class Log
+    {
+        /// <summary>Ends an error line written to the log service.</summary>
+        public const string LogSrvErrSuffix = "\n";
     }
 }

@@ -466,10 +466,9 @@ namespace SyroVel.PL.ViewModels
 		{
 			try
 			{
-				// The angle is formatted with the drawing's angular units (AUNITS) and precision
-				// (AUPREC). The result is written to PointsAnnotationLayer, and formatting errors
-				// give an empty string.
-				Settings.PointsAnnotationLayer = GetPentagonalProperAngle(Settings.SelectedAnnotationAngle);
+				// The picked angle (an item of the angle list, in degrees) becomes the annotation
+				// angle; text that is no number is logged and leaves the angle as it was.
+				Settings.SelectedAnnotationAngle = Convert.ToDouble(a ?? Settings.SelectedAnnotationAngle);
 			}
 			catch (System.Exception ex)
 			{

@@ -2,7 +2,6 @@ using Autodesk.AutoCAD.DatabaseServices;
 using SyroVel.Core.MVVM;
 using SyroVel.PL.Core.Interfaces;
 using SyroVel.Services;
-using System.Text.Json.Serialization;
 
 namespace SyroVel.PL.Models.SurfacePointsAnnotation
 {
