@@ -111,7 +111,7 @@ public class ViewPortCoordsFrameM : BaseM
             // Поиск всех объектов с указанным XData
             SelectionFilter filter = new SelectionFilter(new TypedValue[2]
             {
-                new TypedValue(0, "LWPOLYLINE"),
+                new TypedValue(0, "*"),
                 new TypedValue(1001, appName)
             });
             PromptSelectionResult selection = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor.SelectAll(filter);
