@@ -1285,9 +1285,9 @@ namespace SyroVel.PL.ViewModels
                     // "STACK" and "LETTER" are the tags defined in CreateVolumeCellBlock. A -999
                     // sentinel value prints as 0.
                     if (attRef.Tag == "STACK")
-                        attRef.TextString = oItem.DFill != -999 ? "CUT = " + oItem.DFill.ToString("N0") : "CUT = 0";
+                        attRef.TextString = oItem.DCut != -999 ? "CUT = " + oItem.DCut.ToString("N0") : "CUT = 0";
                     else if (attRef.Tag == "LETTER")
-                        attRef.TextString = oItem.DCut != -999 ? "FILL = " + oItem.DCut.ToString("N0") : "FILL = 0";
+                        attRef.TextString = oItem.DFill != -999 ? "FILL = " + oItem.DFill.ToString("N0") : "FILL = 0";
 
                     mInsRef.AttributeCollection.AppendAttribute(attRef);
                     tr.AddNewlyCreatedDBObject(attRef, true);
