@@ -52,7 +52,7 @@ namespace SyroVel.C3DData.Commands
         /// Entry point of the command
         /// </summary>
         [CommandMethod(CMD_NAME)]
-        public void Execute(ResultBuffer args)
+        public void Execute()
         {
             ResultBuffer results = new();
             string Result = string.Empty;

@@ -44,7 +44,7 @@ namespace SyroVel.C3DData.Commands
         /// Entry point 
         /// </summary>
         [LispFunction(CMD_NAME)]
-        public void Execute(ResultBuffer args)
+        public ResultBuffer Execute(ResultBuffer args)
         {
             ResultBuffer results = new();
             string Result = string.Empty;
@@ -87,8 +87,6 @@ namespace SyroVel.C3DData.Commands
                 #region 3. Prepare Return data, must be Result Buffer
                 results.Add((TypedValue)ObjectToTypedValue.Convert(Result));
                 #endregion Compelted. 
-                // The result buffer is built but the method returns void, so scripts receive no
-                // value from it.
                 ed.WriteMessage(SUCCESS_MSG);
                 ls?.Inf("End of command: " + string.Format(VERSION_MSG, this.Version) + "\n");
             }
@@ -98,6 +96,7 @@ namespace SyroVel.C3DData.Commands
                 ds.ShowErr(msgTitle, FAILED_MSG);
                 ed.WriteMessage(FAILED_MSG);
             }
+            return results;
         }
     }
 
