@@ -27,3 +27,28 @@ namespace SyroVel
         public const string MarkerShowOnCMDSettingsFile = "SubAssemblieMarkerShowOnSettings.data";
     }
 }
+
+namespace SyroVel
+{
+    /// <summary>Sheet and column names of the alignment properties workbook (HTM).</summary>
+    internal static partial class Resources
+    {
+        internal const string ExcelWorkTableHor = "Horizontal";
+        internal const string ExcelWorkTableVertical = "Vertical";
+        internal const string HtmColumnElementName = "Element";
+        internal const string HtmColumnTypeOfElementName = "Type";
+        internal const string HtmColumnSpecificationName = "Specification";
+        internal const string HtmColumnLength = "Length";
+        internal const string HtmColumnChainageName = "Chainage";
+        internal const string HtmColumnXName = "X";
+        internal const string HtmColumnYName = "Y";
+        internal const string HtmColumnZName = "Z";
+        internal const string HtmColumnTypeOfPointName = "Type of point";
+        /// <summary>Arc: centre X, centre Y, radius.</summary>
+        internal const string ArcData = "X={0} Y={1} R={2}";
+        /// <summary>Line: direction in degrees.</summary>
+        internal const string LineData = "Az={0}";
+        /// <summary>Spiral: parameter A.</summary>
+        internal const string SpiralData = "A={0}";
+    }
+}

@@ -5,6 +5,7 @@ using SyroVel.Services;
 using System;
 using System.Collections.Generic;
 using SysVer = System.Version;
+using Exception = System.Exception;
 
 namespace SyroVel.C3DData.Commands
 {
@@ -64,7 +65,7 @@ namespace SyroVel.C3DData.Commands
 
                 _log.Inf(StartCmdStr + string.Format(VersString, Version) + Environment.NewLine);
 
-                string filename = _diag.SaveFileDialogShow("Select result file", "CSV file (*.csv)|*.csv");
+                string filename = _diag.SaveFileDialogShow("Select result file", "Excel file (*.xlsx)|*.xlsx");
                 // A cancelled or empty file choice ends the command quietly, before any
                 // transaction is opened.
                 if (string.IsNullOrEmpty(filename))
