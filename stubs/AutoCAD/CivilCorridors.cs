@@ -181,7 +181,7 @@ namespace Autodesk.Civil.DatabaseServices
 
     public abstract partial class CalculatedSubentity
     {
-        public string[] CorridorCodes { get; set; } = new string[0];
+        public List<string> CorridorCodes { get; set; } = new List<string>();
     }
 
     public partial class CalculatedPoint : CalculatedSubentity

@@ -24,6 +24,8 @@ namespace SyroVel.Services
         /// <summary>A missing file throws; an empty one gives default(T).</summary>
         public T Read<T>(string path) => JsonConvert.DeserializeObject<T>(File.ReadAllText(path), Converters)!;
 
+        public void Write(object obj, string path) => Write<object>(obj, path);
+
         public void WriteAll<T>(T obj, string path) => Write<T>(obj!, path);
 
         public void ExportJson(Settings settings, string path) => Write<Settings>(settings, path);

@@ -49,6 +49,7 @@ namespace SyroVel.Services
     public interface IDataIOService
     {
         void Write<T>(object obj, string path);
+        void Write(object obj, string path);
         T Read<T>(string path);
         void WriteAll<T>(T obj, string path);
         string GetHelpCmdRtfFile(string name);

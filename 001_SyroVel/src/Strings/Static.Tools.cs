@@ -52,3 +52,17 @@ namespace SyroVel
         internal const string SpiralData = "A={0}";
     }
 }
+
+// Namespaces the files import that hold nothing of their own yet.
+namespace SyroVel.Services.DataProviders { }
+
+namespace SyroVel
+{
+    /// <summary>Values shared by the cross-section annotations.</summary>
+    public static class AppConstants
+    {
+        /// <summary>XData application name that tags each annotation with its section view's handle.</summary>
+        public const string XDATA_C3D_HANDLE = "CrossSectionAnnotation";
+        public const string MESSAGE_BREAK = "\n";
+    }
+}

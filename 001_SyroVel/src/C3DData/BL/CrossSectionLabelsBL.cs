@@ -33,7 +33,7 @@ namespace SyroVel.C3DData.BL
           var sectionView = new SectionViewBL(item, input.ScaleNormalized);
           // Old annotations are tagged with this view's handle in XData, so deleting by handle
           // clears only this view's previous output before regenerating.
-          _ = cDataAccess.DeleteByXData("CrossSectionAnnotation", item.Handle.ToString());
+          _ = cDataAccess.DeleteByXData(AppConstants.XDATA_C3D_HANDLE, item.Handle.ToString());
           _ = cDataAccess.DeleteByXData("SectionViewComponents", item.Handle.ToString());
           // Runs after both deletes so the new annotations are not removed with the old ones.
           sectionView.CollectAnnotationsData();

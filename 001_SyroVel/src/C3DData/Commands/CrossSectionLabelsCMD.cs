@@ -8,6 +8,7 @@ using SyroVel.PL.Models.CrossSectionLabels;
 using SyroVel.Services;
 using SyroVel.Utils;
 using AcAp = Autodesk.AutoCAD.ApplicationServices.Core.Application;
+using Exception = System.Exception;
 
 namespace SyroVel.C3DData.Commands
 {
@@ -69,10 +70,8 @@ namespace SyroVel.C3DData.Commands
                     return;
                 }
                 _log.Inf("Start of command: " + $"LorriTo Civil3DIL Cross Section Labels, version: {Version}");   // Log start command
-                // The business-logic object receives the settings instance held at this point,
-                // before the file is read.
-                CrossSectionLabelsBL bl = new(_cmdSettings, ed);
                 InitBySettingsFile();
+                CrossSectionLabelsBL bl = new(_cmdSettings, ed);
                 
                 CommandInputResultM input = bl.GetCommandInput();
                 // A null input means the user gave no usable input. The command then ends without
