@@ -298,5 +298,17 @@ namespace SyroVel.C3DData
             angle = Math.Atan2(res.Value.Y - y, res.Value.X - x) * 180 / Math.PI;
             return res.Status == PromptStatus.OK;
         }
+
+        /// <summary>The default category and palette of the plug-in's tool palette.</summary>
+        public PL.Models.TP.TPM GetTPData() => new() { CatName = SD.TP_CATEGORY_NAME, PalName = SD.TP_PALETTE_NAME };
+
+        /// <summary>The default palette of ELLERIA_ADD_PKT; the file dialog first opens the settings folder.</summary>
+        public PL.Models.AddPkt.AddPktM GetAddPktData() => new() { CatName = SD.TP_CATEGORY_NAME, PalName = SD.TP_PALETTE_NAME, PktPath = Utils.AppPath.AppDataC3DILDir };
+
+        /// <summary>No remote file known yet; the server is the SYROVEL_PKT_SERVER setting.</summary>
+        public PL.Models.Pkt.PktUpdateM GetPktData() => new() { BaseURL = Environment.GetEnvironmentVariable("SYROVEL_PKT_SERVER") ?? SD.PKT_SERVER_DEFAULT };
+
+        /// <summary>The tool catalog (ATC) of the plug-in's tool palettes.</summary>
+        public string GetAtcFile() => Path.Combine(Utils.AppPath.ToolPaletteDir, SD.ATC_FILE_NAME);
     }
 }

@@ -94,11 +94,16 @@ namespace SyroVel.Services
         void Zoom(Point3d min, Point3d max, Point3d center = default, double factor = 1);
         bool SelectGridBasePoint(out double x, out double y);
         bool SelectGridBaseAngle(double x, double y, out double angle);
+        PL.Models.TP.TPM GetTPData();
+        PL.Models.AddPkt.AddPktM GetAddPktData();
+        PL.Models.Pkt.PktUpdateM GetPktData();
+        string GetAtcFile();
     }
 
     public interface IPLSrv
     {
         bool ShowHelpCmd(PL.ViewModels.HelpCmdVM vm);
+        Task ClosePktUpdateAsync();
     }
 
     public interface IUpdateTemplatesWebService

@@ -73,6 +73,7 @@ namespace SyroVel.C3DData.Commands
             _ci = null;
         }
 
+        [Autodesk.AutoCAD.Runtime.CommandMethod(_cmdName)]
         public void Execute()
         {
             try

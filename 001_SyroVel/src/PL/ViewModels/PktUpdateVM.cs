@@ -17,6 +17,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Xml;
+using Exception = System.Exception;
 
 namespace SyroVel.PL.ViewModels
 {
