@@ -262,7 +262,7 @@ namespace SyroVel.C3DData.BusinessLogic
                 Catalog cl = _myTools.CreateStockTool(subAssemblyFile);
 
                 string searchCorridorProperties;
-                string searchCorridorImageProperties = "\\Image.*.xml";
+                string searchCorridorImageProperties = "Image.*.xml";
 
                 // The new location of the Data Directory in case of the Path DLLs
                 string dataDirectory = Path.Combine(pktPath, Path.GetFileNameWithoutExtension(subAssemblyFile)) ?? "";
@@ -276,7 +276,7 @@ namespace SyroVel.C3DData.BusinessLogic
                 }
 
                 // Cross-reference these directories with the well know xml 
-                searchCorridorProperties = "\\Properties.*.xml";
+                searchCorridorProperties = "Properties.*.xml";
 
                 // Take the First Found Corridor Properties file and get the Mandatory One definied by CONSTANT = CorridorXXX.xml  
                 string foundCorridorFileName = ((dataDirectory != null)
