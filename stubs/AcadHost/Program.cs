@@ -193,6 +193,9 @@ namespace AcadHost
                 else if (token.StartsWith("\"")) values.Add(new TypedValue((int)LispDataType.Text, token.Substring(1)));
                 else if (token.Equals("nil", StringComparison.OrdinalIgnoreCase)) values.Add(new TypedValue((int)LispDataType.Nil));
                 else if (token.Equals("T", StringComparison.OrdinalIgnoreCase)) values.Add(new TypedValue((int)LispDataType.T_atom));
+                // An entity name is written as its hex handle in angle brackets: <2A>.
+                else if (token.Length > 2 && token[0] == '<' && token[token.Length - 1] == '>' && long.TryParse(token.Substring(1, token.Length - 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var h))
+                    values.Add(new TypedValue((int)LispDataType.ObjectId, Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Database.GetObjectId(false, new Handle(h), 0)));
                 else if (int.TryParse(token, NumberStyles.Integer, CultureInfo.InvariantCulture, out var n))
                     values.Add(n >= short.MinValue && n <= short.MaxValue ? new TypedValue((int)LispDataType.Int16, (short)n) : new TypedValue((int)LispDataType.Int32, n));
                 else if (double.TryParse(token, NumberStyles.Float, CultureInfo.InvariantCulture, out var d)) values.Add(new TypedValue((int)LispDataType.Double, d));

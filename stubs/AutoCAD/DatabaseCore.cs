@@ -309,6 +309,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return ext;
         }
 
+        /// <summary>The object with this handle in the drawing; an unknown handle is an error.</summary>
+        public ObjectId GetObjectId(bool createIfNotFound, Handle objHandle, int identifier)
+            => Objects.TryGetValue(objHandle.Value, out var obj) ? obj.ObjectId : throw new Runtime.Exception(ErrorStatus.KeyNotFound);
+
         /// <summary>Gives a new object its handle in this drawing and its owner.</summary>
         internal ObjectId Add(DBObject obj, ObjectId ownerId)
         {
