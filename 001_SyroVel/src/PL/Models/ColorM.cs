@@ -1,4 +1,5 @@
 using Autodesk.AutoCAD.Colors;
+using Color = Autodesk.AutoCAD.Colors.Color;
 using SyroVel.Core.MVVM;
 using System;
 using System.Text;
