@@ -24,6 +24,8 @@ public class App : IExtensionApplication
             .AddSingleton<IDialogService, DialogService>()
             .AddSingleton<IDataIOService, DataIOService>()
             .AddSingleton<IC3DDataAccess, C3DData.C3DDataAccess>()
+            .AddSingleton<IDllService, DllService>()
+            .AddSingleton<IUpdateTemplatesWebService>(_ => UpdateTemplatesWebService.Instance)
             .BuildServiceProvider();
     }
 

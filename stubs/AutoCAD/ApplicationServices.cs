@@ -126,12 +126,15 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public event DocumentCollectionEventHandler DocumentCreated;
 
         /// <summary>Creates a document from a template (or an empty one) and makes it active.</summary>
-        public Document Add(string templateFileName) => Open(templateFileName, true);
+        public Document Add(string templateFileName) => Create(templateFileName, true);
 
         /// <summary>Opens a drawing file, makes it active and raises DocumentCreated, then EndDwgOpen.</summary>
-        public Document Open(string fileName) => Open(fileName, false);
+        public Document Open(string fileName) => Create(fileName, false);
 
-        private Document Open(string fileName, bool isNew)
+        /// <summary>As Open; a read-only drawing is not told apart here.</summary>
+        public Document Open(string fileName, bool forReadOnly) => Create(fileName, false);
+
+        private Document Create(string fileName, bool isNew)
         {
             var db = new Database(isNew || string.IsNullOrEmpty(fileName), true);
             if (!string.IsNullOrEmpty(fileName) && !File.Exists(fileName))

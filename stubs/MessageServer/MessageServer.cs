@@ -14,16 +14,14 @@ using Newtonsoft.Json.Linq;
 
 namespace EVREDOR.MessageServer
 {
-    public class MessageServer
+    public class MessageServer : Stubs.Http.LoopbackServer
     {
         private readonly string dataDir;
-        private readonly HttpListener listener = new HttpListener();
         private readonly object fileLock = new object();
 
-        public MessageServer(string dataDir, int port)
+        public MessageServer(string dataDir, int port) : base(port)
         {
             this.dataDir = dataDir;
-            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
         }
 
         public static void Main(string[] args)
@@ -35,39 +33,17 @@ namespace EVREDOR.MessageServer
             Console.ReadLine();
         }
 
-        public void Start()
+        protected override byte[] Answer(string method, string path, string body)
         {
-            listener.Start();
-            listener.BeginGetContext(OnContext, null);
-        }
-
-        public void Stop() => listener.Stop();
-
-        private void OnContext(IAsyncResult ar)
-        {
-            HttpListenerContext ctx;
-            try { ctx = listener.EndGetContext(ar); listener.BeginGetContext(OnContext, null); }
-            catch (Exception) { return; } // stopped
-            int status = 200;
             string reply;
-            try
-            {
-                string body = new StreamReader(ctx.Request.InputStream).ReadToEnd();
-                lock (fileLock) reply = Answer(ctx.Request.HttpMethod, ctx.Request.Url.AbsolutePath.Trim('/').ToLowerInvariant(), body);
-                if (reply == null) { status = 404; reply = ""; }
-            }
-            catch (Exception ex) { status = 500; reply = ex.Message; }
-            byte[] bytes = Encoding.UTF8.GetBytes(reply);
-            ctx.Response.StatusCode = status;
-            ctx.Response.ContentType = "application/json";
-            ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            ctx.Response.Close();
+            lock (fileLock) reply = Route(method, path.ToLowerInvariant(), body);
+            return reply == null ? null : Encoding.UTF8.GetBytes(reply);
         }
 
         /// <summary>
         /// The reply body for a route, or null when there is no such route or item.
         /// </summary>
-        private string Answer(string method, string path, string body)
+        private string Route(string method, string path, string body)
         {
             string[] parts = path.Split('/');
             if (path == "") return "";

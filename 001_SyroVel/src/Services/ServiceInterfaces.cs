@@ -48,7 +48,7 @@ namespace SyroVel.Services
 
     public interface IDataIOService
     {
-        void Write<T>(object obj, string path);
+        void Write<T>(T obj, string path);
         T Read<T>(string path);
         void WriteAll<T>(T obj, string path);
         string GetHelpCmdRtfFile(string name);
@@ -98,6 +98,8 @@ namespace SyroVel.Services
     public interface IPLSrv
     {
         bool ShowHelpCmd(PL.ViewModels.HelpCmdVM vm);
+        bool ShowTemplates(PL.ViewModels.TemplatesVM vm);
+        bool ShowXdataManager(PL.ViewModels.XdataManagerVM vm);
     }
 
     public interface IUpdateTemplatesWebService

@@ -38,6 +38,9 @@ namespace SyroVel.Strings
         public const string LISP_UDSF_CREATENEWDRAWINGCMD_VAR = "_CreateNewDrawing";
         /// <summary>Relative to the plug-in's folder.</summary>
         public const string NEW_DRAWING_TEMPLATE = "Data/Template.dwt";
+
+        /// <summary>The template list and its last update (ELLERIA_Templates), under AppDataC3DILDir.</summary>
+        public const string TemplateFilesetupFileName = "TemplateFilesSetup.json";
     }
 }
 
@@ -90,3 +93,5 @@ namespace SyroVel.Utils.CADInterop { }
 namespace SyroVel.Utils.MyWinForms { }
 namespace SyroVel.C3DData.BL { }
 namespace SyroVel.PL.Models.ImportDisReg { }
+namespace SyroVel.PL.Services { }
+namespace SyroVel.PL.Models.ApNum { }

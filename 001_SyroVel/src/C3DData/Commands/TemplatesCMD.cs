@@ -17,7 +17,13 @@ namespace SyroVel.C3DData.Commands
     /// </summary>
     public class TemplatesCMD : IC3DCMD
     {
-        public static string TEMPLATES_BASE_URI = "C3D/Files/Civil 3D Training/C3D_Metric_Training(2022)-v1.1/Training Files/Civil 3D (Metric) Training/Training Files";
+        /// <summary>
+        /// The template server: the setting SYROVEL_TEMPLATES_SERVER (environment), else this machine.
+        /// </summary>
+        public static string TEMPLATES_SERVER => Environment.GetEnvironmentVariable("SYROVEL_TEMPLATES_SERVER") ?? "http://127.0.0.1:5081/";
+
+        /// <summary>The folder of the templates on the server; file names are appended to it.</summary>
+        public static string TEMPLATES_BASE_URI => TEMPLATES_SERVER.TrimEnd('/') + "/" + "C3D/Files/Civil 3D Training/C3D_Metric_Training(2022)-v1.1/Training Files/Civil 3D (Metric) Training/Training Files" + "/";
 
         //const
         private const string CMD_CARACTERSITIC_ZONE = "LorriTo Civil3DIL Templates, version: {0}";
@@ -44,7 +50,7 @@ namespace SyroVel.C3DData.Commands
         private readonly ILicService _licenceManager = App.GetService<ILicService>();
         private readonly IDialogService _ide = App.GetService<IDialogService>();
         private readonly IC3DDataAccess _c3dData = App.GetService<IC3DDataAccess>();
-        private readonly string COMMAND_SETTINGS_FILE_PATH = System.IO.Path.Combine(Utils.AppPath.AppDataC3DILDir, SyroVel.SD.TemplateFilesetupFileName) ?? "";
+        private readonly string COMMAND_SETTINGS_FILE_PATH = System.IO.Path.Combine(Utils.AppPath.AppDataC3DILDir, SD.TemplateFilesetupFileName) ?? "";
         private readonly Editor ed = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
 
 

@@ -16,6 +16,7 @@ using SyroVel.Utils;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Extensions.DependencyInjection;
+using DataGrid = System.Windows.Controls.DataGrid;
 
 namespace SyroVel.PL.ViewModels
 {
@@ -230,10 +231,8 @@ namespace SyroVel.PL.ViewModels
             try
             {
                 IsDownloading = true;
-                // Looks up the grid by name before any network call. If the view has no element
-                // called "_dataGrid", the later ItemsSource reset fails after the settings have
-                // already been written.
-                DataGrid _dataGrid = (DataGrid)Window.FindName("_dataGrid");
+                // Looks up the view's grid by name before any network call.
+                DataGrid _dataGrid = (DataGrid)Window.FindName("TemplateFilesDataGrid");
 
                 TemplateFilesCollectionM templateFilesCollectionM = await _webSrv.GetMetaData<TemplateFilesCollectionM>();
 

@@ -1,0 +1,22 @@
+using SyroVel.Core.MVVM;
+using SyroVel.PL.Models;
+
+namespace SyroVel.PL.ViewModels
+{
+    /// <summary>
+    /// View model of the MVVM test view (ELLERIA_DEBUG_TEST): the form that hosts the view, and the
+    /// test model the view binds to.
+    /// </summary>
+    public class MVVMTestVM : BaseVM
+    {
+        private readonly HostForm _hostForm;
+
+        public MVVMTestVM(HostForm hostForm)
+        {
+            _hostForm = hostForm;
+            HostView = hostForm;
+        }
+
+        public AppTestM AppTest { get; } = new AppTestM();
+    }
+}
