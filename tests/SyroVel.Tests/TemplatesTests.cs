@@ -102,6 +102,22 @@ public class TemplatesTests : IClassFixture<TemplateServerFixture>
         finally { Environment.SetEnvironmentVariable("SYROVEL_TEMPLATES_SERVER", set); }
     }
 
+    [Fact]
+    public void SavedListReadsBackWithoutTheRowState()
+    {
+        var list = Srv.GetMetaData<TemplateFilesCollectionM>().GetAwaiter().GetResult();
+        list.templates[0].CloudVersion = "2025.6.9";
+        list.templates[0].IsSelected = true;
+        var saved = new TemplatesSettingsM { LastUpdateDate = new DateTime(2026, 1, 2), file_version = list.file_version, TemplateFilesCollectionM = list.templates };
+        string path = Path.Combine(fx.DataDir, Strings.Static.TemplateFilesetupFileName);
+        var io = App.GetService<IDataIOService>();
+        io.Write(saved, path);
+        var read = io.Read<TemplatesSettingsM>(path);
+        Assert.Equal((new DateTime(2026, 1, 2), "2"), (read.LastUpdateDate, read.file_version));
+        TemplateFileM road = read.GetTemplateFileByName("road.dwt");
+        Assert.Equal(("2025.5.8", "2025.6.9", "Roads", false), (road.version, road.CloudVersion, road.description, road.IsSelected));
+    }
+
     // The list is fetched again when the saved one is missing (never updated) or two whole days old.
     [Theory]
     [InlineData(null, true)]
