@@ -70,6 +70,7 @@ public class TemplatesTests : IClassFixture<TemplateServerFixture>
         Assert.Equal("2", list.file_version);
         Assert.Equal(new[] { "Road.dwt", "Site.dwt" }, list.templates.Select(t => t.name));
         Assert.Equal("2025.6.1", list.GetTemplateFileByName("site.DWT").version);
+        Assert.Equal(File.ReadAllText(Path.Combine(fx.DataDir, "metadata.json")), Srv.LoadStringFromUrl(TemplatesCMD.TEMPLATES_BASE_URI + "metadata.json").GetAwaiter().GetResult());
     }
 
     [Fact]

@@ -106,6 +106,7 @@ namespace SyroVel.Services
     {
         Task<T> GetMetaData<T>();
         Task<bool> SaveFile(string dir, string name);
+        Task<string> LoadStringFromUrl(string url);
     }
 
     public interface IPktService

@@ -9,11 +9,8 @@ namespace SyroVel.PL.ViewModels
     /// </summary>
     public class MVVMTestVM : BaseVM
     {
-        private readonly HostForm _hostForm;
-
         public MVVMTestVM(HostForm hostForm)
         {
-            _hostForm = hostForm;
             HostView = hostForm;
         }
 
