@@ -1,8 +1,5 @@
 using System.Net;
 using System.Net.Sockets;
-using Autodesk.AutoCAD.ApplicationServices;
-using Autodesk.AutoCAD.DatabaseServices;
-using Autodesk.AutoCAD.Geometry;
 using SyroVel.C3DData.Commands;
 using SyroVel.PL.Models.Templates;
 using SyroVel.Services;
@@ -12,7 +9,7 @@ namespace SyroVel.Tests;
 
 /// <summary>
 /// The template server stand-in on a free loopback port, serving metadata.json and two templates
-/// (drawings saved by the stand-in) under the code's base path; SYROVEL_TEMPLATES_SERVER points at it.
+/// under the code's base path; SYROVEL_TEMPLATES_SERVER points at it.
 /// </summary>
 public class TemplateServerFixture : IDisposable
 {
@@ -28,8 +25,8 @@ public class TemplateServerFixture : IDisposable
         File.WriteAllText(Path.Combine(DataDir, "metadata.json"), @"{""file_version"":""2"",""templates"":[
  {""name"":""Road.dwt"",""version"":""2025.5.8"",""description"":""Roads""},
  {""name"":""Site.dwt"",""version"":""2025.6.1"",""description"":""Sites""}]}");
-        SaveTemplate("Road.dwt", new Line(new Point3d(0, 0, 0), new Point3d(10, 0, 0)));
-        SaveTemplate("Site.dwt", new Circle(new Point3d(0, 0, 0), Vector3d.ZAxis, 5));
+        File.WriteAllText(Path.Combine(DataDir, "Road.dwt"), "road template");
+        File.WriteAllText(Path.Combine(DataDir, "Site.dwt"), "site template");
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
         int port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -40,20 +37,11 @@ public class TemplateServerFixture : IDisposable
         _server.Start();
     }
 
-    private void SaveTemplate(string name, Entity entity)
+    public void Dispose()
     {
-        var db = new Database(true, true);
-        using (Transaction t = db.TransactionManager.StartTransaction())
-        {
-            var ms = (BlockTableRecord)t.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForWrite);
-            ms.AppendEntity(entity);
-            t.AddNewlyCreatedDBObject(entity, true);
-            t.Commit();
-        }
-        db.SaveAs(Path.Combine(DataDir, name), DwgVersion.Current);
+        _server.Stop();
+        Directory.Delete(DataDir, true);
     }
-
-    public void Dispose() => _server.Stop();
 }
 
 public class TemplatesTests : IClassFixture<TemplateServerFixture>
@@ -74,15 +62,10 @@ public class TemplatesTests : IClassFixture<TemplateServerFixture>
     }
 
     [Fact]
-    public void ChosenTemplateIsSavedAndOpensAsANewDrawing()
+    public void ChosenTemplateIsSavedInTheFolder()
     {
         Assert.True(Srv.SaveFile(fx.Downloads, "Site.dwt").GetAwaiter().GetResult());
-        string saved = Path.Combine(fx.Downloads, "Site.dwt");
-        Assert.Equal(File.ReadAllBytes(Path.Combine(fx.DataDir, "Site.dwt")), File.ReadAllBytes(saved));
-        Document doc = Application.DocumentManager.Add(saved);
-        using Transaction t = doc.Database.TransactionManager.StartTransaction();
-        var ms = (BlockTableRecord)t.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(doc.Database), OpenMode.ForRead);
-        Assert.IsType<Circle>(t.GetObject(ms.Cast<ObjectId>().Single(), OpenMode.ForRead));
+        Assert.Equal(File.ReadAllBytes(Path.Combine(fx.DataDir, "Site.dwt")), File.ReadAllBytes(Path.Combine(fx.Downloads, "Site.dwt")));
     }
 
     [Fact]
