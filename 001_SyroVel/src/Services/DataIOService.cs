@@ -15,7 +15,7 @@ namespace SyroVel.Services
 
         private static readonly JsonSerializerSettings Typed = new() { TypeNameHandling = TypeNameHandling.Objects, Converters = Converters };
 
-        public void Write<T>(object obj, string path)
+        public void Write<T>(T obj, string path)
         {
             PathUtils.CreateDirIfNotExist(PathUtils.GetDirPathByFilePath(path));
             File.WriteAllText(path, JsonConvert.SerializeObject(obj, Formatting.Indented, Converters));
@@ -23,8 +23,6 @@ namespace SyroVel.Services
 
         /// <summary>A missing file throws; an empty one gives default(T).</summary>
         public T Read<T>(string path) => JsonConvert.DeserializeObject<T>(File.ReadAllText(path), Converters)!;
-
-        public void Write(object obj, string path) => Write<object>(obj, path);
 
         public void WriteAll<T>(T obj, string path) => Write<T>(obj!, path);
 

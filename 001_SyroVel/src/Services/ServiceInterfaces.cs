@@ -48,8 +48,7 @@ namespace SyroVel.Services
 
     public interface IDataIOService
     {
-        void Write<T>(object obj, string path);
-        void Write(object obj, string path);
+        void Write<T>(T obj, string path);
         T Read<T>(string path);
         void WriteAll<T>(T obj, string path);
         string GetHelpCmdRtfFile(string name);
@@ -103,6 +102,8 @@ namespace SyroVel.Services
     public interface IPLSrv
     {
         bool ShowHelpCmd(PL.ViewModels.HelpCmdVM vm);
+        bool ShowTemplates(PL.ViewModels.TemplatesVM vm);
+        bool ShowXdataManager(PL.ViewModels.XdataManagerVM vm);
         Task ClosePktUpdateAsync();
     }
 
@@ -110,6 +111,7 @@ namespace SyroVel.Services
     {
         Task<T> GetMetaData<T>();
         Task<bool> SaveFile(string dir, string name);
+        Task<string> LoadStringFromUrl(string url);
     }
 
     public interface IPktService
