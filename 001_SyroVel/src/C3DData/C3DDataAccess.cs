@@ -10,6 +10,9 @@ using System.Globalization;
 using System.Runtime.CompilerServices;
 using SyroVel.Core.MVVM;
 using SyroVel.Services;
+using SyroVel.PL.Models.ExportDisAndReg;
+using SyroVel.PL.Models.Surface2Dis;
+using System.Collections.ObjectModel;
 
 namespace SyroVel.C3DData
 {
@@ -297,6 +300,71 @@ namespace SyroVel.C3DData
             PromptPointResult res = GetDocument().Editor.GetPoint(opt);
             angle = Math.Atan2(res.Value.Y - y, res.Value.X - x) * 180 / Math.PI;
             return res.Status == PromptStatus.OK;
+        }
+
+        /// <summary>
+        /// The model space's points (block references, points, COGO points) and lines (polylines,
+        /// 2D/3D polylines, feature lines) with their elevation range; export paths beside the drawing.
+        /// </summary>
+        public ExportDisAndRegCollectionsM GetExportDisRegData()
+        {
+            Transaction t = GetTransaction(out bool own);
+            var items = new ObservableCollection<PL.Models.ExportDisAndReg.SurfaceM>();
+            foreach (ObjectId id in GetBlockTableRec(t, GetBlockTable(t, OpenMode.ForRead), OpenMode.ForRead))
+            {
+                var e = (Entity)t.GetObject(id, OpenMode.ForRead);
+                string name = $"{e.GetType().Name} {e.Handle}";
+                switch (e)
+                {
+                    case BlockReference br: items.Add(new(id, br.Name, 1, br.Position.Z, br.Position.Z)); break;
+                    case DBPoint pt: items.Add(new(id, name, 1, pt.Position.Z, pt.Position.Z)); break;
+                    case CogoPoint cp: items.Add(new(id, name, 1, cp.Location.Z, cp.Location.Z)); break;
+                    case Polyline3d or Polyline2d or Polyline or FeatureLine:
+                        Extents3d ext = e.GeometricExtents;
+                        int count = e is Polyline pl ? pl.NumberOfVertices : e is FeatureLine fl ? fl.GetPoints(FeatureLinePointType.AllPoints).Count : ((System.Collections.IEnumerable)e).Cast<ObjectId>().Count();
+                        items.Add(new(id, name, count, ext.MinPoint.Z, ext.MaxPoint.Z));
+                        break;
+                }
+            }
+            if (own) { t.Commit(); t.Dispose(); }
+            return new ExportDisAndRegCollectionsM { SurfaceColl = items, CurExportFullName = ExportFullName() };
+        }
+
+        /// <summary>The drawing's TIN surfaces with their point count and elevation range.</summary>
+        public ExportDisAndRegCollectionsM GetExportRegDisBouData()
+        {
+            var items = new ObservableCollection<PL.Models.ExportDisAndReg.SurfaceM>();
+            foreach (TinSurface s in GetSurfaces().OfType<TinSurface>())
+            {
+                TinSurfaceProperties p = s.GetTinProperties();
+                items.Add(new(s.ObjectId, s.Name, p.NumberOfPoints, p.MinimumElevation, p.MaximumElevation));
+            }
+            return new ExportDisAndRegCollectionsM { SurfaceColl = items, CurExportFullName = ExportFullName() };
+        }
+
+        /// <summary>The drawing's TIN surfaces; REG and DIS files named after the drawing.</summary>
+        public Surface2DisCollectionsM GetSurface2DisData()
+        {
+            string name = ExportFullName();
+            return new Surface2DisCollectionsM
+            {
+                SurfaceColl = new(GetSurfaces().OfType<TinSurface>().Select(s => new PL.Models.Common.SurfaceM(s.Name))),
+                CurrRegFullName = name + ".reg",
+                CurrDisFullName = name + ".dis",
+            };
+        }
+
+        /// <summary>Every surface of the drawing, by name.</summary>
+        public ObservableCollection<PL.Models.Common.SurfaceM> GetSurfaceBouData()
+            => new(GetSurfaces().Select(s => new PL.Models.Common.SurfaceM(s.Name)));
+
+        /// <summary>The drawing's path without extension; an unsaved drawing exports to the application data folder.</summary>
+        private string ExportFullName()
+        {
+            string dwg = GetDatabase().Filename;
+            return string.IsNullOrEmpty(dwg)
+                ? Path.Combine(SyroVel.Utils.PathUtils.GetAppDataFolder(), "Export")
+                : Path.Combine(Path.GetDirectoryName(dwg) ?? "", Path.GetFileNameWithoutExtension(dwg));
         }
     }
 }

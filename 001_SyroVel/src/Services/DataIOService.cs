@@ -21,6 +21,8 @@ namespace SyroVel.Services
             File.WriteAllText(path, JsonConvert.SerializeObject(obj, Formatting.Indented, Converters));
         }
 
+        public void Write(object obj, string path) => Write<object>(obj, path);
+
         /// <summary>A missing file throws; an empty one gives default(T).</summary>
         public T Read<T>(string path) => JsonConvert.DeserializeObject<T>(File.ReadAllText(path), Converters)!;
 

@@ -49,6 +49,7 @@ namespace SyroVel.Services
     public interface IDataIOService
     {
         void Write<T>(object obj, string path);
+        void Write(object obj, string path);
         T Read<T>(string path);
         void WriteAll<T>(T obj, string path);
         string GetHelpCmdRtfFile(string name);
@@ -93,11 +94,21 @@ namespace SyroVel.Services
         void Zoom(Point3d min, Point3d max, Point3d center = default, double factor = 1);
         bool SelectGridBasePoint(out double x, out double y);
         bool SelectGridBaseAngle(double x, double y, out double angle);
+        PL.Models.ExportDisAndReg.ExportDisAndRegCollectionsM GetExportDisRegData();
+        PL.Models.ExportDisAndReg.ExportDisAndRegCollectionsM GetExportRegDisBouData();
+        PL.Models.Surface2Dis.Surface2DisCollectionsM GetSurface2DisData();
+        System.Collections.ObjectModel.ObservableCollection<PL.Models.Common.SurfaceM> GetSurfaceBouData();
     }
 
     public interface IPLSrv
     {
         bool ShowHelpCmd(PL.ViewModels.HelpCmdVM vm);
+        bool ShowExportDisReg(PL.ViewModels.ExportDisRegVM vm);
+        bool ShowExportRegDisBou(PL.ViewModels.ExportRegDisBouVM vm);
+        bool ShowExportRegDis(PL.ViewModels.ExportRegDisVM vm);
+        bool ShowPGroup2REG(PL.ViewModels.PGroup2REGVM vm);
+        bool ShowSurface2Dis(PL.ViewModels.Surface2DisVM vm);
+        bool ShowSurfaceBou(PL.ViewModels.SurfaceBouVM vm);
     }
 
     public interface IUpdateTemplatesWebService

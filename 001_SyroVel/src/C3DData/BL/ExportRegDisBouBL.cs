@@ -2,8 +2,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.Civil;
 using Autodesk.Civil.DatabaseServices;
-using SyroVel.PL.Enums;
-using SyroVel.PL.Models.ExportRegDisBou;
+using SyroVel.PL.Models.ExportDisAndReg;
 using SyroVel.Services;
 using System;
 using System.Collections.Generic;
@@ -24,7 +23,7 @@ namespace SyroVel.C3DData.BL
         /// <summary>
         /// Nothing is read or written unless at least one of the three files is requested.
         /// </summary>
-        public void SetExportDisRegBouData(ExportRegDisBouSettingsM settings)
+        public void SetExportDisRegBouData(ExportDisAndRegSettingsM settings)
         {
             if (settings.IsRegFile || settings.IsDisFile || settings.IsBouFile)
             {
@@ -55,7 +54,7 @@ namespace SyroVel.C3DData.BL
         /// data clip boundaries and selected breaklines. Boundary rows use the line number in iii,
         /// and hidden area rows use the cycling code in i_cl.
         /// </summary>
-        private void LoadSummaryDataReg(ExportRegDisBouSurfaceM selectedSurface)
+        private void LoadSummaryDataReg(SurfaceM selectedSurface)
         {
             using Transaction transaction = _c3DDataAccess.StartTransaction(out bool isNewTransaction, false);
 
@@ -222,7 +221,7 @@ namespace SyroVel.C3DData.BL
             File.WriteAllLines(path, lines);
         }
 
-        private void SetExportDataPointsData(ExportRegDisBouSettingsM settings)
+        private void SetExportDataPointsData(ExportDisAndRegSettingsM settings)
         {
             List<string> linesPoints = new();
 
@@ -231,7 +230,7 @@ namespace SyroVel.C3DData.BL
             double x;
             double y;
             double z;
-            foreach (ExportRegDisBouSurfaceM surface in settings.SurfaceColl)
+            foreach (SurfaceM surface in settings.SurfaceColl)
             {
                 // Only selected entries with MinElv above 0 and a readable id are exported.
                 if (surface.IsSelected && surface.MinElv > 0 && surface.AutocadId != ObjectId.Null && transaction.GetObject(surface.AutocadId, OpenMode.ForRead) != null)
@@ -315,7 +314,7 @@ namespace SyroVel.C3DData.BL
             return big_generate_string;
         }
 
-        private void SetExportDataAlignmentData(ExportRegDisBouSettingsM settings)
+        private void SetExportDataAlignmentData(ExportDisAndRegSettingsM settings)
         {
             List<string> linesPoints = new();
 
@@ -325,7 +324,7 @@ namespace SyroVel.C3DData.BL
             // exported line gets 1.
             int nrLinii = 0;
 
-            foreach (ExportRegDisBouSurfaceM surface in settings.SurfaceColl)
+            foreach (SurfaceM surface in settings.SurfaceColl)
             {
                 if (surface.IsSelected && surface.MinElv > 0)
                 {
@@ -596,7 +595,7 @@ namespace SyroVel.C3DData.BL
         /// Same selection rules as the point export, but without the null-id check before reading.
         /// Rows use the point group layout.
         /// </summary>
-        private void SetExportDataPointsGroupsData(ExportRegDisBouSettingsM settings)
+        private void SetExportDataPointsGroupsData(ExportDisAndRegSettingsM settings)
         {
             List<string> linesPoints = new();
 
@@ -606,7 +605,7 @@ namespace SyroVel.C3DData.BL
             double y;
             double z;
 
-            foreach (ExportRegDisBouSurfaceM surface in settings.SurfaceColl)
+            foreach (SurfaceM surface in settings.SurfaceColl)
             {
                 if (surface.IsSelected && surface.MinElv > 0)
                 {

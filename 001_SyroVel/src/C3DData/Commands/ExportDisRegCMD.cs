@@ -1,7 +1,7 @@
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Runtime;
 using SyroVel.C3DData.BusinessLogic;
-using SyroVel.PL.Models.ExportDisReg;
+using SyroVel.PL.Models.ExportDisAndReg;
 using SyroVel.PL.ViewModels;
 using SyroVel.Services;
 using SyroVel.Utils;
@@ -9,6 +9,7 @@ using CommunityToolkit.Mvvm.Input;
 using System;
 using System.IO;
 using SysVer = System.Version;
+using Exception = System.Exception;
 
 namespace SyroVel.C3DData.Commands
 {
@@ -41,11 +42,6 @@ namespace SyroVel.C3DData.Commands
         private readonly IC3DDataAccess _c3dData = App.GetService<IC3DDataAccess>();
         readonly IDataIOService iOService = App.GetService<IDataIOService>();
         readonly IPLSrv _plSrv = App.GetService<IPLSrv>();
-
-        /// <summary>
-        /// Settings are saved under a fixed Settings2023 folder in the application data directory.
-        /// </summary>
-        readonly string _appDataDir = Path.Combine(AppPath.AppDataC3DILDir, @"Settings2023") ?? "";
 
         readonly string _dialogTitle;
 
@@ -82,9 +78,8 @@ namespace SyroVel.C3DData.Commands
                     CancelCmd = new RelayCommand<object>(CancelRegDis_Execute, CancelCan)
                 };
 
-                // ShowExportDisReg returning true is treated as a cancel, so the cancelled message
-                // is written on that result.
-                if (_plSrv.ShowExportDisReg(_edrVM))
+                // The export runs from the dialog's Execute button; any other close is a cancel.
+                if (!_plSrv.ShowExportDisReg(_edrVM))
                 {
                     _ed.WriteMessage("\r\nThe command was cancelled.");
                 }
@@ -149,7 +144,7 @@ namespace SyroVel.C3DData.Commands
 
                 // Settings are written only after the export succeeds, so a failed export keeps
                 // the last saved choices.
-                iOService.Write<ExportDisRegSettingsM>(_edrVM!.Settings, _appDataDir);
+                _edrVM!.WriteSettings();
 
                 _edrVM!.DialogResult = System.Windows.Forms.DialogResult.OK;
 

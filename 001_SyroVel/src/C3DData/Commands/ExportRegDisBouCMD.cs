@@ -6,6 +6,7 @@ using SyroVel.Utils;
 using System;
 using System.IO;
 using SysVer = System.Version;
+using Exception = System.Exception;
 
 namespace SyroVel.C3DData.Commands
 {
@@ -76,8 +77,8 @@ namespace SyroVel.C3DData.Commands
                 // model itself supplies.
                 _erdbVM = new(Version);
 
-                // A true result from ShowExportRegDisBou is treated as a cancel.
-                if (_plSrv.ShowExportRegDisBou(_erdbVM))
+                // The export runs from the dialog's own Execute; any other close is a cancel.
+                if (!_plSrv.ShowExportRegDisBou(_erdbVM))
                 {
                     _ed.WriteMessage("\r\nThe command was cancelled.");
                 }

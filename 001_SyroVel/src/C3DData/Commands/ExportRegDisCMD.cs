@@ -11,7 +11,6 @@ using Autodesk.Civil.DatabaseServices;
 using SyroVel.PL.Models.ExportRegDis;
 using System.Runtime.CompilerServices;
 
-using SD = SyroVel.Strings.Static;
 using AcadApp = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 
 
@@ -46,7 +45,7 @@ namespace SyroVel.C3DData.Commands
         /// <summary>
         /// Settings are kept in a per-user file under the application's data folder.
         /// </summary>
-        private readonly string _addConvertExportRegDisModelFilePath = Path.Combine(AppPath.AppDataC3DILDir, "viewexportregdissettings.c3edata") ?? "";
+        private readonly string _addConvertExportRegDisModelFilePath = Path.Combine(AppPath.AppDataC3DILDir, "ExportRegDisSettings.data") ?? "";
 
         private ExportRegDisVM _exportRegDisVM;
         #endregion
@@ -620,8 +619,8 @@ namespace SyroVel.C3DData.Commands
         private void WriteSettings()
         {
             // Skipped when the command ended before the view model was created, for example when
-            // the licence check failed.
-            if(_exportRegDisVM != null)
+            // the licence check failed, and after a cancel, which drops the settings.
+            if(_exportRegDisVM?.Settings != null)
                 _exportRegDisVM.WriteSettings();
         }
         private void FailCommand(System.Exception ex, string errorTitle)

@@ -3,7 +3,6 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.Civil.DatabaseServices;
-using SyroVel.PL.VIew;
 using SyroVel.PL.ViewModels;
 using SyroVel.Services;
 using System;

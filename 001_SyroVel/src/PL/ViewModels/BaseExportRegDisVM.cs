@@ -134,14 +134,15 @@ namespace SyroVel.PL.ViewModels
         {
             //Init availables states
             List<OptListItemM> availableRegList = new List<OptListItemM>();
-            availableRegList.Add(new OptListItemM("Before-Breaklines", "BeforeBreaklines", true));
-            availableRegList.Add(new OptListItemM("After-Breaklines", "AfterBreaklines", true));
-            availableRegList.Add(new OptListItemM("Check Gaps/Overlaps", "CheckGapsOverlaps", true));
+            availableRegList.Add(new OptListItemM("Block References", SD.BLOCKREF, true));
+            availableRegList.Add(new OptListItemM("Points", SD.POINT3D, true));
+            availableRegList.Add(new OptListItemM("COGO Points", SD.COGOPOINT, true));
 
             List<OptListItemM> availableDisList = new List<OptListItemM>();
-            availableDisList.Add(new OptListItemM("PIs and Endpoints", "PIs_and_Endpoints", true));
-            availableDisList.Add(new OptListItemM("Gap Points", "GapPoints", true));
-            availableDisList.Add(new OptListItemM("Overlap Points", "OverlapPoints", true));
+            availableDisList.Add(new OptListItemM("3D Polylines", SD.POLYLINE3D, true));
+            availableDisList.Add(new OptListItemM("2D Polylines", SD.POLYLINE2D, true));
+            availableDisList.Add(new OptListItemM("Polylines", SD.POLYLINE, true));
+            availableDisList.Add(new OptListItemM("Feature Lines", SD.FEATURELINE, true));
 
             //Create available REG, DIS collection
             Settings.AvailableRegColl = new ObservableCollection<OptListItemM>(availableRegList);

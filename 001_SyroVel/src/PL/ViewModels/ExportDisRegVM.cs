@@ -2,18 +2,15 @@ namespace SyroVel.PL.ViewModels
 {
 	using CommunityToolkit.Mvvm.Input;
 
-	using SyroVel.Core.Services;
-	using SyroVel.Core.Utils;
 	using System;
 	using System.IO;
 	using System.Windows;
-	using SyroVel.PL.Models.ExportDisReg;
+	using SyroVel.PL.Models.ExportDisAndReg;
 	using SyroVel.PL.Core.Interfaces;
 	using Autodesk.Civil.DatabaseServices;
 	using log4net;
 	using System.Windows.Controls;
 	using SyroVel.Utils;
-	using MahApps.Metro.Controls.Dialogs;
 
 
 	/// <summary>
@@ -92,8 +89,8 @@ namespace SyroVel.PL.ViewModels
 
         }
         private double minWidth = 600;
-        private ExporDistRegCollectionsM collections;
-		public ExporDistRegCollectionsM Collections
+        private ExportDisAndRegCollectionsM collections;
+		public ExportDisAndRegCollectionsM Collections
 		{
 			get => collections;
 			set
@@ -103,8 +100,8 @@ namespace SyroVel.PL.ViewModels
 			}
 		}
 
-		private ExportDisRegSettingsM settings;
-		public ExportDisRegSettingsM Settings
+		private ExportDisAndRegSettingsM settings;
+		public ExportDisAndRegSettingsM Settings
 		{ 
 			get => settings;
 			set
@@ -217,7 +214,7 @@ namespace SyroVel.PL.ViewModels
 		{
 			// Requires Collections and its SurfaceColl to be non-null. Each surface's IsSelected
 			// setter handles its own change notification.
-			foreach (ExportDisRegSurfaceM surface in this.Collections.SurfaceColl)
+			foreach (SurfaceM surface in this.Collections.SurfaceColl)
 			{
 				surface.IsSelected = true;
 			}
@@ -230,7 +227,7 @@ namespace SyroVel.PL.ViewModels
 
 		private void UnSelectAllSurfacesMethod()
 		{
-			foreach (ExportDisRegSurfaceM surface in this.Collections.SurfaceColl)
+			foreach (SurfaceM surface in this.Collections.SurfaceColl)
 			{
 				surface.IsSelected = false;
 			}
@@ -357,7 +354,7 @@ namespace SyroVel.PL.ViewModels
 		{
 
 			// The current settings are written to the settings file before the window closes.
-			this._ioSrv.Write<ExportDisRegSettingsM>(this.Settings, this.SettingsFilePath);
+			this._ioSrv.Write<ExportDisAndRegSettingsM>(this.Settings, this.SettingsFilePath);
 			((System.Windows.Window)this.Window).Close();
 		}
 
@@ -405,21 +402,24 @@ namespace SyroVel.PL.ViewModels
 			return $"{this.Title}, ver. {this.Version}";
 		}
 
-		private void LoadSettings(ExporDistRegCollectionsM collectionsM)
+		private void LoadSettings(ExportDisAndRegCollectionsM collectionsM)
 		{
 			var file = this.SettingsFilePath;
 			FileInfo fi = new FileInfo(file);
 
 			if (fi.Exists)
 			{
-				this.settings = ExportDisRegSettingsM.GetDefaults(collectionsM);
+				// The saved choices are read back; the element list is always the current
+				// drawing's.
+				this.settings = this._ioSrv.Read<ExportDisAndRegSettingsM>(file);
+				this.settings.SurfaceColl = collectionsM.SurfaceColl;
 			}
 			else
 			{
-				this.settings = ExportDisRegSettingsM.GetDefaults(collectionsM);
+				this.settings = ExportDisAndRegSettingsM.GetDefaults(collectionsM);
 				// Creates the settings file on the first run so that later writes target an
 				// existing path.
-				this._ioSrv.Write<ExportDisRegSettingsM>(this.settings, file);
+				this._ioSrv.Write<ExportDisAndRegSettingsM>(this.settings, file);
 			}
 
 			// Runs after either branch, so freshly written defaults get the same adjustment as an

@@ -1,7 +1,7 @@
 using SyroVel.C3DData.BL;
 using SyroVel.Core.MVVM;
 using SyroVel.PL.Core.Interfaces;
-using SyroVel.PL.Models.ExportRegDisBou;
+using SyroVel.PL.Models.ExportDisAndReg;
 using CommunityToolkit.Mvvm.Input;
 using log4net.Repository.Hierarchy;
 using System;
@@ -44,11 +44,11 @@ namespace SyroVel.PL.ViewModels
         private double _minHeight = 600;
         private double _minWidth = 700;
 
-        private ExportRegDisBouSurfaceM _selectedSurface;
+        private SurfaceM _selectedSurface;
 
-        private ExportRegDisBouCollectionsM _collections;
+        private ExportDisAndRegCollectionsM _collections;
 
-        private ExportRegDisBouSettingsM _settings;
+        private ExportDisAndRegSettingsM _settings;
 
         private bool _isHelpEnabled;
 
@@ -121,7 +121,7 @@ namespace SyroVel.PL.ViewModels
         }
 
 
-        public ExportRegDisBouSurfaceM SelectedSurface
+        public SurfaceM SelectedSurface
         {
             get => _selectedSurface;
             set
@@ -161,7 +161,7 @@ namespace SyroVel.PL.ViewModels
         /// fixed extension. For example, "C:\out\old.dis" with a surface named "EG" becomes
         /// "C:\out\EG.dis". Any name the user typed is overwritten.
         /// </summary>
-        private void UpdateFilePaths(ExportRegDisBouSurfaceM selectedSurface)
+        private void UpdateFilePaths(SurfaceM selectedSurface)
         {
             // Cập nhật DisFilePath
             Settings.DisFilePath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Settings.DisFilePath), selectedSurface.Name + ".dis");
@@ -175,7 +175,7 @@ namespace SyroVel.PL.ViewModels
 
 
 
-        public ExportRegDisBouCollectionsM Collections
+        public ExportDisAndRegCollectionsM Collections
         {
             get => _collections;
             set
@@ -185,7 +185,7 @@ namespace SyroVel.PL.ViewModels
             }
         }
 
-        public ExportRegDisBouSettingsM Settings
+        public ExportDisAndRegSettingsM Settings
         {
             get => _settings;
             set
@@ -546,9 +546,9 @@ namespace SyroVel.PL.ViewModels
 
             if (fileInfo.Exists)
             {
-                Settings = _ioSrv.Read<ExportRegDisBouSettingsM>(filePath);
+                Settings = _ioSrv.Read<ExportDisAndRegSettingsM>(filePath);
 
-                ExportRegDisBouSettingsM cachedSettings = ExportRegDisBouSettingsM.GetDefaults(_collections); 
+                ExportDisAndRegSettingsM cachedSettings = ExportDisAndRegSettingsM.GetDefaults(_collections); 
                 
                 //Update settings collection
                 Settings.SurfaceColl = cachedSettings.SurfaceColl;
@@ -562,7 +562,7 @@ namespace SyroVel.PL.ViewModels
             }
             else //Don't have file settings
             {
-                Settings = ExportRegDisBouSettingsM.GetDefaults(_collections);
+                Settings = ExportDisAndRegSettingsM.GetDefaults(_collections);
 
                 _ioSrv.Write(Settings, filePath);
             }    
@@ -581,7 +581,7 @@ namespace SyroVel.PL.ViewModels
         /// li2 are ignored, so the check is one-directional. Duplicates are allowed. If either list
         /// is empty, the result is false, even when both are empty.
         /// </summary>
-        private bool CheckCollectionEquals(ObservableCollection<ExportRegDisBouSurfaceM> li1, ObservableCollection<ExportRegDisBouSurfaceM> li2)
+        private bool CheckCollectionEquals(ObservableCollection<SurfaceM> li1, ObservableCollection<SurfaceM> li2)
         {
             if (li1.Count == 0 || li2.Count == 0) return false;
 

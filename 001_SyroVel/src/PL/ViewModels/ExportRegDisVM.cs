@@ -1,6 +1,5 @@
 using Autodesk.Civil.DatabaseServices;
 using CommunityToolkit.Mvvm.Input;
-using SyroVel.LIB.Log4Net;
 using SyroVel.PL.Models.ExportRegDis;
 using SyroVel.PL.Views.ExportRegDisViews;
 using SyroVel.Services;
@@ -11,8 +10,6 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.ApplicationServices.Core;
 using SyroVel.PL.Core.Interfaces;
-using SyroVel.PL.Views.HelpCmd;
-using SyroVel.PL.ViewModels.HelpCmd;
 
 namespace SyroVel.PL.ViewModels
 {
@@ -58,8 +55,9 @@ namespace SyroVel.PL.ViewModels
             // application data folder.
             _settingsFile = Path.Combine(AppPath.AppDataC3DILDir, APP_DATA_SETTINGS_FILE) ?? "";
             // The settings must exist before InitPages, because every page is given this same
-            // model instance and edits on any page land in it.
-            Settings = new ExportRegDisSettingsM();
+            // model instance and edits on any page land in it. The last run's settings are read
+            // back when there are any.
+            Settings = (File.Exists(_settingsFile) ? _ioSrv.Read<ExportRegDisSettingsM>(_settingsFile) : null) ?? new ExportRegDisSettingsM();
             WindowTitle = GetDialogTitle();
 
             InitPages();
@@ -449,8 +447,7 @@ namespace SyroVel.PL.ViewModels
             Settings.ElementsColl.Clear();
 
             SelectionFilter filter = new SelectionFilter([
-                new TypedValue((int)DxfCode.Start, "BlockReference"),
-                new TypedValue((int)DxfCode.LayerName, "BlockReference")
+                new TypedValue((int)DxfCode.Start, "INSERT,POINT,AECC_COGO_POINT,POLYLINE,LWPOLYLINE,AECC_FEATURE_LINE")
                 ]);
 
             PromptSelectionResult r = Application.DocumentManager.MdiActiveDocument.Editor

@@ -402,7 +402,7 @@ namespace SyroVel.PL.ViewModels
                                     shortNumber = shortNumber.Substring(shortNumber.Length - 3, 3); //just use last 3 chars
                                 }
 
-                                string fmt1 = Precisionstring(5, "{0}", shortNumber); //left zero fill 5 
+                                string fmt1 = Precisionstring(5, "0", shortNumber); //left zero fill 5 
 
                                 // The row is the formatted point number, a comma and eight spaces,
                                 // then X and Y with the chosen coordinate precision, then Z with

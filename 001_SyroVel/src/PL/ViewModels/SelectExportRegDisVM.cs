@@ -1,7 +1,5 @@
 using CommunityToolkit.Mvvm.Input;
-using SyroVel.CommonTypes;
 using SyroVel.PL.Models.ExportRegDis;
-using SyroVel.PL.Windows;
 
 namespace SyroVel.PL.ViewModels;
 

@@ -11,10 +11,8 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.Civil.DatabaseServices;
-using SyroVel.PL.Core.BaseClasses.ViewModels;
 using SyroVel.PL.Core.Interfaces;
 using SyroVel.PL.Models.Common;
-using SyroVel.PL.Models.RecentCmds;
 using SyroVel.PL.Models.Surface2Dis;
 using SyroVel.Utils;
 using CommunityToolkit.Mvvm.Input;
@@ -411,12 +409,15 @@ namespace SyroVel.PL.ViewModels
         public bool IsSelectLeastOneFile()
         {
             bool result = false;
-            if (!Settings.IsRegFile && !Settings.IsDisFile)
+            // The same switches that drive the writing: points to REG, breaklines or triangles to DIS.
+            bool isRegFile = Settings.IsSurfacePointsToRegFile;
+            bool isDisFile = Settings.IsAddSurfaceBreaklinesToDisFile || Settings.IsSurfaceTrianglesAsDisFile;
+            if (!isRegFile && !isDisFile)
             {
                 return result;
             }
-            if (Settings.IsRegFile && !string.IsNullOrEmpty(Settings.OutputRegFile)
-                || (Settings.IsDisFile && !string.IsNullOrEmpty(Settings.OutputDisFile)))
+            if (isRegFile && !string.IsNullOrEmpty(Settings.OutputRegFile)
+                || (isDisFile && !string.IsNullOrEmpty(Settings.OutputDisFile)))
             {
                 result = true;
             }
@@ -445,10 +446,13 @@ namespace SyroVel.PL.ViewModels
             int numPoints = 0;
             int numBreaklines = 0;
             string strMsg = string.Empty;
+            // The precisions are numbers of decimals ("2"), written as fixed-point formats ("F2").
+            string coordinatesFormat = "F" + Settings.CoordinatesPrecision;
+            string elevationFormat = "F" + Settings.ElevationPrecision;
             if (Settings.IsSurfacePointsToRegFile)
             {
-                int numRegPoints = SurfacePoints(Settings.SourceSurface.Name!, Settings.OutputRegFile!, Settings.CoordinatesPrecision,
-                    Settings.ElevationPrecision);
+                int numRegPoints = SurfacePoints(Settings.SourceSurface.Name!, Settings.OutputRegFile!, coordinatesFormat,
+                    elevationFormat);
                 strMsg += $"表面点(Reg)数量：{numRegPoints}\n";
             }
             if (Settings.IsAddSurfaceBreaklinesToDisFile)
@@ -458,8 +462,8 @@ namespace SyroVel.PL.ViewModels
                 {
                     append = true;
                 }
-                numBreaklines = SurfaceBreakLines(Settings.SourceSurface.Name!, Settings.OutputDisFile!, Settings.CoordinatesPrecision,
-                    Settings.ElevationPrecision, append);
+                numBreaklines = SurfaceBreakLines(Settings.SourceSurface.Name!, Settings.OutputDisFile!, coordinatesFormat,
+                    elevationFormat, append);
                 strMsg += $"表面破断线(Dis)数量：{numBreaklines}\n";
             }
             if (Settings.IsSurfaceTrianglesAsDisFile)
@@ -471,8 +475,8 @@ namespace SyroVel.PL.ViewModels
                 {
                     append = true;
                 }
-                numPoints = SurfaceTriangles(Settings.SourceSurface.Name!, Settings.OutputDisFile!, Settings.CoordinatesPrecision,
-                    Settings.ElevationPrecision, append);
+                numPoints = SurfaceTriangles(Settings.SourceSurface.Name!, Settings.OutputDisFile!, coordinatesFormat,
+                    elevationFormat, append);
                 strMsg += $"曲面三角(Dis)数量：{numPoints}\n";
             }
 
@@ -507,7 +511,7 @@ namespace SyroVel.PL.ViewModels
                         pointIndex = pointIndex + 1;
                         // Line layout: point number at width 6, X and Y at width 10 with the
                         // coordinate precision, then Z with the elevation precision.
-                        string outLine = $" {Precisionstring(6, "{0}", pointIndex)}" +
+                        string outLine = $" {Precisionstring(6, "0", pointIndex)}" +
                         $" {Precisionstring(10, coordinatesPrecision, vertex.Location.X, vertex.Location.Y)}" +
                         $"{Precisionstring(10, elevationPrecision, vertex.Location.Z)}";
 
@@ -563,7 +567,7 @@ namespace SyroVel.PL.ViewModels
                                 string outLine = "2 " +
                                     $"{Precisionstring(10, coordinatesPrecision, pt.X, pt.Y)}" +
                                     $"{Precisionstring(10, elevationPrecision, pt.Z)}" +
-                                    $"{Precisionstring(3, "{0}", g)}";
+                                    $"{Precisionstring(3, "0", g)}";
                                 file.WriteLine(outLine);
                             }
                             g = g + 1;
@@ -639,11 +643,11 @@ namespace SyroVel.PL.ViewModels
                             string outLine1 = "2 " +
                                     $"{Precisionstring(10, coordinatesPrecision, p1.X, p1.Y)}" +
                                     $"{Precisionstring(10, elevationPrecision, p1.Z)}" +
-                                    $"{Precisionstring(3, "{0}", g)}";
+                                    $"{Precisionstring(3, "0", g)}";
                             string outLine2 = "2 " +
                                     $"{Precisionstring(10, coordinatesPrecision, p2.X, p2.Y)}" +
                                     $"{Precisionstring(10, elevationPrecision, p2.Z)}" +
-                                    $"{Precisionstring(3, "{0}", g)}";
+                                    $"{Precisionstring(3, "0", g)}";
 
                             file.WriteLine(outLine1);
                             file.WriteLine(outLine2);
@@ -668,11 +672,11 @@ namespace SyroVel.PL.ViewModels
                             string outLine1 = "2 " +
                                     $"{Precisionstring(10, coordinatesPrecision, p1.X, p1.Y)}" +
                                     $"{Precisionstring(10, elevationPrecision, p1.Z)}" +
-                                    $"{Precisionstring(3, "{0}", g)}";
+                                    $"{Precisionstring(3, "0", g)}";
                             string outLine2 = "2 " +
                                     $"{Precisionstring(10, coordinatesPrecision, p2.X, p2.Y)}" +
                                     $"{Precisionstring(10, elevationPrecision, p2.Z)}" +
-                                    $"{Precisionstring(3, "{0}", g)}";
+                                    $"{Precisionstring(3, "0", g)}";
 
                             file.WriteLine(outLine1);
                             file.WriteLine(outLine2);
@@ -697,11 +701,11 @@ namespace SyroVel.PL.ViewModels
                             string outLine1 = "2 " +
                                     $"{Precisionstring(10, coordinatesPrecision, p1.X, p1.Y)}" +
                                     $"{Precisionstring(10, elevationPrecision, p1.Z)}" +
-                                    $"{Precisionstring(3, "{0}", g)}";
+                                    $"{Precisionstring(3, "0", g)}";
                             string outLine2 = "2 " +
                                     $"{Precisionstring(10, coordinatesPrecision, p2.X, p2.Y)}" +
                                     $"{Precisionstring(10, elevationPrecision, p2.Z)}" +
-                                    $"{Precisionstring(3, "{0}", g)}";
+                                    $"{Precisionstring(3, "0", g)}";
 
                             file.WriteLine(outLine1);
                             file.WriteLine(outLine2);
@@ -830,6 +834,8 @@ namespace SyroVel.PL.ViewModels
         private const string PLEASE_OUTPUT_FILE = "Please select both dis and reg files";
         private const string SELECT_GRID_SURFACE = "Select GRID Volume Surface First!";
         private const string NOT_SELECT_LEAST_ONE_FILE = "Must select at least one file!";
+        private const string CMD_NAME = "Surface2Dis.rtf";
+        private const string VS_CODE = " [Surface2DisVM]";
 
         private string title = SD.APP_NAME + DIALOG_TITLE;
         private Version version;

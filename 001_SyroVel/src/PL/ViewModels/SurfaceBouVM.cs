@@ -2,10 +2,6 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.Civil;
 using SyroVel.Core.MVVM;
-using SyroVel.Core.Utils;
-using SyroVel.DAL.Civ;
-using SyroVel.PL.Core.DialogServices;
-using SyroVel.PL.InputValidators;
 using SyroVel.PL.Models.SurfaceBou;
 using SyroVel.Utils;
 using CommunityToolkit.Mvvm.Input;
@@ -285,6 +281,25 @@ namespace SyroVel.PL.ViewModels
             input.Layers = new ObservableCollection<LayerM>();
             FillLayersList(ref input);
             return input;
+        }
+
+        /// <summary>
+        /// Lists the drawing's surfaces of the given type; an existing list is replaced.
+        /// </summary>
+        public void FillSurfacesCombo(ref SurfaceBouM surfaceBouM, SurfaceType surfaceType)
+        {
+            surfaceBouM.Grounds = new ObservableCollection<Models.Common.SurfaceM>();
+            foreach (Surface surface in _c3dSrv.GetSurfaces())
+            {
+                SurfaceType type = surface switch
+                {
+                    Autodesk.Civil.DatabaseServices.TinVolumeSurface => SurfaceType.TinVolume,
+                    Autodesk.Civil.DatabaseServices.GridVolumeSurface => SurfaceType.GridVolume,
+                    Autodesk.Civil.DatabaseServices.TinSurface => SurfaceType.Tin,
+                    _ => SurfaceType.Grid,
+                };
+                if (type == surfaceType) { surfaceBouM.Grounds.Add(new Models.Common.SurfaceM(surface.Name)); }
+            }
         }
 
         /// <summary>

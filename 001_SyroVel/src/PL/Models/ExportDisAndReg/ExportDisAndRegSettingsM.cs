@@ -1,5 +1,5 @@
 using SyroVel.Core.MVVM;
-using SyroVel.DL.Schemas.Key;
+using SyroVel.Services;
 using System.Collections.ObjectModel;
 
 namespace SyroVel.PL.Models.ExportDisAndReg
@@ -30,6 +30,9 @@ namespace SyroVel.PL.Models.ExportDisAndReg
             {
                 _isRegFile = value;
                 OnPropertyChanged(nameof(IsRegFile));
+
+                if (value && string.IsNullOrEmpty(RegFilePath) && _isAutomaticOpen)
+                    RegFilePath = App.GetService<IDialogService>().SaveFileDialogByPath(new() { "Reg Files(*.reg)|*.reg" }, "");
             }
         }
         public bool IsDisFile
@@ -39,6 +42,9 @@ namespace SyroVel.PL.Models.ExportDisAndReg
             {
                 _isDisFile = value;
                 OnPropertyChanged(nameof(IsDisFile));
+
+                if (value && string.IsNullOrEmpty(DisFilePath) && _isAutomaticOpen)
+                    DisFilePath = App.GetService<IDialogService>().SaveFileDialogByPath(new() { "Dis Files(*.dis)|*.dis" }, "");
             }
         }
         public bool IsBouFile
@@ -48,6 +54,9 @@ namespace SyroVel.PL.Models.ExportDisAndReg
             {
                 _isBouFile = value;
                 OnPropertyChanged(nameof(IsBouFile));
+
+                if (value && string.IsNullOrEmpty(BouFilePath) && _isAutomaticOpen)
+                    BouFilePath = App.GetService<IDialogService>().SaveFileDialogByPath(new() { "Bou Files(*.bou)|*.bou" }, "");
             }
         }
 
@@ -108,6 +117,27 @@ namespace SyroVel.PL.Models.ExportDisAndReg
         /// </summary>
         public ExportDisAndRegSettingsM()
         {
+        }
+
+        /// <summary>
+        /// False until SetAutomaticOpen, so loading or defaulting the settings opens no dialog.
+        /// </summary>
+        private bool _isAutomaticOpen;
+
+        /// <summary>
+        /// From here on, ticking a file that has no path asks for one.
+        /// </summary>
+        public void SetAutomaticOpen()
+        {
+            _isAutomaticOpen = true;
+        }
+
+        /// <summary>
+        /// The first selected surface, or null when none is selected.
+        /// </summary>
+        public SurfaceM FindeOneSelected()
+        {
+            return SurfaceColl.FirstOrDefault(s => s.IsSelected);
         }
         
     }

@@ -76,6 +76,13 @@ namespace SyroVel.PL.Models.ExportDisAndReg
             }
         }
 
+        /// <summary>
+        /// Rows of the REG, DIS and BOU files built from this surface.
+        /// </summary>
+        public List<string> LinesReg { get; set; } = new();
+        public List<string> LinesDis { get; set; } = new();
+        public List<string> LinesBou { get; set; } = new();
+
         public SurfaceM()
         {
 

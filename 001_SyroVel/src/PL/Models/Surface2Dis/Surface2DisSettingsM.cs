@@ -7,7 +7,6 @@ using System;
 using System.IO;
 using System.Linq;
 
-using static SyroVel.Utils.ExceptionUtils;
 
 namespace SyroVel.PL.Models.Surface2Dis
 {

@@ -3,7 +3,6 @@ using SyroVel.Services;
 using SyroVel.PL.Models.Common;
 using System.Collections.ObjectModel;
 using Autodesk.AutoCAD.GraphicsInterface;
-using SyroVel.Core.Serialization;
 
 namespace SyroVel.PL.Models.SurfaceBou
 {
