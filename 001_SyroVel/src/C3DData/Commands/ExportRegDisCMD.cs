@@ -96,8 +96,8 @@ namespace SyroVel.C3DData.Commands
             }
             finally
             {
-                // Settings are saved even after a failed or cancelled export, but only once the
-                // view model exists.
+                // Settings are saved even after a failed export, but only once the view model
+                // exists and not after a cancel.
                 WriteSettings();
                 _logService.Inf($"{END_OF_COMMAND}{COMMAND_NAME_MSG}{SD.SPACE}{Version}");
                 Close();
