@@ -47,7 +47,7 @@ namespace SyroVel.PL.ViewModels
         private void OnBrowseRegCmd(object? a)
         {
             string extension = ".reg";
-            string? filePath = _dlgSrv.SaveFileDialogShow(extension, Settings.PathToReg);
+            string? filePath = _dlgSrv.SaveFileDialogShow(extension, $"*{extension}|*{extension}");
             // If the dialog is cancelled or returns an empty path, the previous path is kept.
             if (!string.IsNullOrEmpty(filePath))
                 Settings.PathToReg = filePath;
@@ -61,7 +61,7 @@ namespace SyroVel.PL.ViewModels
         private void OnBrowseDisCmd(object? a)
         {
             string extension = ".dis";
-            string? filePath = _dlgSrv.SaveFileDialogShow(extension, Settings.PathToDis);
+            string? filePath = _dlgSrv.SaveFileDialogShow(extension, $"*{extension}|*{extension}");
             if (!string.IsNullOrEmpty(filePath))
                 Settings.PathToDis = filePath;
         }
