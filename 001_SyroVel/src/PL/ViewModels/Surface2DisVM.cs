@@ -220,7 +220,7 @@ namespace SyroVel.PL.ViewModels
                 return;
             }
 
-            string newFile = _dlgSrv.SaveFileDialog_1(new List<string> { "reg" },
+            string newFile = _dlgSrv.SaveFileDialog_1(new List<string> { "reg files (*.reg)|*.reg" },
                 Path.GetDirectoryName(Settings.OutputRegFile), Path.GetFileName(Settings.OutputRegFile), Window!);
             if (!string.IsNullOrEmpty(newFile))
             {
@@ -273,7 +273,7 @@ namespace SyroVel.PL.ViewModels
         /// </summary>
         private void pOpenDisFileCmd_Execute()
         {
-            string newFile = _dlgSrv.SaveFileDialog_1(new List<string> { "dis" },
+            string newFile = _dlgSrv.SaveFileDialog_1(new List<string> { "dis files (*.dis)|*.dis" },
                 Path.GetDirectoryName(Settings.OutputDisFile), Path.GetFileName(Settings.OutputDisFile), Window!);
             if (!string.IsNullOrEmpty(newFile))
             {
