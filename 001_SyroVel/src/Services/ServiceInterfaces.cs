@@ -48,7 +48,8 @@ namespace SyroVel.Services
 
     public interface IDataIOService
     {
-        void Write<T>(T obj, string path);
+        void Write<T>(object obj, string path);
+        void Write(object obj, string path);
         T Read<T>(string path);
         void WriteAll<T>(T obj, string path);
         string GetHelpCmdRtfFile(string name);
@@ -97,6 +98,10 @@ namespace SyroVel.Services
         PL.Models.AddPkt.AddPktM GetAddPktData();
         PL.Models.Pkt.PktUpdateM GetPktData();
         string GetAtcFile();
+        PL.Models.ExportDisAndReg.ExportDisAndRegCollectionsM GetExportDisRegData();
+        PL.Models.ExportDisAndReg.ExportDisAndRegCollectionsM GetExportRegDisBouData();
+        PL.Models.Surface2Dis.Surface2DisCollectionsM GetSurface2DisData();
+        System.Collections.ObjectModel.ObservableCollection<PL.Models.Common.SurfaceM> GetSurfaceBouData();
     }
 
     public interface IPLSrv
@@ -105,6 +110,12 @@ namespace SyroVel.Services
         bool ShowTemplates(PL.ViewModels.TemplatesVM vm);
         bool ShowXdataManager(PL.ViewModels.XdataManagerVM vm);
         Task ClosePktUpdateAsync();
+        bool ShowExportDisReg(PL.ViewModels.ExportDisRegVM vm);
+        bool ShowExportRegDisBou(PL.ViewModels.ExportRegDisBouVM vm);
+        bool ShowExportRegDis(PL.ViewModels.ExportRegDisVM vm);
+        bool ShowPGroup2REG(PL.ViewModels.PGroup2REGVM vm);
+        bool ShowSurface2Dis(PL.ViewModels.Surface2DisVM vm);
+        bool ShowSurfaceBou(PL.ViewModels.SurfaceBouVM vm);
     }
 
     public interface IUpdateTemplatesWebService
