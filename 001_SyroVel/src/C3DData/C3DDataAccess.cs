@@ -9,6 +9,8 @@ using Autodesk.Civil.Settings;
 using System.Globalization;
 using System.Runtime.CompilerServices;
 using SyroVel.Core.MVVM;
+using SyroVel.PL.Models.DisAndRegToDrawing;
+using System.Collections.ObjectModel;
 using SyroVel.Services;
 
 namespace SyroVel.C3DData
@@ -297,6 +299,12 @@ namespace SyroVel.C3DData
             PromptPointResult res = GetDocument().Editor.GetPoint(opt);
             angle = Math.Atan2(res.Value.Y - y, res.Value.X - x) * 180 / Math.PI;
             return res.Status == PromptStatus.OK;
+        }
+
+        /// <summary>The drawing's layers, offered as targets of the DIS and REG import.</summary>
+        public DisAndRegToDrawingCollectionsM GetImportDisRegData()
+        {
+            return new DisAndRegToDrawingCollectionsM { LayerColl = new ObservableCollection<LayerM>(GetDrawingLayers()) };
         }
     }
 }

@@ -48,7 +48,7 @@ namespace SyroVel.Services
 
     public interface IDataIOService
     {
-        void Write<T>(object obj, string path);
+        void Write<T>(T obj, string path);
         T Read<T>(string path);
         void WriteAll<T>(T obj, string path);
         string GetHelpCmdRtfFile(string name);
@@ -93,11 +93,13 @@ namespace SyroVel.Services
         void Zoom(Point3d min, Point3d max, Point3d center = default, double factor = 1);
         bool SelectGridBasePoint(out double x, out double y);
         bool SelectGridBaseAngle(double x, double y, out double angle);
+        PL.Models.DisAndRegToDrawing.DisAndRegToDrawingCollectionsM GetImportDisRegData();
     }
 
     public interface IPLSrv
     {
         bool ShowHelpCmd(PL.ViewModels.HelpCmdVM vm);
+        bool ShowImportDisReg(PL.ViewModels.ImportDisRegVM vm);
     }
 
     public interface IUpdateTemplatesWebService

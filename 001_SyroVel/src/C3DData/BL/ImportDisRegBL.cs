@@ -551,10 +551,10 @@ namespace SyroVel.C3DData.BL
                                     if (!string.IsNullOrEmpty(cLayer.Name))
                                     {
                                         dbPoint.Layer = cLayer.Name;
-                                        btr.AppendEntity(dbPoint);
-                                        tr.AddNewlyCreatedDBObject(dbPoint, true);
                                     }
                                 }
+                                btr.AppendEntity(dbPoint);
+                                tr.AddNewlyCreatedDBObject(dbPoint, true);
                             }
                             catch (Exception)
                             {

@@ -5,7 +5,7 @@ using SyroVel.C3DData.BL;
 using SyroVel.PL.BaseModels;
 using SyroVel.PL.Core.Interfaces;
 using SyroVel.PL.Core.Interfaces.Win;
-using SyroVel.PL.Models.ImportDisReg;
+using SyroVel.PL.Models.DisAndRegToDrawing;
 using SyroVel.PL.Views;
 using SyroVel.Utils;
 using SyroVel.Utils.CADInterop;
@@ -56,8 +56,8 @@ namespace SyroVel.PL.ViewModels
 
         #region private
 
-        private ImportDisRegCollectionsM _collections;
-        private ImportDisRegSettingsM _settings;
+        private DisAndRegToDrawingCollectionsM _collections;
+        private DisAndRegToDrawingSettingsM _settings;
         private double _progressBarValue = 0;
         private bool _progressBarIsIndeterminate = false;
         private bool _isHelpEnabled = false;
@@ -113,13 +113,13 @@ namespace SyroVel.PL.ViewModels
             set { SetProperty(ref _minWidth, value); OnPropertyChanged(); }
         }
 
-        public ImportDisRegCollectionsM Collections
+        public DisAndRegToDrawingCollectionsM Collections
         {
             get { return _collections; }
             set { SetProperty(ref _collections, value); OnPropertyChanged(); }
         }
 
-        public ImportDisRegSettingsM Settings
+        public DisAndRegToDrawingSettingsM Settings
         {
             get { return _settings; }
             set { SetProperty(ref _settings, value); OnPropertyChanged(); }
@@ -401,11 +401,11 @@ namespace SyroVel.PL.ViewModels
             {
 
                 if (new FileInfo(FILESettings).Exists == true)
-                    _settings = _ioSrv.Read<ImportDisRegSettingsM>(FILESettings);
+                    _settings = _ioSrv.Read<DisAndRegToDrawingSettingsM>(FILESettings);
                 else
                 {
                     _settings = TemplateSettings();
-                    _settings = _ioSrv.Read<ImportDisRegSettingsM>(FILESettings);
+                    _settings = _ioSrv.Read<DisAndRegToDrawingSettingsM>(FILESettings);
                 }
                 _settings.SetAutomaticOpen();
 
@@ -420,9 +420,9 @@ namespace SyroVel.PL.ViewModels
         /// <summary>
         /// The defaults are derived from _collections and persisted at once.
         /// </summary>
-        private ImportDisRegSettingsM TemplateSettings()
+        private DisAndRegToDrawingSettingsM TemplateSettings()
         {
-            ImportDisRegSettingsM importDisRegSettingsM = ImportDisRegSettingsM.GetDefaults(_collections);
+            DisAndRegToDrawingSettingsM importDisRegSettingsM = DisAndRegToDrawingSettingsM.GetDefaults(_collections);
             WriteSettings(importDisRegSettingsM);
             return importDisRegSettingsM;
         }
@@ -431,7 +431,7 @@ namespace SyroVel.PL.ViewModels
         /// Warns about the first enabled file that does not exist and returns false. The DIS file
         /// is checked before REG, so at most one warning is shown.
         /// </summary>
-        private bool CheckFilePaths(ImportDisRegSettingsM settings)
+        private bool CheckFilePaths(DisAndRegToDrawingSettingsM settings)
         {
             if (settings.IsDisFile && !PathUtils.IsFileExist(settings.DisFilePath))
             {
@@ -520,7 +520,7 @@ namespace SyroVel.PL.ViewModels
         /// Persists the given settings object rather than Settings. TemplateSettings uses it before
         /// Settings is assigned.
         /// </summary>
-        public void WriteSettings(ImportDisRegSettingsM importDisRegSettingsM)
+        public void WriteSettings(DisAndRegToDrawingSettingsM importDisRegSettingsM)
         {
             _ioSrv.Write(importDisRegSettingsM, FILESettings);
         }

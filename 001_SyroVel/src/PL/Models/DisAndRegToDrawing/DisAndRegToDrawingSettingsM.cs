@@ -1,5 +1,7 @@
 using SyroVel.Core.MVVM;
 using SyroVel.Utils;
+using SyroVel.PL.Models.ImportDisReg;
+using System.Linq;
 
 namespace SyroVel.PL.Models.DisAndRegToDrawing
 {
@@ -25,9 +27,9 @@ namespace SyroVel.PL.Models.DisAndRegToDrawing
         /// Import options are kept per file type, so DIS and REG files can be imported with
         /// different options in the same run.
         /// </summary>
-        private ImportFileOption _importDISFileOption;
+        private ImportDisFileOption _importDISFileOption;
 
-        private ImportFileOption _importREGFileOption;
+        private ImportRegFileOption _importREGFileOption;
 
         private LayerM _disLayer;
 
@@ -81,7 +83,7 @@ namespace SyroVel.PL.Models.DisAndRegToDrawing
             }
         }
 
-        public ImportFileOption ImportDISFileOption
+        public ImportDisFileOption ImportDISFileOption
         {
             get
             {
@@ -93,7 +95,7 @@ namespace SyroVel.PL.Models.DisAndRegToDrawing
             }
         }
 
-        public ImportFileOption ImportREGFileOption
+        public ImportRegFileOption ImportREGFileOption
         {
             get
             {
@@ -129,9 +131,23 @@ namespace SyroVel.PL.Models.DisAndRegToDrawing
             }
         }
 
+        /// <summary>
+        /// No file is chosen; DIS lines become 3D polylines and REG points AutoCAD points, both on
+        /// the first layer of the drawing.
+        /// </summary>
         public static DisAndRegToDrawingSettingsM GetDefaults(DisAndRegToDrawingCollectionsM disAndRegToDrawingColls)
         {
-            return null;
+            return new DisAndRegToDrawingSettingsM
+            {
+                DisLayer = disAndRegToDrawingColls.LayerColl.FirstOrDefault(),
+                RegLayer = disAndRegToDrawingColls.LayerColl.FirstOrDefault()
+            };
+        }
+
+        private bool _isAutoOpenOnSelect;
+        public void SetAutomaticOpen()
+        {
+            _isAutoOpenOnSelect = true;
         }
 
         public DisAndRegToDrawingSettingsM()
