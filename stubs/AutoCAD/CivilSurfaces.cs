@@ -162,6 +162,8 @@ namespace Autodesk.Civil.DatabaseServices
             new PointFileFormat("PENZ (comma delimited)", "PENZ", ','), new PointFileFormat("PENZ (space delimited)", "PENZ", ' '),
             new PointFileFormat("ENZ (comma delimited)", "ENZ", ','), new PointFileFormat("ENZ (space delimited)", "ENZ", ' '),
             new PointFileFormat("NEZ (comma delimited)", "NEZ", ','), new PointFileFormat("NEZ (space delimited)", "NEZ", ' '),
+            // Formats a drawing's template defines: point, X (easting), Y (northing), Z by commas; X Y Z by blanks.
+            new PointFileFormat("pfpoint2200", "PENZ", ','), new PointFileFormat("XYZ", "ENZ", ' '),
         };
 
         public static PointFileFormatCollection GetPointFileFormats(Database database) => new PointFileFormatCollection();

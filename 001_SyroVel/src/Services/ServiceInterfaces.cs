@@ -100,6 +100,7 @@ namespace SyroVel.Services
     {
         bool ShowHelpCmd(PL.ViewModels.HelpCmdVM vm);
         bool ShowImportDisReg(PL.ViewModels.ImportDisRegVM vm);
+        bool ShowDisRegToSurface(PL.ViewModels.DisAndRegToSurfaceVM vm);
     }
 
     public interface IUpdateTemplatesWebService

@@ -10,3 +10,7 @@ namespace SyroVel.Strings
         public const string COLON = ": ";
     }
 }
+
+// Namespaces the DIS/REG files import that hold nothing of their own.
+namespace SyroVel.PL.Enums { }
+namespace SyroVel.PL.Views.CrossSectionLabels { }

@@ -13,6 +13,7 @@ using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.Runtime;
 using AcAp = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 using Autodesk.AutoCAD.EditorInput;
+using Exception = System.Exception;
 
 namespace SyroVel.C3DData.Commands
 {
@@ -33,7 +34,7 @@ namespace SyroVel.C3DData.Commands
         /// Same file that the view model saves in WriteSettings. Execute_Click also writes it
         /// before building.
         /// </summary>
-        private readonly string CSFilePath = Path.Combine(AppPath.AppDataC3DILDir, "DisAndRegToSurface.settings.json") ?? "";
+        private readonly string CSFilePath = Path.Combine(AppPath.AppDataC3DILDir, "DisAndRegToSurfaceSettings.data") ?? "";
         private readonly Editor ed = AcAp.DocumentManager.MdiActiveDocument.Editor;
         private readonly string _windowTitle;
 
