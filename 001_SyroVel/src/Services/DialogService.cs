@@ -18,8 +18,11 @@ namespace SyroVel.Services
 
         public void ShowAlertDialog(string title, string msg) => MessageBox.Show(msg, title, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 
-        /// <summary>Filters come as "Name|*.ext" items and are joined into one filter string.</summary>
-        public string OpenFileDialog(List<string> filters, string? initPath) => OpenFileDialog(initPath ?? "", "", string.Join("|", filters));
+        /// <summary>Filters come as "Name|*.ext" items, or as a bare extension ("reg", ".reg"), and are joined into one filter string.</summary>
+        public string OpenFileDialog(List<string> filters, string? initPath) => OpenFileDialog(initPath ?? "", "", Filter(filters));
+
+        private static string Filter(List<string> filters)
+            => string.Join("|", filters.Select(f => f.Contains('|') ? f : $"*.{f.TrimStart('.')}|*.{f.TrimStart('.')}"));
 
         public string OpenFileDialog(string initDir, string title, string filter)
         {
@@ -32,7 +35,7 @@ namespace SyroVel.Services
         /// <summary>The answer is "" when the user cancels.</summary>
         public string SaveFileDialog_1(List<string> filters, string dir, string defaultName, object? owner)
         {
-            using var dlg = new SaveFileDialog { InitialDirectory = dir, FileName = defaultName, Filter = string.Join("|", filters) };
+            using var dlg = new SaveFileDialog { InitialDirectory = dir, FileName = defaultName, Filter = Filter(filters) };
             return dlg.ShowDialog() == DialogResult.OK ? dlg.FileName : "";
         }
 

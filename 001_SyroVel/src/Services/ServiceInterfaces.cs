@@ -101,6 +101,7 @@ namespace SyroVel.Services
         bool ShowHelpCmd(PL.ViewModels.HelpCmdVM vm);
         bool ShowImportDisReg(PL.ViewModels.ImportDisRegVM vm);
         bool ShowDisRegToSurface(PL.ViewModels.DisAndRegToSurfaceVM vm);
+        bool ShowDisAndRegConverter(PL.ViewModels.DisAndRegConverterVM vm);
     }
 
     public interface IUpdateTemplatesWebService

@@ -11,6 +11,28 @@ namespace SyroVel.Strings
     }
 }
 
+namespace SyroVel
+{
+    /// <summary>Shared file filters and extensions. Partial: each feature adds its own.</summary>
+    public static partial class Constants
+    {
+        /// <summary>The survey files: REG points, DIS lines, and the TXT / FLT files made from them.</summary>
+        public static class AFilterSpatialInfo
+        {
+            public const string Reg = "REG files (*.reg)|*.reg";
+            public const string Dis = "DIS files (*.dis)|*.dis";
+            public const string RegExt = ".reg";
+            public const string DisExt = ".dis";
+            public const string Txt = ".txt";
+            public const string TxtSel = "TXT files (*.txt)|*.txt";
+            public const string Flt = ".flt";
+            public const string FltSel = "FLT files (*.flt)|*.flt";
+        }
+    }
+}
+
 // Namespaces the DIS/REG files import that hold nothing of their own.
+namespace SyroVel.PL.Codes { }
 namespace SyroVel.PL.Enums { }
+namespace SyroVel.PL.Models.Templates { }
 namespace SyroVel.PL.Views.CrossSectionLabels { }

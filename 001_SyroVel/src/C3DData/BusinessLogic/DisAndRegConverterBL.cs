@@ -58,7 +58,7 @@ namespace SyroVel.C3DData.BusinessLogic
         {
             string regFilePath = vm.RegFilePath;
 
-            if (!PathUtils.IsFileExist(path: regFilePath)) { throw new Exception("Файл " + vm.RegFilePath + " не существует!"); }
+            if (!PathUtils.IsFileExistOnPath(path: regFilePath)) { throw new Exception("Файл " + vm.RegFilePath + " не существует!"); }
 
             // Инициализация переменных
             StringBuilder sb = new();
@@ -135,7 +135,7 @@ namespace SyroVel.C3DData.BusinessLogic
             // Инициализация переменных
             StringBuilder sb = new();
 
-            if (!PathUtils.IsFileExist(path: disFilePath)) { throw new Exception("Файл " + disFilePath + " не существует!!!"); }
+            if (!PathUtils.IsFileExistOnPath(path: disFilePath)) { throw new Exception("Файл " + disFilePath + " не существует!!!"); }
 
             #region открываем файл для чтения
 
@@ -315,7 +315,7 @@ namespace SyroVel.C3DData.BusinessLogic
             // MaximinTriangleLength before writing.
             if (vm.IsMaximinTriangleLength)
             {
-                pointList = MathUtils.InterpolateSetOfPoints(pointList: pointList, interval: vm.MaximinTriangleLength);
+                pointList = MathUtils.InterpolateSetOfPoints(points: pointList, distance: vm.MaximinTriangleLength);
             }
             for (int vertexCounter = 0; vertexCounter < pointList.Count(); vertexCounter++)
             {

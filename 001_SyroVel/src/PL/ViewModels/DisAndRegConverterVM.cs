@@ -58,7 +58,7 @@ namespace SyroVel.PL.ViewModels
         /// Set and write the settings
         /// </summary>
         /// <param name="templateSettingsM"></param>
-        public void WriteSettings(TemplatesSettingsM templateSettingsM)
+        public void WriteSettings(object templateSettingsM)
         {
             // This overload writes to CmdSettingFilePath, not to the command's settings path used
             // by ReadSettings and the parameterless WriteSettings.
@@ -415,7 +415,7 @@ namespace SyroVel.PL.ViewModels
         {
             // The path comes from DisAndRegConverterCMD, the same path ReadSettings checks, so a
             // saved choice is offered again next time.
-            _ioSrv.Write<DisAndRegToSurfaceSettingsM>(Settings, DisAndRegConverterCMD._cmdSettingFilePath);
+            _ioSrv.Write<DisAndRegConverterM>(Settings, DisAndRegConverterCMD._cmdSettingFilePath);
         }
 
         private void ReadSettings()
@@ -424,9 +424,7 @@ namespace SyroVel.PL.ViewModels
 
             if (fi.Exists)
             {
-                // The file is read as DisAndRegConverterM but written as
-                // DisAndRegToSurfaceSettingsM, so fields that only one of the two types has will
-                // not carry over between runs.
+                // The file is read as DisAndRegConverterM, the type WriteSettings writes.
                 Settings = _ioSrv.Read<DisAndRegConverterM>(DisAndRegConverterCMD._cmdSettingFilePath);
             }
             else
