@@ -102,6 +102,7 @@ namespace SyroVel.Services
         bool ShowImportDisReg(PL.ViewModels.ImportDisRegVM vm);
         bool ShowDisRegToSurface(PL.ViewModels.DisAndRegToSurfaceVM vm);
         bool ShowDisAndRegConverter(PL.ViewModels.DisAndRegConverterVM vm);
+        bool ShowPointsByAOE(PL.ViewModels.PointsByAOEVM vm);
     }
 
     public interface IUpdateTemplatesWebService

@@ -8,6 +8,19 @@ namespace SyroVel.Strings
         public const string LINE_SEP = " ";
         public const string LineSep = "\n";
         public const string COLON = ": ";
+        public const string KSpacePointsByAOE = " Points By AOE";
+    }
+}
+
+namespace SyroVel
+{
+    public static partial class MSG
+    {
+        public const string DPROCESS_FIELD = "Process failed: ";
+        /// <summary>Settings of the PL commands: AppPath.AppDataC3DILDir\Data\Settings.</summary>
+        public const string KDataFiles = "Data";
+        public const string KPLCommandsSettingsDir = "Settings";
+        public const string KPointsByAOEFile = "PointsByAOESettings.data";
     }
 }
 
