@@ -103,6 +103,7 @@ namespace SyroVel.Services
         bool ShowDisRegToSurface(PL.ViewModels.DisAndRegToSurfaceVM vm);
         bool ShowDisAndRegConverter(PL.ViewModels.DisAndRegConverterVM vm);
         bool ShowPointsByAOE(PL.ViewModels.PointsByAOEVM vm);
+        bool ShowMakeDis(PL.ViewModels.MakeDisVM vm);
     }
 
     public interface IUpdateTemplatesWebService

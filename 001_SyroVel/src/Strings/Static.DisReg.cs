@@ -44,6 +44,15 @@ namespace SyroVel
     }
 }
 
+namespace SyroVel.Utils
+{
+    public static partial class AppPath
+    {
+        /// <summary>The make DIS command's caption after the app name, and its folder under AppDataC3DILDir.</summary>
+        public const string MakeDis07Name = " Make DIS";
+    }
+}
+
 // Namespaces the DIS/REG files import that hold nothing of their own.
 namespace SyroVel.PL.Codes { }
 namespace SyroVel.PL.Enums { }

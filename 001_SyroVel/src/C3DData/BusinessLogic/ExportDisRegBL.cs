@@ -2,7 +2,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.Civil;
 using Autodesk.Civil.DatabaseServices;
-using SyroVel.PL.Models.ExportDisReg;
+using SyroVel.PL.Models.ExportDisAndReg;
 using SyroVel.Services;
 using System;
 using System.Collections.Generic;
@@ -24,7 +24,7 @@ namespace SyroVel.C3DData.BusinessLogic
         /// The two outputs are independent; when both flags are set, the reg file is written first,
         /// and an exception from it stops the dis file from being written.
         /// </summary>
-        public void SetExportDisRegData(ExportDisRegSettingsM settings, ExporDistRegCollectionsM collections)
+        public void SetExportDisRegData(ExportDisAndRegSettingsM settings, ExportDisAndRegCollectionsM collections)
         {
             if (settings.IsRegFile)
             {
@@ -40,7 +40,7 @@ namespace SyroVel.C3DData.BusinessLogic
         /// Writes one line per selected block reference, DBPoint or COGO point, numbered from 0 in
         /// the order the collection lists them.
         /// </summary>
-        private void GetExportRegData(ExportDisRegSettingsM settings, ExporDistRegCollectionsM collections)
+        private void GetExportRegData(ExportDisAndRegSettingsM settings, ExportDisAndRegCollectionsM collections)
         {
             List<string> list = [];
             StringBuilder stringBuilder = new();
@@ -52,7 +52,7 @@ namespace SyroVel.C3DData.BusinessLogic
                 double x = 0.0;
                 double y = 0.0;
                 double z = 0.0;
-                foreach (ExportDisRegSurfaceM surface in collections.SurfaceColl)
+                foreach (SurfaceM surface in collections.SurfaceColl)
                 {
                     // Entries whose MinElv is zero or negative are skipped, so entities at or
                     // below zero elevation never reach the file.
@@ -60,7 +60,7 @@ namespace SyroVel.C3DData.BusinessLogic
                     {
                         continue;
                     }
-                    var objById = transaction.GetObject(surface.AcadId, OpenMode.ForRead);
+                    var objById = transaction.GetObject(surface.AutocadId, OpenMode.ForRead);
                     Type type = objById.GetType();
                     string text = string.Empty;
                     // The type test is exact, so subclasses of these types fall through and write
@@ -174,7 +174,7 @@ namespace SyroVel.C3DData.BusinessLogic
         /// Writes every vertex of each selected polyline or feature line, tagged with a line code
         /// that groups the vertices of one line.
         /// </summary>
-        private void GetExportDisData(ExportDisRegSettingsM settings, ExporDistRegCollectionsM collections)
+        private void GetExportDisData(ExportDisAndRegSettingsM settings, ExportDisAndRegCollectionsM collections)
         {
             List<string> list = [];
             Transaction transaction = _acadUtils.GetTransaction(out bool ownsTransaction, false);
@@ -184,13 +184,13 @@ namespace SyroVel.C3DData.BusinessLogic
                 // starts again at 1.
                 int num = 0;
                 StringBuilder stringBuilder = new();
-                foreach (ExportDisRegSurfaceM surface in collections.SurfaceColl)
+                foreach (SurfaceM surface in collections.SurfaceColl)
                 {
                     if (!surface.IsSelected || surface.MinElv <= 0.0)
                     {
                         continue;
                     }
-                    var objById = transaction.GetObject(surface.AcadId, OpenMode.ForRead);
+                    var objById = transaction.GetObject(surface.AutocadId, OpenMode.ForRead);
                     Type type = objById.GetType();
                     string text2 = string.Empty;
                     // Marks where this entity's lines begin, so only the lines just added are

@@ -1,5 +1,5 @@
 using SyroVel.Core.MVVM;
-using SyroVel.DL.Schemas.Key;
+using SyroVel.Services;
 using System.Collections.ObjectModel;
 
 namespace SyroVel.PL.Models.ExportDisAndReg
