@@ -534,7 +534,7 @@ namespace SyroVel.C3DData.BL
                                         ? CreateLayer(cLayer, 1)    //create a red layer when cad,areas in layer
                                         : CreateLayer(cLayer);
                 }
-                using (Transaction tr = _c3dSrv.StartTransaction(out bool copyTransaction))
+                using (Transaction tr = _c3dSrv.StartTransaction(out bool copyTransaction, virtualTransaction: true))
                 {
                     BlockTable bt = (BlockTable)tr.GetObject(_c3dSrv.GetActiveDocBlockTableId(), OpenMode.ForRead);
                     using (BlockTableRecord btr = _c3dSrv.GetBlockTableRec(tr, bt, OpenMode.ForWrite))
@@ -579,7 +579,7 @@ namespace SyroVel.C3DData.BL
         {
             try
             {
-                using (var tr = _c3dSrv.StartTransaction(out bool doCommit))
+                using (var tr = _c3dSrv.StartTransaction(out bool doCommit, virtualTransaction: true))
                 {
                     var layerTable = tr.GetObject(AcAp.DocumentManager.MdiActiveDocument.Database.LayerTableId, OpenMode.ForRead) as LayerTable;
                     string layName = cLayer.Name;
@@ -622,7 +622,7 @@ namespace SyroVel.C3DData.BL
         {
             try
             {
-                using (Transaction tr = _c3dSrv.StartTransaction(out bool copyTransaction))
+                using (Transaction tr = _c3dSrv.StartTransaction(out bool copyTransaction, virtualTransaction: true))
                 {
                     CivilDocument civDoc = CivilApplication.ActiveDocument;
 
