@@ -55,6 +55,7 @@ namespace SyroVel.Utils
 
 // Namespaces the DIS/REG files import that hold nothing of their own.
 namespace SyroVel.PL.Codes { }
+namespace SyroVel.PL.Models.ExportSurface { }
 namespace SyroVel.PL.Enums { }
 namespace SyroVel.PL.Models.Templates { }
 namespace SyroVel.PL.Views.CrossSectionLabels { }

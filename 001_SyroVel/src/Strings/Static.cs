@@ -89,4 +89,4 @@ namespace SyroVel.PL.Core.Interfaces.Win { }
 namespace SyroVel.Utils.CADInterop { }
 namespace SyroVel.Utils.MyWinForms { }
 namespace SyroVel.C3DData.BL { }
-namespace SyroVel.PL.Models.ExportSurface { }
+namespace SyroVel.PL.Models.ImportDisReg { }
