@@ -9,6 +9,8 @@ using Autodesk.Civil.Settings;
 using System.Globalization;
 using System.Runtime.CompilerServices;
 using SyroVel.Core.MVVM;
+using SyroVel.PL.Models.DisAndRegToDrawing;
+using System.Collections.ObjectModel;
 using SyroVel.Services;
 using SyroVel.PL.Models.ExportDisAndReg;
 using SyroVel.PL.Models.Surface2Dis;
@@ -376,6 +378,12 @@ namespace SyroVel.C3DData
             return string.IsNullOrEmpty(dwg)
                 ? Path.Combine(SyroVel.Utils.PathUtils.GetAppDataFolder(), "Export")
                 : Path.Combine(Path.GetDirectoryName(dwg) ?? "", Path.GetFileNameWithoutExtension(dwg));
+        }
+
+        /// <summary>The drawing's layers, offered as targets of the DIS and REG import.</summary>
+        public DisAndRegToDrawingCollectionsM GetImportDisRegData()
+        {
+            return new DisAndRegToDrawingCollectionsM { LayerColl = new ObservableCollection<LayerM>(GetDrawingLayers()) };
         }
     }
 }

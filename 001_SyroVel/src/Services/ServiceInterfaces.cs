@@ -102,6 +102,7 @@ namespace SyroVel.Services
         PL.Models.ExportDisAndReg.ExportDisAndRegCollectionsM GetExportRegDisBouData();
         PL.Models.Surface2Dis.Surface2DisCollectionsM GetSurface2DisData();
         System.Collections.ObjectModel.ObservableCollection<PL.Models.Common.SurfaceM> GetSurfaceBouData();
+        PL.Models.DisAndRegToDrawing.DisAndRegToDrawingCollectionsM GetImportDisRegData();
     }
 
     public interface IPLSrv
@@ -116,6 +117,11 @@ namespace SyroVel.Services
         bool ShowPGroup2REG(PL.ViewModels.PGroup2REGVM vm);
         bool ShowSurface2Dis(PL.ViewModels.Surface2DisVM vm);
         bool ShowSurfaceBou(PL.ViewModels.SurfaceBouVM vm);
+        bool ShowImportDisReg(PL.ViewModels.ImportDisRegVM vm);
+        bool ShowDisRegToSurface(PL.ViewModels.DisAndRegToSurfaceVM vm);
+        bool ShowDisAndRegConverter(PL.ViewModels.DisAndRegConverterVM vm);
+        bool ShowPointsByAOE(PL.ViewModels.PointsByAOEVM vm);
+        bool ShowMakeDis(PL.ViewModels.MakeDisVM vm);
     }
 
     public interface IUpdateTemplatesWebService
