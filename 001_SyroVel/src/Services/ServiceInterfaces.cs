@@ -48,7 +48,8 @@ namespace SyroVel.Services
 
     public interface IDataIOService
     {
-        void Write<T>(T obj, string path);
+        void Write<T>(object obj, string path);
+        void Write(object obj, string path);
         T Read<T>(string path);
         void WriteAll<T>(T obj, string path);
         string GetHelpCmdRtfFile(string name);
@@ -99,6 +100,15 @@ namespace SyroVel.Services
         PL.Models.CompVolGridAnnot.CompVolGridAnnotCollectionsM GetCompVolGridAnnotData();
         PL.Models.PointsVSSurfaceCompare.PointsVSSurfaceCompareCollectionsM GetPointsVSSurfaceCompareData();
         PL.Models.Objects2Sections.Objects2SectionsCollectionsM GetObjects2SectionsData();
+        PL.Models.TP.TPM GetTPData();
+        PL.Models.AddPkt.AddPktM GetAddPktData();
+        PL.Models.Pkt.PktUpdateM GetPktData();
+        string GetAtcFile();
+        PL.Models.ExportDisAndReg.ExportDisAndRegCollectionsM GetExportDisRegData();
+        PL.Models.ExportDisAndReg.ExportDisAndRegCollectionsM GetExportRegDisBouData();
+        PL.Models.Surface2Dis.Surface2DisCollectionsM GetSurface2DisData();
+        System.Collections.ObjectModel.ObservableCollection<PL.Models.Common.SurfaceM> GetSurfaceBouData();
+        PL.Models.DisAndRegToDrawing.DisAndRegToDrawingCollectionsM GetImportDisRegData();
     }
 
     public partial interface IPLSrv
@@ -111,12 +121,27 @@ namespace SyroVel.Services
         bool ShowViewGridAnnot(PL.ViewModels.ViewGridAnnotVM vm);
         bool ShowPointsVSSurfaceCompare(PL.ViewModels.PointsVSSurfaceCompareVM vm);
         bool ShowObjects2Sections(PL.ViewModels.Objects2SectionsVM vm);
+        bool ShowTemplates(PL.ViewModels.TemplatesVM vm);
+        bool ShowXdataManager(PL.ViewModels.XdataManagerVM vm);
+        Task ClosePktUpdateAsync();
+        bool ShowExportDisReg(PL.ViewModels.ExportDisRegVM vm);
+        bool ShowExportRegDisBou(PL.ViewModels.ExportRegDisBouVM vm);
+        bool ShowExportRegDis(PL.ViewModels.ExportRegDisVM vm);
+        bool ShowPGroup2REG(PL.ViewModels.PGroup2REGVM vm);
+        bool ShowSurface2Dis(PL.ViewModels.Surface2DisVM vm);
+        bool ShowSurfaceBou(PL.ViewModels.SurfaceBouVM vm);
+        bool ShowImportDisReg(PL.ViewModels.ImportDisRegVM vm);
+        bool ShowDisRegToSurface(PL.ViewModels.DisAndRegToSurfaceVM vm);
+        bool ShowDisAndRegConverter(PL.ViewModels.DisAndRegConverterVM vm);
+        bool ShowPointsByAOE(PL.ViewModels.PointsByAOEVM vm);
+        bool ShowMakeDis(PL.ViewModels.MakeDisVM vm);
     }
 
     public interface IUpdateTemplatesWebService
     {
         Task<T> GetMetaData<T>();
         Task<bool> SaveFile(string dir, string name);
+        Task<string> LoadStringFromUrl(string url);
     }
 
     public interface IPktService

@@ -35,12 +35,6 @@ namespace SyroVel
     {
         public const string SurfacePointsAnnotationSettingsFile = "SurfacePointsAnnotationSettings.data";
     }
-
-    public static partial class MSG
-    {
-        /// <summary>Begins the log line of a failed run.</summary>
-        public const string DPROCESS_FIELD = "Process failed: ";
-    }
 }
 
 namespace SyroVel.Utils
@@ -59,3 +53,10 @@ namespace SyroVel.Utils
         public const string LogSrvErrSuffix = "\n";
     }
 }
+
+// Namespaces the annotation files import that hold nothing of their own.
+namespace SyroVel.Utils2 { }
+namespace SyroVel.BL.Services.C3D { }
+namespace SyroVel.Core.Catalogs.Texts { }
+namespace SyroVel.PL.Commands.Objects2Sections { }
+namespace SyroVel.Core.Factories { }

@@ -2,6 +2,7 @@
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
+using SyroVel.BL.Services.C3D;
 using SyroVel.PL.Core.Interfaces;
 using SyroVel.PL.Models;
 using SyroVel.PL.Models.CLElev;

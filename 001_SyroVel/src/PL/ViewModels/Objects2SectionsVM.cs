@@ -5,6 +5,7 @@ using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.Civil.ApplicationServices;
 using Autodesk.Civil.DatabaseServices;
+using SyroVel.PL.Commands.Objects2Sections;
 using SyroVel.PL.Core.Interfaces;
 using SyroVel.PL.Models.Common;
 using SyroVel.PL.Models.Objects2Sections;

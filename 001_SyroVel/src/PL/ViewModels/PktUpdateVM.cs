@@ -17,6 +17,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Xml;
+using Exception = System.Exception;
 
 namespace SyroVel.PL.ViewModels
 {
@@ -35,7 +36,7 @@ namespace SyroVel.PL.ViewModels
         private const string TOOLS = "Tools";
         private const string TOOL = "Tool";
 
-        private readonly Services.IDataIOService _dataIOService = App.GetService<Services.IDataIOService>();
+        private readonly SyroVel.Services.IDataIOService _dataIOService = App.GetService<SyroVel.Services.IDataIOService>();
 
         private string _title = $"{SD.APP_NAME} Pkt Updater";
         public string Title

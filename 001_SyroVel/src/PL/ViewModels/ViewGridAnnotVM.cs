@@ -4,6 +4,7 @@ using System.IO;
 using System.Windows;
 using SyroVel.PL.Core.Interfaces;
 using SyroVel.PL.Models.ViewGridAnnot;
+using SyroVel.PL.Services;
 using SyroVel.Utils;
 using CommunityToolkit.Mvvm.Input;
 using ICommand = System.Windows.Input.ICommand;

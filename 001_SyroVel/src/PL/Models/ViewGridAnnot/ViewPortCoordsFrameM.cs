@@ -2,6 +2,7 @@ using Autodesk.AutoCAD.Colors;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
+using SyroVel.Core.Factories;
 using SyroVel.Core.MVVM;
 using SyroVel.Services;
 using SyroVel.Utils;
