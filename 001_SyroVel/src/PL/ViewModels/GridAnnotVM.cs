@@ -1448,7 +1448,8 @@ namespace SyroVel.PL.ViewModels
                 }
                 finally
                 {
-                    tr?.Dispose();
+                    // A transaction of the caller (the block builders) is left open for it.
+                    if (shouldStartAndCommitTransaction) tr?.Dispose();
                 }
                 return sName;
             }
