@@ -1569,7 +1569,10 @@ namespace SyroVel.PL.ViewModels
             try
             {
                 //Добавляем созданную таблицу в текущий чертеж
-                using (Transaction trans = _c3dSrv.StartTransaction(out bool isStart))
+                // The report's own transaction is open here: it is used, and left for the report
+                // to commit.
+                Transaction trans = _c3dSrv.StartTransaction(out bool isStart);
+                using (isStart ? trans : null)
                 {
                     BlockTable bt = trans.GetObject(Application.DocumentManager.MdiActiveDocument.
                                                  Database.BlockTableId, OpenMode.ForRead) as BlockTable;
@@ -1767,7 +1770,10 @@ namespace SyroVel.PL.ViewModels
             try
             {
                 //Добавляем созданную таблицу в текущий чертеж
-                using (Transaction trans = _c3dSrv.StartTransaction(out bool isStart))
+                // The report's own transaction is open here: it is used, and left for the report
+                // to commit.
+                Transaction trans = _c3dSrv.StartTransaction(out bool isStart);
+                using (isStart ? trans : null)
                 {
                     BlockTable bt = trans.GetObject(Application.DocumentManager.MdiActiveDocument.
                                                  Database.BlockTableId, OpenMode.ForRead) as BlockTable;
