@@ -715,7 +715,9 @@ namespace SyroVel.PL.ViewModels
 				if (res.Status != Autodesk.AutoCAD.EditorInput.PromptStatus.OK)
 					return;
 				AcDb.ObjectId[] Ids = res.Value.GetObjectIds();
-				using (AcDb.Transaction tr = _c3dSrv.StartTransaction(out bool isNewTransaction, false))
+				// Called inside AppLogic's transaction: that one is used and left open for it.
+				AcDb.Transaction tr = _c3dSrv.StartTransaction(out bool isNewTransaction, false);
+				using (isNewTransaction ? tr : null)
 				{
 					foreach (AcDb.ObjectId id in Ids)
 					{
@@ -751,7 +753,9 @@ namespace SyroVel.PL.ViewModels
 		{
 			try
 			{
-				using (AcDb.Transaction tr = _c3dSrv.StartTransaction(out bool isNewTransaction, false))
+				// A caller's transaction (AppLogic's, CreateBlock's) is used and left open for it.
+				AcDb.Transaction tr = _c3dSrv.StartTransaction(out bool isNewTransaction, false);
+				using (isNewTransaction ? tr : null)
 				{
 					AcDb.LayerTable lt = tr.GetObject(AcAp.DocumentManager.MdiActiveDocument.Database.LayerTableId, AcDb.OpenMode.ForRead) as AcDb.LayerTable;
 
