@@ -20,7 +20,7 @@ namespace SyroVel.Tests;
 public class ImportDisRegTests
 {
     private static readonly string Dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "SyroVelImportDisReg")).FullName;
-    private static readonly IDataIOService Io = App.GetService<IDataIOService>();
+    private static IDataIOService Io => App.GetService<IDataIOService>();
 
     /// <summary>Written and read back as the view models keep their settings between runs.</summary>
     private static T Restart<T>(T settings, string name)
