@@ -17,7 +17,7 @@ namespace SyroVel.C3DData
     /// The plug-in's access to the active drawing: transactions, tables, layers, xdata and the
     /// Civil 3D objects, opened by name.
     /// </summary>
-    public class C3DDataAccess : IC3DDataAccess
+    public partial class C3DDataAccess : IC3DDataAccess
     {
         /// <summary>
         /// With virtualTransaction a new transaction is started even when one is open.

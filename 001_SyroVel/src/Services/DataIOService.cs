@@ -15,7 +15,7 @@ namespace SyroVel.Services
 
         private static readonly JsonSerializerSettings Typed = new() { TypeNameHandling = TypeNameHandling.Objects, Converters = Converters };
 
-        public void Write<T>(object obj, string path)
+        public void Write<T>(T obj, string path)
         {
             PathUtils.CreateDirIfNotExist(PathUtils.GetDirPathByFilePath(path));
             File.WriteAllText(path, JsonConvert.SerializeObject(obj, Formatting.Indented, Converters));

@@ -48,7 +48,7 @@ namespace SyroVel.Services
 
     public interface IDataIOService
     {
-        void Write<T>(object obj, string path);
+        void Write<T>(T obj, string path);
         T Read<T>(string path);
         void WriteAll<T>(T obj, string path);
         string GetHelpCmdRtfFile(string name);
@@ -93,11 +93,33 @@ namespace SyroVel.Services
         void Zoom(Point3d min, Point3d max, Point3d center = default, double factor = 1);
         bool SelectGridBasePoint(out double x, out double y);
         bool SelectGridBaseAngle(double x, double y, out double angle);
+        PL.Models.ConvertAxis.ConvertToAxisCollectionsM GetConvertToAxisData();
+        PL.Models.FastProfiles.FastProfilesCollectionsM GetFastProfilesData();
+        PL.Models.PLine2Plof.PLine2PlofCollectionsM GetPLine2PlofData();
+        C3DData.InputCmdData.RoadElevationDefaultsM GetRoadElevationDefaults();
+        PL.Models.ColorM SelectAutoCADColor();
+        PL.Models.RoadSlopeCalc.RoadSlopeCalcCollectionsM GetRoadSlopeCalcData();
+        PL.Models.Junctions.JunctionsSettingsM GetJunctionsData();
+        PL.Models.StationCtrl.StationCtrlCollectionsM GetStationCtrlData();
+        void SetStationCtrlData(PL.Models.StationCtrl.StationCtrlSettingsM settings, PL.ViewModels.StationCtrlVM vm);
+        PL.Models.RotatePointsByAlignment.RotatePointsByAlignmentCollectionsM GetRotatePointsByAlignmentData();
+        PL.Models.RotatePointsByObjects.RotatePointsByObjectsCollectionsM GetRotatePointsByObjectsData();
     }
 
     public interface IPLSrv
     {
         bool ShowHelpCmd(PL.ViewModels.HelpCmdVM vm);
+        bool ShowConvertAxis(PL.ViewModels.ConvertToAxisVM vm);
+        bool ShowFastProfiles(PL.ViewModels.FastProfilesVM vm);
+        bool ShowPLine2Plof(PL.ViewModels.PLine2PlofVM vm);
+        bool ShowRoadElevationMain(PL.ViewModels.RoadElevationVM vm);
+        bool ShowRoadElevationPointsDialog(PL.ViewModels.RoadElevationPointsVM vm);
+        bool ShowRoadSlopeCalc(PL.ViewModels.RoadSlopeCalcVM vm);
+        bool ShowJunctions(PL.ViewModels.JunctionsVM vm);
+        bool ShowStationCtrl(PL.ViewModels.StationCtrlVM vm);
+        bool ShowReportPointsByAlingment(PL.ViewModels.ReportPointsByAlingmentVM vm);
+        bool ShowRotatePointsByAlignment(PL.ViewModels.RotatePointsByAlignmentVM vm);
+        bool ShowRotatePointsByObjects(PL.ViewModels.RotatePointsByObjectsVM vm);
     }
 
     public interface IUpdateTemplatesWebService

@@ -831,7 +831,7 @@ namespace SyroVel.C3DData.BL
                     {
                         // Intersect.OnBothOperands keeps only points lying on both alignments, not
                         // on their extensions.
-                        _ = mainJunction.IntersectWith(subJunction, Intersect.OnBothOperands, wcs, intPts, IntPtr.Zero, IntPtr.Zero);
+                        mainJunction.IntersectWith(subJunction, Intersect.OnBothOperands, wcs, intPts, IntPtr.Zero, IntPtr.Zero);
                     }
                     catch (Exception ex)
                     {

@@ -905,7 +905,7 @@ namespace SyroVel.C3DData.BL
                             Point3dCollection col = new Point3dCollection();
                             // Both curves are flattened to the plan view; the sample line is built
                             // as a 2D polyline by SampleLineToPolyLine.
-                            baseCurve.IntersectWith(sampleLinePolyLine, Intersect.OnBothOperands, col, nint.Zero, nint.Zero);
+                            baseCurve.IntersectWith(sampleLinePolyLine, Intersect.OnBothOperands, col, IntPtr.Zero, IntPtr.Zero);
 
                             if (col.Count > 0)
                             {
@@ -979,6 +979,13 @@ namespace SyroVel.C3DData.BL
                 if (isSelfTransaction)
                     trans.Commit();
             }
+        }
+        /// <summary>
+        /// Fills the dialog's text styles with the drawing's.
+        /// </summary>
+        public void GetDocTextStyles()
+        {
+            _vm.TextStylesColl = c3dDataAccess.GetRoadElevationDefaults().TextStyleColl;
         }
         public void UpdateSettingsBySelectedText()
         {

@@ -11,6 +11,8 @@ using SyroVel.Utils;
 using AcadDoc = Autodesk.AutoCAD.ApplicationServices.Document;
 using AcadEd = Autodesk.AutoCAD.EditorInput.Editor;
 
+using Exception = System.Exception;
+using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 namespace SyroVel.C3DData.Commands
 {
     /// <summary>

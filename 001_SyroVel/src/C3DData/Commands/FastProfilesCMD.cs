@@ -4,7 +4,6 @@ using SyroVel.PL.ViewModels;
 using SyroVel.Services;
 using SyroVel.Utils;
 
-using SD = SyroVel.Strings.Static;
 using AcadApp = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 
 namespace SyroVel.C3DData.Commands

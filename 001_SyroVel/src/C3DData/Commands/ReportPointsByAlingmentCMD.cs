@@ -16,6 +16,7 @@ using Ge = Autodesk.AutoCAD.Geometry;
 using Ge7 = Autodesk.Civil.Geometry;
 using Appsvc = SyroVel.Services.ILogService;
 
+using Exception = System.Exception;
 namespace SyroVel.C3DData.Commands
 {
     /// <summary>
@@ -106,7 +107,7 @@ namespace SyroVel.C3DData.Commands
                 _dialog.WriteSettings();
             }
         }
-        private void ErrReport(Exception ex, string strMsg)
+        private void ErrReport(System.Exception ex, string strMsg)
         {
             _logService.Err(strMsg + "\n" + ex.Message);
             // The error is reported three ways: log file, popup dialog and command line.

@@ -20,6 +20,7 @@ using System.Windows.Forms;
 using Appsvc = SyroVel.Services.ILogService;
 
 
+using Exception = System.Exception;
 namespace SyroVel.C3DData.Commands
 {
     /// <summary>
@@ -271,7 +272,7 @@ namespace SyroVel.C3DData.Commands
                 _roadElevDialog.WriteSettings();
             }
         }
-        private void ErrReport(Exception ex, string strMsg)
+        private void ErrReport(System.Exception ex, string strMsg)
         {
             logService.Err(strMsg + "\n" + ex.Message);
             dialogSrv.ShowErr(string.Format("LorriTo Civil3DIL Road Elevation, version: {0}", Version), strMsg);

@@ -152,12 +152,10 @@ namespace SyroVel.C3DData.Commands
                 // Create View Model instance
                 Vm = new RoadSlopeCalcVM();
 
-                // Settings are written only when the dialog reports true; a false result skips
-                // both the save and the success message.
+                // On OK the view model has already saved the merged settings; a false result
+                // skips the success message.
                 if (_plSrv.ShowRoadSlopeCalc(Vm))
                 {
-                    Vm.WriteSettings();
-
                     _acEd.WriteMessage(SUCCESS_END_MESSAGE);
                 }
                 

@@ -4,6 +4,7 @@ using System;
 using System.Text;
 using System.Windows.Controls;
 using System.Windows.Media;
+using Color = Autodesk.AutoCAD.Colors.Color;
 
 namespace SyroVel.PL.Models
 {

@@ -496,7 +496,7 @@ namespace SyroVel.PL.ViewModels
                             Autodesk.Civil.DatabaseServices.PointGroup? srfc = srfcId.GetObject(OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.PointGroup;
                             if (srfc != null)
                             {
-                                Settings.PointGroups.Add(((Autodesk.Civil.DatabaseServices.DBObject)srfc).Name);
+                                Settings.PointGroups.Add(srfc.Name);
                             }
                         }
                     }

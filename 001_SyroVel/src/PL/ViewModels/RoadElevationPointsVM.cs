@@ -33,6 +33,7 @@ namespace SyroVel.PL.ViewModels
 		/// Filename for storing the latest points configuration
 		/// </summary>
 		private const string _cmdSettingPointsLatestFileName = "RoadElevationPointsData.points";
+		private const string _fileFilterPoints = "Points (*.points)|*.points";
 
 		#endregion
 

@@ -371,6 +371,8 @@ namespace SyroVel.PL.ViewModels
           LastPointsFolder = path1
         };
 
+        // The dialog and the BL read the view model's style, so it takes the default one too.
+        if (Settings.SelectedTextStyle != null) SelectedTextStyle = Settings.SelectedTextStyle;
         Settings.PointPrecisionColl = new ObservableCollection<string>();
         Settings.PointPrecisionColl = Settings.SetPointsPOrecision();
         _ioSrv.Write(Settings, path);

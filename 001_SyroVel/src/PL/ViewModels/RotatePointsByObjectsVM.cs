@@ -134,6 +134,9 @@ namespace SyroVel.PL.ViewModels
         private const string TITLE_LNG = " - Rotate Points By Objects";
         private const string FILE_NAME = "RotatePointsByObjectsSettings.data";
         private const string SELECT_PG = "Select Point Group first";
+        private const string OBJ_CURVE = "LINE,ARC,CIRCLE,ELLIPSE,SPLINE,LWPOLYLINE,POLYLINE,AECC_ALIGNMENT,AECC_FEATURE_LINE";
+        private const string TTL_HELP_CMD = "Help - ";
+        private const string ERR_HELP_CMD = " - help not available";
 
         private readonly string _fileName;
         #endregion

@@ -21,6 +21,8 @@ namespace SyroVel.PL.ViewModels {
     /// </summary>
     public class StationCtrlVM : BaseDialogVM, ICommandInfo {
         private const string TITLE_SUFFIX = " - Station Control";
+        private const string VERSION_PREFIX = "v.";
+        private const string TITLE_HYPHEN = " - ";
         private const string SETTING_FILE_NAME = "StationCtrlSettings.data";
         private readonly string _settingPath;
         /// <summary>
@@ -125,7 +127,7 @@ namespace SyroVel.PL.ViewModels {
             }
             else {
                 _settings = StationCtrlSettingsM.GetDefaults(_collections);
-                _ = _ioSrv.Write(_settings, _settingPath);
+                _ioSrv.Write(_settings, _settingPath);
             }
         }
         public RelayCommand AlignmentChangedCmd { get; private set; }
@@ -175,7 +177,7 @@ namespace SyroVel.PL.ViewModels {
         /// </summary>
         private void Execute(object obj) {
             _c3dSrv.SetStationCtrlData(Settings, this);
-            _ = _ioSrv.Write(_settings, _settingPath);
+            _ioSrv.Write(_settings, _settingPath);
             DialogResult = DialogResult.OK;
             Window.Close();
         }
@@ -211,7 +213,7 @@ namespace SyroVel.PL.ViewModels {
         /// Saves Settings without applying them to the drawing.
         /// </summary>
         public void WriteSettings() {
-            _ = _ioSrv.Write(Settings, _settingPath);
+            _ioSrv.Write(Settings, _settingPath);
         }
         public override string GetDialogTitle() {
             return $"{Title}{TITLE_HYPHEN}{Version}";
