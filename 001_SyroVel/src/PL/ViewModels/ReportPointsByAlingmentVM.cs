@@ -127,6 +127,8 @@ namespace SyroVel.PL.ViewModels
             {
                precision =  double.Parse(Settings.Precision);
             }
+            // Precision is a count of decimals, so 3 gives the format "F3".
+            string precisionFormat = "F" + (int)precision;
             
 
             double station ;
@@ -178,16 +180,16 @@ namespace SyroVel.PL.ViewModels
                                     // always gets three decimals and offset two, whatever
                                     // Precision says. For example, 123.4567 becomes "123.457" and
                                     // -2.345 becomes "-2.35" (rounded, not cut off).
-                                    line += pnt.PointNumber.ToString() + ";" + pnt.Easting.ToString(Settings.Precision) + ";" + pnt.Northing.ToString(Settings.Precision) + ";" +
-                                                pnt.Elevation.ToString(Settings.Precision) + ";" + station.ToString("0.000") + ";" +
+                                    line += pnt.PointNumber.ToString() + ";" + pnt.Easting.ToString(precisionFormat) + ";" + pnt.Northing.ToString(precisionFormat) + ";" +
+                                                pnt.Elevation.ToString(precisionFormat) + ";" + station.ToString("0.000") + ";" +
                                                 offset.ToString("0.00");
                                     fh.WriteLine(line);
                                 }
                                 else
                                 {
                                     line = "\"=\"" +
-                                        Precisionstring(6, "pnt%1", pnt.PointNumber) + "\"=\"" +
-                                        Precisionstring(10, Settings.Precision, pnt.Easting, pnt.Northing, pnt.Elevation, "", station, offset);
+                                        Precisionstring(6, "pnt0", pnt.PointNumber) + "\"=\"" +
+                                        Precisionstring(10, precisionFormat, pnt.Easting, pnt.Northing, pnt.Elevation, "", station, offset);
                                     fh.WriteLine(line);
                                 }
                             }
@@ -277,7 +279,7 @@ namespace SyroVel.PL.ViewModels
 
                                     // The sort key comes from the station and offset, so the later
                                     // sort orders points along the alignment by this string.
-                                    SortByLSOffsM sortByLSOffsM = new() { LengthOffsStation = Precisionstring(20, "%1 %2 ", station, offset), PntNumb = pnt.PointNumber };
+                                    SortByLSOffsM sortByLSOffsM = new() { LengthOffsStation = Precisionstring(20, "0.000", station, offset), PntNumb = pnt.PointNumber };
                                     _sortByLSOffsCol.Add(sortByLSOffsM);
                                 }
                                 catch (Exception e)

@@ -243,10 +243,8 @@ namespace SyroVel.PL.ViewModels
                                 for (uint i = 0; i <= pnts.Count() - 1; i++)
                                 {
                                     ObjectId pid = cd.CogoPoints.GetPointByPointNumber(pnts[i]);
-                                    // The point is opened for read, yet its rotation properties
-                                    // are then set; this relies on the object being writable in
-                                    // this transaction context.
-                                    CogoPoint cgpnt = tr.GetObject(pid, OpenMode.ForRead) as CogoPoint;
+                                    // Opened for write, since its rotation properties are set.
+                                    CogoPoint cgpnt = tr.GetObject(pid, OpenMode.ForWrite) as CogoPoint;
                                     Point3d mip = cgpnt.GeometricExtents.MinPoint;
                                     Point3d map = cgpnt.GeometricExtents.MaxPoint;
                                     mip = new Point3d(mip.X, mip.Y, 0.0);

@@ -63,7 +63,7 @@ namespace SyroVel.PL.ViewModels {
             get => _width;
             set {
                 _ = SetProperty(ref _width, value);
-                OnPropertyChanged(nameof(Height));
+                OnPropertyChanged(nameof(Width));
             }
         }
         public double MinHeight {
@@ -220,13 +220,13 @@ namespace SyroVel.PL.ViewModels {
         }
         /// <summary>
         /// Looks up the progress bar by name on each call, so the window must contain an element
-        /// named "prgb". DoEvents pumps messages so the bar repaints while the caller keeps the UI
+        /// named "pbStatus". DoEvents pumps messages so the bar repaints while the caller keeps the UI
         /// thread busy. Value is set before Maximum, so a value above the previous maximum can be
         /// clamped by the control.
         /// </summary>
         [Autodesk.AutoCAD.Runtime.CommandMethod("tcad_upb")]
         public void UpdateProgressBar(double _ProgressMaximum, double _ProgressValue, bool _IsIndeterminate) {
-            var progressBar = (System.Windows.Controls.ProgressBar)Window.FindName("prgb");
+            var progressBar = (System.Windows.Controls.ProgressBar)Window.FindName("pbStatus");
             progressBar.Visibility = System.Windows.Visibility.Visible;
             progressBar.Value = _ProgressValue;
             progressBar.Maximum = _ProgressMaximum;
