@@ -521,10 +521,10 @@ namespace SyroVel.C3DData.BL
             {
                 //if block doesn´t exists, create it
                 BlockTableRecord btr = new BlockTableRecord();
-                // The record is added to the block table before its name is set; the table here
-                // was opened ForRead, so adding depends on it being writable in this transaction.
-                _ = bt.Add(btr);
+                // The record is named before it is added to the block table; the table here was
+                // opened ForRead, so adding depends on it being writable in this transaction.
                 btr.Name = blockName;
+                _ = bt.Add(btr);
                 btr.Origin = new Point3d(0, 0, 0);
                 btr.Units = UnitsValue.Undefined;
                 btr.BlockScaling = BlockScaling.Uniform;
@@ -654,7 +654,8 @@ namespace SyroVel.C3DData.BL
 
             try
             {
-                using (Transaction tr = _c3dDataAccess.StartTransaction(out bool _createdDoc, false))
+                // A transaction of its own, so that disposing it leaves the caller's one open.
+                using (Transaction tr = _c3dDataAccess.StartTransaction(out bool _createdDoc, true))
                 {
                     TextStyleTable st = (TextStyleTable)tr.GetObject(db.TextStyleTableId, OpenMode.ForWrite, false);
                     if (!st.Has(textStyleName))
@@ -721,7 +722,8 @@ namespace SyroVel.C3DData.BL
             ObjectId[] objIds = psr.Value.GetObjectIds();
 
             Database acDb = HostApplicationServices.WorkingDatabase;
-            using (Transaction trans = _c3dDataAccess.StartTransaction(out bool _createdDoc, false))
+            // A transaction of its own, so that disposing it leaves the caller's one open.
+            using (Transaction trans = _c3dDataAccess.StartTransaction(out bool _createdDoc, true))
             {
                 foreach (ObjectId objIde in objIds)
                 {
