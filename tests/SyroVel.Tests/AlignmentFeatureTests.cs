@@ -4,7 +4,10 @@ using Autodesk.Civil.ApplicationServices;
 using Autodesk.Civil.DatabaseServices;
 using SyroVel.C3DData;
 using SyroVel.C3DData.BL;
+using SyroVel.PL.Models.FastProfiles;
 using SyroVel.PL.Models.Junctions;
+using SyroVel.PL.Models.PLine2Plof;
+using SyroVel.PL.Models.StationCtrl;
 using SyroVel.Services;
 using SyroVel.Utils;
 using Xunit;
@@ -41,6 +44,20 @@ internal static class Roads
         profile.Entities.AddFixedTangent(new Point2d(0, z0), new Point2d(a.GetDistanceTo(b), z1));
         tr.Commit();
         return id;
+    }
+
+    /// <summary>Roads A and B (A with a sample line group "SL"), surface "EG" and point group "PG".</summary>
+    internal static C3DDataAccess WithRoadsSurfaceAndPoints()
+    {
+        var db = NewDrawing();
+        var a = Alignment("A", new Point2d(0, 0), new Point2d(100, 0));
+        Alignment("B", new Point2d(40, -50), new Point2d(40, 50));
+        using var tr = db.TransactionManager.StartTransaction();
+        SampleLineGroup.Create("SL", a);
+        TinSurface.Create(db, "EG");
+        CivilApplication.ActiveDocument.PointGroups.Add("PG");
+        tr.Commit();
+        return new C3DDataAccess();
     }
 }
 
@@ -112,5 +129,66 @@ public class AlignmentFeatureTests
         Assert.False(fresh[1].IsChecked);
         fresh[0].Title = "other";
         Assert.False(userData.SequenceEqual(JunctionMapper.ToDtoCollection(fresh)));
+    }
+
+    [Fact]
+    public void FastProfilesListEveryAlignmentUntickedAndTakeTheFirstSurface()
+    {
+        var coll = Roads.WithRoadsSurfaceAndPoints().GetFastProfilesData();
+
+        Assert.Equal(new[] { "A", "B" }, coll.ProfilesColl.Select(p => p.AlignmentName));
+        Assert.DoesNotContain(coll.ProfilesColl, p => p.IsChecked);
+        Assert.Equal("EG", FastProfilesSettingsM.GetDefaults(coll).SelectedSurface.Name);
+    }
+
+    [Fact]
+    public void PLine2PlofTakesTheFirstAlignmentAndNoPolylineYet()
+    {
+        var coll = Roads.WithRoadsSurfaceAndPoints().GetPLine2PlofData();
+
+        Assert.Equal("A", PLine2PlofSettingsM.GetDefaults(coll).SelectedAlignment.Name);
+        Assert.Empty(coll.PolylinesColl);
+    }
+
+    [Fact]
+    public void RoadSlopeCalcPairsEachAlignmentWithItsProfiles()
+    {
+        var coll = Roads.WithRoadsSurfaceAndPoints().GetRoadSlopeCalcData();
+
+        Assert.Equal(new[] { "A/A-FG", "B/B-FG" }, coll.RoadSlopeCalcColl.Select(r => r.Name + "/" + r.ProfileName));
+    }
+
+    [Fact]
+    public void StationCtrlGivesEachAlignmentItsSampleLineGroups()
+    {
+        var coll = Roads.WithRoadsSurfaceAndPoints().GetStationCtrlData();
+
+        Assert.Equal(new[] { "SL" }, coll.DataColl["A"]);
+        Assert.Empty(coll.DataColl["B"]);
+        var settings = StationCtrlSettingsM.GetDefaults(coll);
+        Assert.Equal("A", settings.SelectedAlignment.Name);
+        Assert.Equal("SL", settings.SelectedSampleLineGroup.Name);
+    }
+
+    [Fact]
+    public void RotatePointsListThePointGroupsAndAlignments()
+    {
+        var data = Roads.WithRoadsSurfaceAndPoints();
+
+        var byAlignment = data.GetRotatePointsByAlignmentData();
+        Assert.Equal(new[] { "_All Points", "PG" }, byAlignment.PointGroupColl.Select(g => g.Name));
+        Assert.Equal(new[] { "A", "B" }, byAlignment.AlignmentColl.Select(a => a.Name));
+        Assert.Equal(new[] { "_All Points", "PG" }, data.GetRotatePointsByObjectsData().PointGroupColl.Select(g => g.Name));
+    }
+
+    [Fact]
+    public void RoadElevationDefaultsAreTheDrawingsTextStylesAndConvertAxisItsLayers()
+    {
+        var data = Roads.WithRoadsSurfaceAndPoints();
+
+        var style = Assert.Single(data.GetRoadElevationDefaults().TextStyleColl);
+        Assert.Equal("Standard", style.Name);
+        Assert.Equal(Drawing.Active.Database.Textstyle, style.AutocadId);
+        Assert.Contains(data.GetConvertToAxisData().LayerColl, l => l.Name == "0");
     }
 }
