@@ -7,6 +7,7 @@ using SyroVel.C3DData.BL;
 using SyroVel.PL.Models.FastProfiles;
 using SyroVel.PL.Models.Junctions;
 using SyroVel.PL.Models.PLine2Plof;
+using SyroVel.PL.Models.ReportPointsByAlingment;
 using SyroVel.PL.Models.StationCtrl;
 using SyroVel.Services;
 using SyroVel.Utils;
@@ -190,5 +191,24 @@ public class AlignmentFeatureTests
         Assert.Equal("Standard", style.Name);
         Assert.Equal(Drawing.Active.Database.Textstyle, style.AutocadId);
         Assert.Contains(data.GetConvertToAxisData().LayerColl, l => l.Name == "0");
+    }
+
+    // The report keeps its points in the order of their keys: station then offset, each right-aligned in 20 characters.
+    [Fact]
+    public void ReportDefaultsToThreeDecimalsCsvAndSortsPointsAlongTheAlignment()
+    {
+        var settings = ReportPointsByAlingmentSettingsM.GetDefaults();
+        Assert.Equal(("3", false), (settings.Precision, settings.IsRegFormat));
+        string Key(double station, double offset) => station.ToString("0.000").PadLeft(20) + offset.ToString("0.000").PadLeft(20);
+        var points = new System.Collections.ArrayList
+        {
+            new SortByLSOffsM { LengthOffsStation = Key(120.5, 1), PntNumb = 1 },
+            new SortByLSOffsM { LengthOffsStation = Key(9.25, 2), PntNumb = 2 },
+            new SortByLSOffsM { LengthOffsStation = Key(120.5, 0.5), PntNumb = 3 },
+        };
+
+        points.Sort();
+
+        Assert.Equal(new uint[] { 2, 3, 1 }, points.Cast<SortByLSOffsM>().Select(p => p.PntNumb));
     }
 }
