@@ -6,8 +6,6 @@ namespace SyroVel.Strings
     public static partial class Static
     {
         public const string COMPLETED_SUCCESSFULLY = "The command was successfully completed";
-        public const string ERR_GENERAL = "Failed to operate the command.";
-        public const string ERR_RESTARTING_CIV = "Restart Civil 3D and try again.";
         public const string STATION_CTRL_DATA_FILE_NAME = "StationCtrl.json";
         public const string SUB_PATH_STATION_CTRL = "StationCtrl.rtf";
         public const string PRFX_HELP_CMD = "Help - ";
@@ -15,13 +13,6 @@ namespace SyroVel.Strings
         public const string DLG_HELP_NOT_AVAIL_TITLE = " - help not available";
         public const string _C = " - ";
         public const string LINE = "\n";
-        public const string NEW_LINE = "\n";
-        public const string ERR_SPLIT = ": ";
-        public const string COLON = ": ";
-        public const string LineSep = "\n";
-        public const string LINE_SEP = " ";
-        public const string COMMAND_START = " - start of command";
-        public const string COMMAND_END = "End of command: ";
         public const string KSpaceLine2Plof = " PLine2Plof";
 
         // Junction markers: the block, its layers, its attribute tags and the xdata tags.
@@ -42,9 +33,6 @@ namespace SyroVel
 {
     public static partial class MSG
     {
-        public const string EmProcessFail = "Failed to operate the command: ";
-        public const string KDataFiles = "Data";
-        public const string KPLCommandsSettingsDir = "Settings";
         public const string KPLine2PlofFile = "PLine2PlofSettings.data";
     }
 }
@@ -60,12 +48,15 @@ namespace SyroVel.Common
     }
 }
 
-namespace SyroVel.Const
+namespace SyroVel
 {
-    /// <summary>Codes appended to logged errors.</summary>
-    public static class ErrCodes
+    public static partial class Const
     {
-        public const string ERR_B000 = " [B000]";
+        /// <summary>Codes appended to logged errors.</summary>
+        public static class ErrCodes
+        {
+            public const string ERR_B000 = " [B000]";
+        }
     }
 }
 

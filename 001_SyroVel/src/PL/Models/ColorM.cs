@@ -1,10 +1,10 @@
 using Autodesk.AutoCAD.Colors;
+using Color = Autodesk.AutoCAD.Colors.Color;
 using SyroVel.Core.MVVM;
 using System;
 using System.Text;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Color = Autodesk.AutoCAD.Colors.Color;
 
 namespace SyroVel.PL.Models
 {
