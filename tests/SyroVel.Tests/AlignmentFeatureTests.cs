@@ -104,7 +104,7 @@ public class AlignmentFeatureTests
         Assert.Equal("MT_JunctionSymb", marker.Name);
         Assert.Equal(40, marker.Position.X, 6);
         var atts = marker.AttributeCollection.Cast<ObjectId>().Select(id => (AttributeReference)tr.GetObject(id, OpenMode.ForRead)).ToDictionary(r => r.Tag, r => r.TextString);
-        Assert.Equal("B", atts["ARG1"]);
+        Assert.Equal(("B", "40", "205"), (atts["ARG1"], atts["ARG2"], atts["ARG3"]));
         Assert.True(((RegAppTable)tr.GetObject(db.RegAppTableId, OpenMode.ForRead)).Has(SD.APP_NAME_UPPER_CASE));
         Assert.NotNull(marker.GetXDataForApplication(SD.APP_NAME_UPPER_CASE));
     }
