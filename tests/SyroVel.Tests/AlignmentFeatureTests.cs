@@ -29,7 +29,7 @@ internal static class Roads
     }
 
     /// <summary>A straight alignment from a to b with a layout profile rising from z0 to z1.</summary>
-    internal static ObjectId Alignment(string name, Point2d a, Point2d b, double z0 = 100, double z1 = 110)
+    internal static ObjectId Alignment(string name, Point2d a, Point2d b, double z0 = 100, double z1 = 110, double? profileEnd = null)
     {
         var db = Drawing.Active.Database;
         using var tr = db.TransactionManager.StartTransaction();
@@ -42,7 +42,7 @@ internal static class Roads
         var id = Autodesk.Civil.DatabaseServices.Alignment.Create(CivilApplication.ActiveDocument,
             new PolylineOptions { PlineId = plId, EraseExistingEntities = true }, name, "", "0", "Standard", "Standard");
         var profile = (Profile)tr.GetObject(Profile.CreateByLayout(name + "-FG", id, db.Clayer, "Standard", "Standard"), OpenMode.ForWrite);
-        profile.Entities.AddFixedTangent(new Point2d(0, z0), new Point2d(a.GetDistanceTo(b), z1));
+        profile.Entities.AddFixedTangent(new Point2d(0, z0), new Point2d(profileEnd ?? a.GetDistanceTo(b), z1));
         tr.Commit();
         return id;
     }
@@ -107,6 +107,27 @@ public class AlignmentFeatureTests
         Assert.Equal(("B", "40", "205"), (atts["ARG1"], atts["ARG2"], atts["ARG3"]));
         Assert.True(((RegAppTable)tr.GetObject(db.RegAppTableId, OpenMode.ForRead)).Has(SD.APP_NAME_UPPER_CASE));
         Assert.NotNull(marker.GetXDataForApplication(SD.APP_NAME_UPPER_CASE));
+    }
+
+    [Fact]
+    public void CrossingBeyondTheCrossingProfileGetsAMessageAndNoMarker()
+    {
+        var db = Roads.NewDrawing();
+        var a = Roads.Alignment("A", new Point2d(0, 0), new Point2d(100, 0));
+        Roads.Alignment("B", new Point2d(40, -50), new Point2d(40, 50), profileEnd: 30);
+        ProfileView.Create(a, new Point3d(0, 500, 0));
+        var settings = new C3DDataAccess().GetJunctionsData();
+        var main = settings.JunctionsColl[0];
+        main.IsChecked = main.SubItems[0].IsChecked = main.SubItems[0].SubItems[0].SubItems[0].IsChecked = true;
+        var output = new StringWriter();
+        var console = Console.Out;
+        Console.SetOut(output);
+        try { new JunctionsBL(settings).SetJunctionsData(); } finally { Console.SetOut(console); }
+
+        Assert.Contains("Main: A, Sujuntion: B prfl:B-FG", output.ToString());
+        using var tr = db.TransactionManager.StartTransaction();
+        var ms = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead);
+        Assert.DoesNotContain(ms.Cast<ObjectId>(), id => tr.GetObject(id, OpenMode.ForRead) is BlockReference);
     }
 
     [Fact]
