@@ -285,8 +285,8 @@ namespace SyroVel.C3DData.BL
             }
         }
         /// <summary>
-        /// Writes one text per plot point. The elevation is shown with the chosen number of
-        /// decimals: a precision of "2" gives the format "{0:F2}", so 12.3456 becomes "12.35".
+        /// Writes one text per plot point. The elevation is shown in the chosen format: a
+        /// precision of "0.00" gives the format "{0:0.00}", so 12.3456 becomes "12.35".
         /// </summary>
         private void CreateRoadElevationText(RoadElevationIntersectPointM target, ResultBuffer resultBuffer, TextStyleM txtStyle, CorridorM crr, string SelectedPointPrecision)
         {
@@ -295,7 +295,7 @@ namespace SyroVel.C3DData.BL
                 Point3d loc = new Point3d(plotPoint.X, plotPoint.Y, 0);
                 ((Autodesk.Civil.DatabaseServices.BaseBaseline)target.OnBaseLine).AlignmentId.GetObject(OpenMode.ForRead);
 
-                var valueFormat = $"{{0:F{SelectedPointPrecision}}}";
+                var valueFormat = $"{{0:{SelectedPointPrecision}}}";
                 string formattedValue;
                 // FindOutPoint sets double.MaxValue to mean "no exact assembly here", and such a
                 // point is labelled "*" instead of a number.
