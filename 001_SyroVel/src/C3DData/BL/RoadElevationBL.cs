@@ -262,7 +262,7 @@ namespace SyroVel.C3DData.BL
         private void WritePlotPoints(CorridorM crr, List<RoadElevationIntersectPointM> targets, ResultBuffer resultBuffer, TextStyleM txtStyle, string SelectedPointPrecision)
         {
             var groupByBasePoints = targets.GroupBy(x => x.OnBaseLine).Select(r => r);
-            using (var tr = c3dDataAccess.GetTransaction(out bool isSelfTransaction))
+            using (var tr = c3dDataAccess.GetTransaction(out bool isSelfTransaction, true))
             {
                 foreach (var basePointItem in groupByBasePoints)
                 {
@@ -744,7 +744,7 @@ namespace SyroVel.C3DData.BL
         /// </summary>
         public void WriteRegApp()
         {
-            using (Transaction trans = c3dDataAccess.StartTransaction(out bool isSelfTransaction))
+            using (Transaction trans = c3dDataAccess.StartTransaction(out bool isSelfTransaction, true))
             {
                 RegAppTable rat = trans.GetObject(Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Database.RegAppTableId, OpenMode.ForRead) as RegAppTable;
                 if (!rat.Has(REG_APP_NAME))
@@ -785,7 +785,7 @@ namespace SyroVel.C3DData.BL
         private List<Autodesk.AutoCAD.DatabaseServices.ObjectId> GenerateSampleLine(CorridorM crrM, List<RoadElevationIntersectPointM> targets)
         {
             var autoCadSampleLineGroupIdList = new List<Autodesk.AutoCAD.DatabaseServices.ObjectId>();
-            using (var tr = c3dDataAccess.GetTransaction(out bool isSelfTransaction))
+            using (var tr = c3dDataAccess.GetTransaction(out bool isSelfTransaction, true))
             {
                 crrM.AutocadId.GetObject(OpenMode.ForWrite);
                 var groupByBasePoints = targets.GroupBy(x => x.OnBaseLine).Select(r => r);
@@ -875,7 +875,7 @@ namespace SyroVel.C3DData.BL
             List<RoadElevationIntersectPointM> results = new List<RoadElevationIntersectPointM>();
             try
             {
-                using (Transaction trans = c3dDataAccess.GetTransaction(out bool isSelfTransaction))
+                using (Transaction trans = c3dDataAccess.GetTransaction(out bool isSelfTransaction, true))
                 {
                     var alignmentM = crr.SelectedAlignment;
                     var sampleLineGroupM = alignmentM.SelectedSampleLineGroupModel;
@@ -1013,6 +1013,8 @@ namespace SyroVel.C3DData.BL
                 this.ErasePreviousXrecords(corridorM);
             }
 
+            // The steps below each start a transaction of their own inside this one, so that
+            // disposing theirs leaves this one open and their texts are kept.
             using (Transaction trans = c3dDataAccess.StartTransaction(out bool isSelfTransaction))
             {
                 Autodesk.Civil.DatabaseServices.Corridor corridor = null;
@@ -1039,7 +1041,7 @@ namespace SyroVel.C3DData.BL
         /// </summary>
         private void AddToModalSpace(DBText text)
         {
-            using (Transaction trans = c3dDataAccess.StartTransaction(out bool isSelfTransaction))
+            using (Transaction trans = c3dDataAccess.StartTransaction(out bool isSelfTransaction, true))
             {
                 BlockTable bt = trans.GetObject(Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Database.BlockTableId, OpenMode.ForRead) as BlockTable;
                 BlockTableRecord? btr = trans.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite) as BlockTableRecord;
