@@ -262,7 +262,7 @@ namespace SyroVel.C3DData.BL
         private void WritePlotPoints(CorridorM crr, List<RoadElevationIntersectPointM> targets, ResultBuffer resultBuffer, TextStyleM txtStyle, string SelectedPointPrecision)
         {
             var groupByBasePoints = targets.GroupBy(x => x.OnBaseLine).Select(r => r);
-            using (var tr = c3dDataAccess.GetTransaction(out bool isSelfTransaction))
+            using (var tr = c3dDataAccess.GetTransaction(out bool isSelfTransaction, true))
             {
                 foreach (var basePointItem in groupByBasePoints)
                 {
@@ -285,8 +285,8 @@ namespace SyroVel.C3DData.BL
             }
         }
         /// <summary>
-        /// Writes one text per plot point. The elevation is shown with the chosen number of
-        /// decimals: a precision of "2" gives the format "{0:F2}", so 12.3456 becomes "12.35".
+        /// Writes one text per plot point. The elevation is shown in the chosen format: a
+        /// precision of "0.00" gives the format "{0:0.00}", so 12.3456 becomes "12.35".
         /// </summary>
         private void CreateRoadElevationText(RoadElevationIntersectPointM target, ResultBuffer resultBuffer, TextStyleM txtStyle, CorridorM crr, string SelectedPointPrecision)
         {
@@ -295,7 +295,7 @@ namespace SyroVel.C3DData.BL
                 Point3d loc = new Point3d(plotPoint.X, plotPoint.Y, 0);
                 ((Autodesk.Civil.DatabaseServices.BaseBaseline)target.OnBaseLine).AlignmentId.GetObject(OpenMode.ForRead);
 
-                var valueFormat = $"{{0:F{SelectedPointPrecision}}}";
+                var valueFormat = $"{{0:{SelectedPointPrecision}}}";
                 string formattedValue;
                 // FindOutPoint sets double.MaxValue to mean "no exact assembly here", and such a
                 // point is labelled "*" instead of a number.
@@ -744,7 +744,7 @@ namespace SyroVel.C3DData.BL
         /// </summary>
         public void WriteRegApp()
         {
-            using (Transaction trans = c3dDataAccess.StartTransaction(out bool isSelfTransaction))
+            using (Transaction trans = c3dDataAccess.StartTransaction(out bool isSelfTransaction, true))
             {
                 RegAppTable rat = trans.GetObject(Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Database.RegAppTableId, OpenMode.ForRead) as RegAppTable;
                 if (!rat.Has(REG_APP_NAME))
@@ -785,7 +785,7 @@ namespace SyroVel.C3DData.BL
         private List<Autodesk.AutoCAD.DatabaseServices.ObjectId> GenerateSampleLine(CorridorM crrM, List<RoadElevationIntersectPointM> targets)
         {
             var autoCadSampleLineGroupIdList = new List<Autodesk.AutoCAD.DatabaseServices.ObjectId>();
-            using (var tr = c3dDataAccess.GetTransaction(out bool isSelfTransaction))
+            using (var tr = c3dDataAccess.GetTransaction(out bool isSelfTransaction, true))
             {
                 crrM.AutocadId.GetObject(OpenMode.ForWrite);
                 var groupByBasePoints = targets.GroupBy(x => x.OnBaseLine).Select(r => r);
@@ -875,7 +875,7 @@ namespace SyroVel.C3DData.BL
             List<RoadElevationIntersectPointM> results = new List<RoadElevationIntersectPointM>();
             try
             {
-                using (Transaction trans = c3dDataAccess.GetTransaction(out bool isSelfTransaction))
+                using (Transaction trans = c3dDataAccess.GetTransaction(out bool isSelfTransaction, true))
                 {
                     var alignmentM = crr.SelectedAlignment;
                     var sampleLineGroupM = alignmentM.SelectedSampleLineGroupModel;
@@ -905,7 +905,7 @@ namespace SyroVel.C3DData.BL
                             Point3dCollection col = new Point3dCollection();
                             // Both curves are flattened to the plan view; the sample line is built
                             // as a 2D polyline by SampleLineToPolyLine.
-                            baseCurve.IntersectWith(sampleLinePolyLine, Intersect.OnBothOperands, col, nint.Zero, nint.Zero);
+                            baseCurve.IntersectWith(sampleLinePolyLine, Intersect.OnBothOperands, col, IntPtr.Zero, IntPtr.Zero);
 
                             if (col.Count > 0)
                             {
@@ -980,6 +980,13 @@ namespace SyroVel.C3DData.BL
                     trans.Commit();
             }
         }
+        /// <summary>
+        /// Fills the dialog's text styles with the drawing's.
+        /// </summary>
+        public void GetDocTextStyles()
+        {
+            _vm.TextStylesColl = c3dDataAccess.GetRoadElevationDefaults().TextStyleColl;
+        }
         public void UpdateSettingsBySelectedText()
         {
             for (int i = 0; i < _vm.TextStylesColl.Count(); i++)
@@ -1006,6 +1013,8 @@ namespace SyroVel.C3DData.BL
                 this.ErasePreviousXrecords(corridorM);
             }
 
+            // The steps below each start a transaction of their own inside this one, so that
+            // disposing theirs leaves this one open and their texts are kept.
             using (Transaction trans = c3dDataAccess.StartTransaction(out bool isSelfTransaction))
             {
                 Autodesk.Civil.DatabaseServices.Corridor corridor = null;
@@ -1032,7 +1041,7 @@ namespace SyroVel.C3DData.BL
         /// </summary>
         private void AddToModalSpace(DBText text)
         {
-            using (Transaction trans = c3dDataAccess.StartTransaction(out bool isSelfTransaction))
+            using (Transaction trans = c3dDataAccess.StartTransaction(out bool isSelfTransaction, true))
             {
                 BlockTable bt = trans.GetObject(Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Database.BlockTableId, OpenMode.ForRead) as BlockTable;
                 BlockTableRecord? btr = trans.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite) as BlockTableRecord;

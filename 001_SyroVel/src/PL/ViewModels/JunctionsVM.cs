@@ -1,5 +1,5 @@
 using SyroVel.BLL.CtxMenus.MultiView;
-using SyroVel.Const;
+using static SyroVel.Const;
 using SyroVel.PL.Core.Cmd;
 using SyroVel.PL.Core.Interfaces;
 using SyroVel.PL.Models.Junctions;

@@ -134,6 +134,9 @@ namespace SyroVel.PL.ViewModels
         private const string TITLE_LNG = " - Rotate Points By Objects";
         private const string FILE_NAME = "RotatePointsByObjectsSettings.data";
         private const string SELECT_PG = "Select Point Group first";
+        private const string OBJ_CURVE = "LINE,ARC,CIRCLE,ELLIPSE,SPLINE,LWPOLYLINE,POLYLINE,AECC_ALIGNMENT,AECC_FEATURE_LINE";
+        private const string TTL_HELP_CMD = "Help - ";
+        private const string ERR_HELP_CMD = " - help not available";
 
         private readonly string _fileName;
         #endregion
@@ -240,10 +243,8 @@ namespace SyroVel.PL.ViewModels
                                 for (uint i = 0; i <= pnts.Count() - 1; i++)
                                 {
                                     ObjectId pid = cd.CogoPoints.GetPointByPointNumber(pnts[i]);
-                                    // The point is opened for read, yet its rotation properties
-                                    // are then set; this relies on the object being writable in
-                                    // this transaction context.
-                                    CogoPoint cgpnt = tr.GetObject(pid, OpenMode.ForRead) as CogoPoint;
+                                    // Opened for write, since its rotation properties are set.
+                                    CogoPoint cgpnt = tr.GetObject(pid, OpenMode.ForWrite) as CogoPoint;
                                     Point3d mip = cgpnt.GeometricExtents.MinPoint;
                                     Point3d map = cgpnt.GeometricExtents.MaxPoint;
                                     mip = new Point3d(mip.X, mip.Y, 0.0);

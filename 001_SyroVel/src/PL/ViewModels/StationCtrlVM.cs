@@ -21,6 +21,8 @@ namespace SyroVel.PL.ViewModels {
     /// </summary>
     public class StationCtrlVM : BaseDialogVM, ICommandInfo {
         private const string TITLE_SUFFIX = " - Station Control";
+        private const string VERSION_PREFIX = "v.";
+        private const string TITLE_HYPHEN = " - ";
         private const string SETTING_FILE_NAME = "StationCtrlSettings.data";
         private readonly string _settingPath;
         /// <summary>
@@ -61,7 +63,7 @@ namespace SyroVel.PL.ViewModels {
             get => _width;
             set {
                 _ = SetProperty(ref _width, value);
-                OnPropertyChanged(nameof(Height));
+                OnPropertyChanged(nameof(Width));
             }
         }
         public double MinHeight {
@@ -125,7 +127,7 @@ namespace SyroVel.PL.ViewModels {
             }
             else {
                 _settings = StationCtrlSettingsM.GetDefaults(_collections);
-                _ = _ioSrv.Write(_settings, _settingPath);
+                _ioSrv.Write(_settings, _settingPath);
             }
         }
         public RelayCommand AlignmentChangedCmd { get; private set; }
@@ -175,7 +177,7 @@ namespace SyroVel.PL.ViewModels {
         /// </summary>
         private void Execute(object obj) {
             _c3dSrv.SetStationCtrlData(Settings, this);
-            _ = _ioSrv.Write(_settings, _settingPath);
+            _ioSrv.Write(_settings, _settingPath);
             DialogResult = DialogResult.OK;
             Window.Close();
         }
@@ -211,20 +213,20 @@ namespace SyroVel.PL.ViewModels {
         /// Saves Settings without applying them to the drawing.
         /// </summary>
         public void WriteSettings() {
-            _ = _ioSrv.Write(Settings, _settingPath);
+            _ioSrv.Write(Settings, _settingPath);
         }
         public override string GetDialogTitle() {
             return $"{Title}{TITLE_HYPHEN}{Version}";
         }
         /// <summary>
         /// Looks up the progress bar by name on each call, so the window must contain an element
-        /// named "prgb". DoEvents pumps messages so the bar repaints while the caller keeps the UI
+        /// named "pbStatus". DoEvents pumps messages so the bar repaints while the caller keeps the UI
         /// thread busy. Value is set before Maximum, so a value above the previous maximum can be
         /// clamped by the control.
         /// </summary>
         [Autodesk.AutoCAD.Runtime.CommandMethod("tcad_upb")]
         public void UpdateProgressBar(double _ProgressMaximum, double _ProgressValue, bool _IsIndeterminate) {
-            var progressBar = (System.Windows.Controls.ProgressBar)Window.FindName("prgb");
+            var progressBar = (System.Windows.Controls.ProgressBar)Window.FindName("pbStatus");
             progressBar.Visibility = System.Windows.Visibility.Visible;
             progressBar.Value = _ProgressValue;
             progressBar.Maximum = _ProgressMaximum;
