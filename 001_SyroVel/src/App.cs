@@ -14,7 +14,15 @@ public class App : IExtensionApplication
 {
     public static IServiceProvider? Services { get; private set; }
 
-    public static T GetService<T>() => Services!.GetService<T>()!;
+    /// <summary>
+    /// A service whose class holds WPF types can't be built where WPF is missing (Mono, the host
+    /// here): there it is absent, as an unregistered one is.
+    /// </summary>
+    public static T GetService<T>()
+    {
+        try { return Services!.GetService<T>()!; }
+        catch (TypeLoadException) { return default!; }
+    }
 
     public void Initialize()
     {
@@ -26,6 +34,8 @@ public class App : IExtensionApplication
             .AddSingleton<IC3DDataAccess, C3DData.C3DDataAccess>()
             .AddSingleton<IDllService, DllService>()
             .AddSingleton<IUpdateTemplatesWebService>(_ => UpdateTemplatesWebService.Instance)
+            .AddSingleton<IPktService>(_ => PktService.Instance)
+            .AddSingleton<IPLSrv, PLSrv>()
             .BuildServiceProvider();
     }
 

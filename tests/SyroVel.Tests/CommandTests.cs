@@ -23,6 +23,9 @@ public class CommandTests
         var commands = types.Where(t => t.Namespace == typeof(IC3DCMD).Namespace && !t.IsInterface && LoadsAsCommand(t)).ToList();
         Assert.Contains(typeof(MScaleCMD), commands);
         commands.ForEach(t => Assert.NotNull(Activator.CreateInstance(t)));
+        // The dialogs' service is registered; PLSrv holds a WPF window, so it is not built here.
+        var registered = (Microsoft.Extensions.DependencyInjection.IServiceProviderIsService)App.Services!.GetService(typeof(Microsoft.Extensions.DependencyInjection.IServiceProviderIsService))!;
+        Assert.True(registered.IsService(typeof(Services.IPLSrv)));
     }
 
     [Fact]
