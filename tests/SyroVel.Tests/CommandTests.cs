@@ -2,6 +2,7 @@ using System.Reflection;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
+using Microsoft.Extensions.DependencyInjection;
 using SyroVel.C3DData;
 using SyroVel.C3DData.Commands;
 using SyroVel.Utils;
@@ -24,7 +25,7 @@ public class CommandTests
         Assert.Contains(typeof(MScaleCMD), commands);
         commands.ForEach(t => Assert.NotNull(Activator.CreateInstance(t)));
         // The dialogs' service is registered; PLSrv holds a WPF window, so it is not built here.
-        var registered = (Microsoft.Extensions.DependencyInjection.IServiceProviderIsService)App.Services!.GetService(typeof(Microsoft.Extensions.DependencyInjection.IServiceProviderIsService))!;
+        var registered = App.Services!.GetRequiredService<IServiceProviderIsService>();
         Assert.True(registered.IsService(typeof(Services.IPLSrv)));
     }
 
