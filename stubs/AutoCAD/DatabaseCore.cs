@@ -21,7 +21,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
     }
 
     /// <summary>An object's identity: its database and its handle there.</summary>
-    [JsonConverter(typeof(ObjectIdJsonConverter))]
     public partial struct ObjectId : IComparable<ObjectId>
     {
         internal ObjectId(Database database, long handle) { Database = database; HandleValue = handle; }
@@ -54,7 +53,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public override string ToString() => $"({HandleValue})";
     }
 
-    /// <summary>Writes an ObjectId as its handle; reads it back into the database being read.</summary>
+    /// <summary>Writes an ObjectId as its handle; reads it back into the database being read. Only the
+    /// drawing's own JSON form uses it (Database.JsonSettings); the real type carries no converter.</summary>
     internal sealed class ObjectIdJsonConverter : JsonConverter
     {
         public override bool CanConvert(Type objectType) => objectType == typeof(ObjectId);
@@ -382,7 +382,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             TypeNameHandling = TypeNameHandling.Auto,
             Formatting = Formatting.Indented,
             ContractResolver = new DrawingContractResolver(),
-            Converters = { new ColorJsonConverter(), new TypedValueJsonConverter() },
+            Converters = { new ColorJsonConverter(), new TypedValueJsonConverter(), new ObjectIdJsonConverter() },
         };
 
         /// <summary>Saves what the drawing holds: its objects by handle and its own settings.</summary>

@@ -1,5 +1,10 @@
+using System.Reflection;
+using System.Xml.Serialization;
+using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.DatabaseServices;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
+using Newtonsoft.Json.Serialization;
 using SyroVel.Core.Results;
 using SyroVel.Utils;
 
@@ -10,21 +15,22 @@ namespace SyroVel.Services
     {
         private const string HelpFolder = "Help";
 
-        /// <summary>Versions are kept as text ("2024.1.1"), so they read back.</summary>
-        private static readonly JsonConverter[] Converters = { new VersionConverter() };
+        /// <summary>Versions are kept as text ("2024.1.1") and drawing ids as their handles, so they read
+        /// back; members marked [XmlIgnore] are not written.</summary>
+        private static readonly JsonSerializerSettings Plain = new() { Converters = { new VersionConverter(), new ObjectIdConverter() }, ContractResolver = new XmlIgnoreResolver() };
 
-        private static readonly JsonSerializerSettings Typed = new() { TypeNameHandling = TypeNameHandling.Objects, Converters = Converters };
+        private static readonly JsonSerializerSettings Typed = new() { TypeNameHandling = TypeNameHandling.Objects, Converters = Plain.Converters, ContractResolver = Plain.ContractResolver };
 
         public void Write<T>(object obj, string path)
         {
             PathUtils.CreateDirIfNotExist(PathUtils.GetDirPathByFilePath(path));
-            File.WriteAllText(path, JsonConvert.SerializeObject(obj, Formatting.Indented, Converters));
+            File.WriteAllText(path, JsonConvert.SerializeObject(obj, Formatting.Indented, Plain));
         }
 
         public void Write(object obj, string path) => Write<object>(obj, path);
 
         /// <summary>A missing file throws; an empty one gives default(T).</summary>
-        public T Read<T>(string path) => JsonConvert.DeserializeObject<T>(File.ReadAllText(path), Converters)!;
+        public T Read<T>(string path) => JsonConvert.DeserializeObject<T>(File.ReadAllText(path), Plain)!;
 
         public void WriteAll<T>(T obj, string path) => Write<T>(obj!, path);
 
@@ -57,6 +63,31 @@ namespace SyroVel.Services
         {
             PathUtils.CreateDirIfNotExist(PathUtils.GetDirPathByFilePath(path));
             File.WriteAllText(path, JsonConvert.SerializeObject(settings, Formatting.Indented, Typed));
+        }
+
+        /// <summary>An id is kept as its handle and read back as the id of that handle in the active
+        /// drawing; a handle the drawing doesn't hold gives the null id.</summary>
+        private sealed class ObjectIdConverter : JsonConverter<ObjectId>
+        {
+            public override void WriteJson(JsonWriter writer, ObjectId value, JsonSerializer serializer) => writer.WriteValue(value.Handle.Value);
+
+            public override ObjectId ReadJson(JsonReader reader, Type objectType, ObjectId existingValue, bool hasExistingValue, JsonSerializer serializer)
+            {
+                long handle = Convert.ToInt64(reader.Value);
+                if (handle == 0) return ObjectId.Null;
+                try { return Application.DocumentManager.MdiActiveDocument.Database.GetObjectId(false, new Handle(handle), 0); }
+                catch (Autodesk.AutoCAD.Runtime.Exception) { return ObjectId.Null; }
+            }
+        }
+
+        private sealed class XmlIgnoreResolver : DefaultContractResolver
+        {
+            protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
+            {
+                var property = base.CreateProperty(member, memberSerialization);
+                property.Ignored |= member.IsDefined(typeof(XmlIgnoreAttribute), true);
+                return property;
+            }
         }
     }
 }

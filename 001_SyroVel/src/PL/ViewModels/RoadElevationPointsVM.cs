@@ -308,6 +308,7 @@ namespace SyroVel.PL.ViewModels
 					// the file. The corridor's own points passed to the constructor are not merged
 					// or matched.
 					PointsColl = _ioSrv.Read<ObservableCollection<SubAssemblyPointM>>(filePath);
+					foreach (var p in PointsColl) p.TextColor.SetColor();
 				}
 			}
 			catch (Exception ex)

@@ -88,6 +88,7 @@ namespace SyroVel.PL.ViewModels
       if (Settings.LoadLastPointSettings && File.Exists(_cmdSettingPointsFilePath))
       {
         var loadedPoints = _ioSrv.Read<List<SubAssemblyPointM>>(_cmdSettingPointsFilePath);
+        loadedPoints.ForEach(p => p.TextColor.SetColor());
         foreach (var p in item.SubAssemblyPointsColl)
         {
           var lp = loadedPoints.Where(x => string.Compare(x.Code, p.Code, true) == 0);
@@ -344,6 +345,7 @@ namespace SyroVel.PL.ViewModels
       if (file.Exists)
       {
         Settings = _ioSrv.Read<RoadElevationSettingsM>(path);
+        foreach (var p in Settings.SubAssemblyPointsColl.Concat(Settings.CorridorsColl.SelectMany(c => c.SubAssemblyPointsColl))) p.TextColor.SetColor();
 
         // Settings must already be assigned here, because the SelectedTextStyle setter writes into
         // Settings.
