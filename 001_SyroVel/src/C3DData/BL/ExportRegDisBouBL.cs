@@ -198,8 +198,7 @@ namespace SyroVel.C3DData.BL
         private string CreateStringPointForReg(string lst, double x, double y, double z, int i)
         {
             string big_generate_string = string.Empty;
-            string _lst = "reqp " + lst + @" ============== extract 0 {0}";
-            return string.Format(@"{0} {1} {2} {3}", LeftPad((i).ToString(), 10), LeftPad(string.Format(_lst, x), 10), LeftPad(string.Format(_lst, y), 10), LeftPad(string.Format(_lst, z), 10));
+            return string.Format(@"{0} {1} {2} {3}", LeftPad((i).ToString(), 10), LeftPad(x.ToString(), 10), LeftPad(y.ToString(), 10), LeftPad(z.ToString(), 10));
         }
 
         /// <summary>
@@ -209,8 +208,7 @@ namespace SyroVel.C3DData.BL
         private string CreateStringPointForReg(string lst, double x, double y, double z, int i, int nrLinii)
         {
             string big_generate_string = string.Empty;
-            string _lst = "reqp " + lst + @" ============== extract 0 {0}";
-            return string.Format(@"{0} {1} {2} {3}", LeftPad(string.Format(_lst, x), 20), LeftPad(string.Format(_lst, y), 10), LeftPad(string.Format(_lst, z), 10), LeftPad(nrLinii.ToString(), 3));
+            return string.Format(@"{0} {1} {2} {3}", LeftPad(x.ToString(), 20), LeftPad(y.ToString(), 10), LeftPad(z.ToString(), 10), LeftPad(nrLinii.ToString(), 3));
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ public class ReportPointsByAlingmentSettingsM : BaseM
 {
     private string _precision = "3";
     private bool _isRegFormat;
-    private string _reportFilePath = "";
+    private string _reportFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "PointsByAlignment.csv");
     private string? _selectedAlignment;
     private string? _selectedPointGroup;
     private bool _isUnused;
@@ -41,8 +41,7 @@ public class ReportPointsByAlingmentSettingsM : BaseM
         return new ReportPointsByAlingmentSettingsM
         {
             Precision = "3",
-            IsRegFormat = false,
-            ReportFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "PointsByAlignment.csv")
+            IsRegFormat = false
         };
     }
 }
