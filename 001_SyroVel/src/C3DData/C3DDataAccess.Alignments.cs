@@ -78,9 +78,11 @@ namespace SyroVel.C3DData
         public RoadSlopeCalcCollectionsM GetRoadSlopeCalcData()
         {
             var coll = new RoadSlopeCalcCollectionsM { RoadSlopeCalcColl = new ObservableCollection<RoadSlopeCalcM>() };
+            Transaction t = GetTransaction(out bool own);
             foreach (Alignment al in Alignments())
                 foreach (ObjectId id in al.GetProfileIds())
-                    coll.RoadSlopeCalcColl.Add(new RoadSlopeCalcM(al.Name, ((Profile)id.GetObject(OpenMode.ForRead)).Name));
+                    coll.RoadSlopeCalcColl.Add(new RoadSlopeCalcM(al.Name, ((Profile)t.GetObject(id, OpenMode.ForRead)).Name));
+            if (own) { t.Commit(); t.Dispose(); }
             return coll;
         }
 
@@ -89,22 +91,27 @@ namespace SyroVel.C3DData
         public JunctionsSettingsM GetJunctionsData()
         {
             var bl = new JunctionsBL(new JunctionsSettingsM());
-            return bl.FindIntersectionPoints(new Plane(), bl.GetAllAlignments());
+            Transaction t = GetTransaction(out bool own);
+            JunctionsSettingsM settings = bl.FindIntersectionPoints(new Plane(), bl.GetAllAlignments());
+            if (own) { t.Commit(); t.Dispose(); }
+            return settings;
         }
 
         /// <summary>Every alignment with the names of its sample line groups.</summary>
         public StationCtrlCollectionsM GetStationCtrlData()
         {
             var coll = new StationCtrlCollectionsM { AlignmentColl = new ObservableCollection<PL.Models.StationCtrl.AlignmentM>() };
+            Transaction t = GetTransaction(out bool own);
             foreach (Alignment al in Alignments())
             {
                 var groups = new List<string>();
                 foreach (ObjectId id in al.GetSampleLineGroupIds())
-                    groups.Add(((SampleLineGroup)id.GetObject(OpenMode.ForRead)).Name);
+                    groups.Add(((SampleLineGroup)t.GetObject(id, OpenMode.ForRead)).Name);
                 coll.DataColl[al.Name] = groups;
                 coll.AlignmentColl.Add(new PL.Models.StationCtrl.AlignmentM(al.Name,
                     new ObservableCollection<StationCtrlSampleLineGroupM>(groups.Select(g => new StationCtrlSampleLineGroupM(g)))));
             }
+            if (own) { t.Commit(); t.Dispose(); }
             return coll;
         }
 
@@ -116,14 +123,16 @@ namespace SyroVel.C3DData
         {
             Alignment? al = ReadAlignment(settings.SelectedAlignment?.Name ?? "", OpenMode.ForRead);
             if (al == null || settings.SelectedSampleLineGroup == null) return;
+            Transaction t = GetTransaction(out bool own);
             foreach (ObjectId groupId in al.GetSampleLineGroupIds())
             {
-                var group = (SampleLineGroup)groupId.GetObject(OpenMode.ForRead);
+                var group = (SampleLineGroup)t.GetObject(groupId, OpenMode.ForRead);
                 if (group.Name != settings.SelectedSampleLineGroup.Name) continue;
                 ObjectIdCollection lineIds = group.GetSampleLineIds();
                 for (int i = 0; i < lineIds.Count; i++)
                     vm.UpdateProgressBar(lineIds.Count, i + 1, false);
             }
+            if (own) { t.Commit(); t.Dispose(); }
         }
 
         /// <summary>Every point group and every alignment.</summary>
@@ -147,15 +156,19 @@ namespace SyroVel.C3DData
 
         private IEnumerable<Alignment> Alignments()
         {
-            foreach (ObjectId id in CivilApplication.ActiveDocument.GetAlignmentIds())
-                if (id.GetObject(OpenMode.ForRead) is Alignment al) yield return al;
+            Transaction t = GetTransaction(out bool own);
+            List<Alignment> alignments = CivilApplication.ActiveDocument.GetAlignmentIds().Cast<ObjectId>().Select(id => t.GetObject(id, OpenMode.ForRead)).OfType<Alignment>().ToList();
+            if (own) { t.Commit(); t.Dispose(); }
+            return alignments;
         }
 
         private List<string> PointGroupNames()
         {
             var names = new List<string>();
+            Transaction t = GetTransaction(out bool own);
             foreach (ObjectId id in CivilApplication.ActiveDocument.PointGroups)
-                names.Add(((PointGroup)id.GetObject(OpenMode.ForRead)).Name);
+                names.Add(((PointGroup)t.GetObject(id, OpenMode.ForRead)).Name);
+            if (own) { t.Commit(); t.Dispose(); }
             return names;
         }
     }

@@ -77,7 +77,10 @@ namespace SyroVel.C3DData
         [MethodImpl(MethodImplOptions.NoInlining)]
         public Surface OpenSurface(string surfaceName, OpenMode mode)
         {
-            return GetSurfaces(mode).FirstOrDefault(s => s.Name == surfaceName)!;
+            Transaction t = GetTransaction(out bool own);
+            Surface surface = CivilApplication.ActiveDocument.GetSurfaceIds().Cast<ObjectId>().Select(id => (Surface)t.GetObject(id, mode)).FirstOrDefault(s => s.Name == surfaceName)!;
+            if (own) { t.Commit(); t.Dispose(); }
+            return surface;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -251,24 +254,30 @@ namespace SyroVel.C3DData
 
         private IEnumerable<Surface> GetSurfaces(OpenMode mode)
         {
+            Transaction t = GetTransaction(out bool own);
+            var surfaces = new List<Surface>();
             foreach (ObjectId id in CivilApplication.ActiveDocument.GetSurfaceIds())
-                yield return (Surface)id.GetObject(mode);
+                surfaces.Add((Surface)t.GetObject(id, mode));
+            if (own) { t.Commit(); t.Dispose(); }
+            return surfaces;
         }
 
         public TinVolumeSurface? OpenTinVolumeSurface(string surfaceName, OpenMode mode) => OpenSurface(surfaceName, mode) as TinVolumeSurface;
 
         public Alignment? ReadAlignment(string name, OpenMode mode)
         {
-            foreach (ObjectId id in CivilApplication.ActiveDocument.GetAlignmentIds())
-                if (id.GetObject(mode) is Alignment al && al.Name == name) return al;
-            return null;
+            Transaction t = GetTransaction(out bool own);
+            Alignment? found = CivilApplication.ActiveDocument.GetAlignmentIds().Cast<ObjectId>().Select(id => t.GetObject(id, mode)).OfType<Alignment>().FirstOrDefault(al => al.Name == name);
+            if (own) { t.Commit(); t.Dispose(); }
+            return found;
         }
 
         public Profile? ReadProfile(ref Alignment alignment, string name, OpenMode mode)
         {
-            foreach (ObjectId id in alignment.GetProfileIds())
-                if (id.GetObject(mode) is Profile profile && profile.Name == name) return profile;
-            return null;
+            Transaction t = GetTransaction(out bool own);
+            Profile? found = alignment.GetProfileIds().Cast<ObjectId>().Select(id => t.GetObject(id, mode)).OfType<Profile>().FirstOrDefault(p => p.Name == name);
+            if (own) { t.Commit(); t.Dispose(); }
+            return found;
         }
 
         public List<ObjectId> GetAllCorridors() => CivilApplication.ActiveDocument.CorridorCollection.Cast<ObjectId>().ToList();
