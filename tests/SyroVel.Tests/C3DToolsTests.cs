@@ -37,7 +37,7 @@ public class C3DToolsTests
     private static T Open<T>(ObjectId id) where T : DBObject => (T)id.GetObject(OpenMode.ForWrite);
 
     private static ObjectId ModelSpaceAppend(Entity e)
-        => Open<BlockTableRecord>(SymbolUtilityServices.GetBlockModelSpaceId(Drawing.Active.Database)).AppendEntity(e);
+        => Drawing.InTransaction(() => Open<BlockTableRecord>(SymbolUtilityServices.GetBlockModelSpaceId(Drawing.Active.Database)).AppendEntity(e));
 
     /// <summary>An alignment along a polyline's vertices (x, y, bulge).</summary>
     private static ObjectId AddAlignment(string name, params double[] xyb)
@@ -49,7 +49,7 @@ public class C3DToolsTests
         return Alignment.Create(doc, new PolylineOptions { PlineId = ModelSpaceAppend(pline) }, name, null, "", "Basic", "");
     }
 
-    private static ObjectId AddPipe(string network, Point3d start, Point3d end, double diameter)
+    private static ObjectId AddPipe(string network, Point3d start, Point3d end, double diameter) => Drawing.InTransaction(() =>
     {
         string name = network;
         var networkId = Network.Create(CivilApplication.ActiveDocument, ref name);
@@ -58,7 +58,7 @@ public class C3DToolsTests
         ground.Points.AddRange(new[] { new Point3d(-50, -50, 12), new Point3d(50, -50, 12), new Point3d(50, 50, 12), new Point3d(-50, 50, 12) });
         ground.Rebuild();
         return ModelSpaceAppend(new Pipe { NetworkId = networkId, Name = "P1", StartPoint = start, EndPoint = end, InnerDiameterOrWidth = diameter, WallThickness = 0.05, RefSurfaceId = groundId });
-    }
+    });
 
     private static string Output(System.Action action)
     {
@@ -73,7 +73,7 @@ public class C3DToolsTests
     /// Alignment (0,0)-(100,0), a sample line across it at station 50 with a corridor section, and a
     /// section view of that sample line; the corridor's top link runs from offset -5 to 5.
     /// </summary>
-    private static ObjectId AddSectionView()
+    private static ObjectId AddSectionView() => Drawing.InTransaction(() =>
     {
         var alignmentId = AddAlignment("Road", 0, 0, 0, 100, 0, 0);
         var groupId = SampleLineGroup.Create("SLG", alignmentId);
@@ -90,15 +90,15 @@ public class C3DToolsTests
         var sectionId = ModelSpaceAppend(new CorridorSection { CorridorId = corridorId });
         Open<SampleLine>(sampleLineId).SectionIds.Add(sectionId);
         return ModelSpaceAppend(new SectionView { SampleLineId = sampleLineId, Location = new Point3d(200, 0, 0), OffsetMin = -20, OffsetMax = 20, ElevationMin = 90, ElevationMax = 110 });
-    }
+    });
 
-    private static List<Entity> Annotations(ObjectId sectionViewId)
+    private static List<Entity> Annotations(ObjectId sectionViewId) => Drawing.InTransaction(() =>
     {
         var ms = Open<BlockTableRecord>(SymbolUtilityServices.GetBlockModelSpaceId(Drawing.Active.Database));
         return ms.Cast<ObjectId>().Select(id => id.GetObject(OpenMode.ForRead)).OfType<Entity>()
             .Where(e => !e.IsErased && e.GetXDataForApplication(AppConstants.XDATA_C3D_HANDLE) is ResultBuffer rb
                         && rb.AsArray().Any(v => sectionViewId.Handle.ToString().Equals(v.Value))).ToList();
-    }
+    });
 
     // ---- CrossSectionLabels ----
 
@@ -174,9 +174,12 @@ public class C3DToolsTests
         // line 0..50, quarter arc of radius 50 (bulge tan(pi/8)), line 50 long
         var curved = AddAlignment("Curved", 0, 0, 0, 50, 0, Math.Tan(Math.PI / 8), 100, 50, 0, 100, 100, 0);
         var straight = AddAlignment("Straight", 0, 200, 0, 80, 200, 0);
-        var profile = Open<Profile>(Profile.CreateByLayout("Design", straight, ObjectId.Null, ObjectId.Null, ObjectId.Null));
-        profile.Entities.AddFixedTangent(new Point2d(0, 10), new Point2d(40, 12));
-        profile.Entities.AddFixedTangent(new Point2d(40, 12), new Point2d(80, 11));
+        Drawing.InTransaction(() =>
+        {
+            var profile = Open<Profile>(Profile.CreateByLayout("Design", straight, ObjectId.Null, ObjectId.Null, ObjectId.Null));
+            profile.Entities.AddFixedTangent(new Point2d(0, 10), new Point2d(40, 12));
+            profile.Entities.AddFixedTangent(new Point2d(40, 12), new Point2d(80, 11));
+        });
 
         using var book = Export(curved, straight);
         var hor = book.Workbook.Worksheets["Horizontal"];
@@ -273,12 +276,12 @@ public class C3DToolsTests
         var corridorId = CivilApplication.ActiveDocument.CorridorCollection.Add("Rail");
         var baseline = new Baseline { AlignmentId = AddAlignment("Track", 0, 0, 0, 100, 0, 0) };
         baseline.Regions.Add(new BaselineRegion { EndStation = 100, AppliedAssemblies = { new AppliedAssembly { Station = 0, Subassemblies = { Sub(1.5, "2.5"), Sub(), Sub() } } } });
-        Open<Corridor>(corridorId).Baselines.Add(baseline);
+        Drawing.InTransaction(() => Open<Corridor>(corridorId).Baselines.Add(baseline));
         Editor.Answers.Enqueue(corridorId.Handle.ToString());
         _ = new RailSlopUpdatesBL();
         Assert.Empty(Editor.Answers);
         Editor.Answers.Enqueue(corridorId.Handle.ToString());
-        Open<Corridor>(corridorId).Baselines[0].Regions[0].AppliedAssemblies[0].Subassemblies[0].ParameterValues[1].ValueAsObject = "steep";
+        Drawing.InTransaction(() => Open<Corridor>(corridorId).Baselines[0].Regions[0].AppliedAssemblies[0].Subassemblies[0].ParameterValues[1].ValueAsObject = "steep");
         Assert.Throws<FormatException>(() => new RailSlopUpdatesBL());
     }
 
@@ -287,10 +290,14 @@ public class C3DToolsTests
     {
         NewDrawing();
         var styles = CivilApplication.ActiveDocument.Styles;
-        var shape = Open<ShapeStyle>(styles.ShapeStyles.Add("Pave"));
-        var marker = Open<MarkerStyle>(styles.MarkerStyles.Add("Mark"));
-        var link = Open<LinkStyle>(styles.LinkStyles.Add("Top"));
-        link.GetDisplayStylePlan().Color = Autodesk.AutoCAD.Colors.Color.FromColorIndex(Autodesk.AutoCAD.Colors.ColorMethod.ByAci, 1);
+        ShapeStyle shape = null; MarkerStyle marker = null; LinkStyle link = null;
+        Drawing.InTransaction(() =>
+        {
+            shape = Open<ShapeStyle>(styles.ShapeStyles.Add("Pave"));
+            marker = Open<MarkerStyle>(styles.MarkerStyles.Add("Mark"));
+            link = Open<LinkStyle>(styles.LinkStyles.Add("Top"));
+            link.GetDisplayStylePlan().Color = Autodesk.AutoCAD.Colors.Color.FromColorIndex(Autodesk.AutoCAD.Colors.ColorMethod.ByAci, 1);
+        });
 
         new SubAssemblieFillShowOffCMD().SubAssemblieFillShow(false);
         new SubAssemblieMarkerShowOffCMD().SubaAsemblieMarkerShow(false);

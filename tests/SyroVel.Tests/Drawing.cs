@@ -15,4 +15,16 @@ internal static class Drawing
     }
 
     internal static Document Active => Application.DocumentManager.MdiActiveDocument;
+
+    /// <summary>Builds or reads the active drawing inside a transaction of its own, committed: AutoCAD
+    /// opens objects by ObjectId.GetObject only through an open transaction.</summary>
+    internal static T InTransaction<T>(Func<T> step)
+    {
+        using var tr = Active.Database.TransactionManager.StartTransaction();
+        T result = step();
+        tr.Commit();
+        return result;
+    }
+
+    internal static void InTransaction(Action step) => InTransaction(() => { step(); return 0; });
 }
