@@ -144,7 +144,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId BlockTableRecord { get; set; }
         [JsonProperty] internal List<ObjectId> AttributeIds { get; private set; } = new List<ObjectId>();
 
-        public string Name => BlockTableRecord.IsValid ? ((BlockTableRecord)BlockTableRecord.GetObject(OpenMode.ForRead)).Name : "";
+        public string Name => BlockTableRecord.IsValid ? ((BlockTableRecord)BlockTableRecord.Open(OpenMode.ForRead)).Name : "";
         public AttributeCollection AttributeCollection => new AttributeCollection(this);
 
         /// <summary>From block coordinates to the drawing: scale about the block's origin, rotate, move to Position.</summary>
@@ -152,7 +152,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             get
             {
-                var origin = BlockTableRecord.IsValid ? ((BlockTableRecord)BlockTableRecord.GetObject(OpenMode.ForRead)).Origin : Point3d.Origin;
+                var origin = BlockTableRecord.IsValid ? ((BlockTableRecord)BlockTableRecord.Open(OpenMode.ForRead)).Origin : Point3d.Origin;
                 var scale = new Matrix3d(new double[] { ScaleFactors.X, 0, 0, 0, 0, ScaleFactors.Y, 0, 0, 0, 0, ScaleFactors.Z, 0, 0, 0, 0, 1 });
                 return Matrix3d.Displacement(Position - Point3d.Origin) * Matrix3d.Rotation(Rotation, Normal, Point3d.Origin) * scale * Matrix3d.Displacement(Point3d.Origin - origin);
             }
@@ -163,9 +163,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
             var pts = new List<Point3d>();
             if (!BlockTableRecord.IsValid) return pts;
             var m = BlockTransform;
-            foreach (ObjectId id in (BlockTableRecord)BlockTableRecord.GetObject(OpenMode.ForRead))
-                if (id.GetObject(OpenMode.ForRead) is Entity e && !(e is AttributeDefinition)) pts.AddRange(e.Outline().Select(p => p.TransformBy(m)));
-            foreach (ObjectId id in AttributeCollection) pts.AddRange(((Entity)id.GetObject(OpenMode.ForRead)).Outline());
+            foreach (ObjectId id in (BlockTableRecord)BlockTableRecord.Open(OpenMode.ForRead))
+                if (id.Open(OpenMode.ForRead) is Entity e && !(e is AttributeDefinition)) pts.AddRange(e.Outline().Select(p => p.TransformBy(m)));
+            foreach (ObjectId id in AttributeCollection) pts.AddRange(((Entity)id.Open(OpenMode.ForRead)).Outline());
             if (pts.Count == 0) pts.Add(Position);
             return pts;
         }
@@ -177,7 +177,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             Position = Position.TransformBy(m);
             Rotation = (Math.Atan2(dir.Y, dir.X) + 2 * Math.PI) % (2 * Math.PI);
             ScaleFactors = new Scale3d(ScaleFactors.X * s, ScaleFactors.Y * s, ScaleFactors.Z * s);
-            foreach (ObjectId id in AttributeCollection) ((Entity)id.GetObject(OpenMode.ForWrite)).TransformBy(m);
+            foreach (ObjectId id in AttributeCollection) ((Entity)id.Open(OpenMode.ForWrite)).TransformBy(m);
         }
 
         public void RecordGraphicsModified(bool setModified) { }

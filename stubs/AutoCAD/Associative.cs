@@ -17,7 +17,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public void AddAction(ObjectId actionId, bool alsoSetAsDatabaseOwner)
         {
             Actions.Add(actionId);
-            if (actionId.GetObject(OpenMode.ForRead) is AssocVariable v) v.NetworkId = ObjectId;
+            if (actionId.Open(OpenMode.ForRead) is AssocVariable v) v.NetworkId = ObjectId;
         }
 
         /// <summary>The network of an object (a space), made on request.</summary>
@@ -79,7 +79,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
 
         private IEnumerable<AssocVariable> Siblings()
-            => NetworkId.IsValid ? ((AssocNetwork)NetworkId.GetObject(OpenMode.ForRead)).GetActions.Select(id => id.GetObject(OpenMode.ForRead)).OfType<AssocVariable>().Where(v => v != this) : Enumerable.Empty<AssocVariable>();
+            => NetworkId.IsValid ? ((AssocNetwork)NetworkId.Open(OpenMode.ForRead)).GetActions.Select(id => id.Open(OpenMode.ForRead)).OfType<AssocVariable>().Where(v => v != this) : Enumerable.Empty<AssocVariable>();
 
         /// <summary>Evaluates an expression; a name stands for that variable's expression (no cycles).</summary>
         private double Evaluate(string text, HashSet<string> visiting)

@@ -53,8 +53,8 @@ namespace Autodesk.Civil.DatabaseServices
         public static ObjectId Create(CivilDocument document, PolylineOptions polylineOptions, string alignmentName, string siteName, string layerName, string styleName, string labelSetName)
         {
             var db = document.Database;
-            var pline = (Polyline)polylineOptions.PlineId.GetObject(OpenMode.ForRead);
-            if (document.GetAlignmentIds().Cast<ObjectId>().Any(id => ((Alignment)id.GetObject(OpenMode.ForRead)).Name == alignmentName))
+            var pline = (Polyline)polylineOptions.PlineId.Open(OpenMode.ForRead);
+            if (document.GetAlignmentIds().Cast<ObjectId>().Any(id => ((Alignment)id.Open(OpenMode.ForRead)).Name == alignmentName))
                 throw new ArgumentException($"An alignment named {alignmentName} exists.");
             var alignment = new Alignment { Name = alignmentName, Layer = EnsureLayer(db, layerName), StyleId = document.Styles.AlignmentStyles[styleName] };
             int n = pline.NumberOfVertices;
@@ -64,7 +64,7 @@ namespace Autodesk.Civil.DatabaseServices
                 var b = pline.GetPoint2dAt((i + 1) % n);
                 alignment.Segments.Add(AlignmentSubEntity.From(a, b, pline.GetBulgeAt(i)));
             }
-            var ms = (BlockTableRecord)SymbolUtilityServices.GetBlockModelSpaceId(db).GetObject(OpenMode.ForWrite);
+            var ms = (BlockTableRecord)SymbolUtilityServices.GetBlockModelSpaceId(db).Open(OpenMode.ForWrite);
             var id = ms.AppendEntity(alignment);
             if (polylineOptions.EraseExistingEntities) pline.Erase();
             return id;
@@ -72,8 +72,8 @@ namespace Autodesk.Civil.DatabaseServices
 
         internal static string EnsureLayer(Database db, string layerName)
         {
-            if (string.IsNullOrEmpty(layerName)) return ((LayerTableRecord)db.Clayer.GetObject(OpenMode.ForRead)).Name;
-            var layers = (LayerTable)db.LayerTableId.GetObject(OpenMode.ForWrite);
+            if (string.IsNullOrEmpty(layerName)) return ((LayerTableRecord)db.Clayer.Open(OpenMode.ForRead)).Name;
+            var layers = (LayerTable)db.LayerTableId.Open(OpenMode.ForWrite);
             if (!layers.Has(layerName)) layers.Add(new LayerTableRecord { Name = layerName });
             return layerName;
         }
@@ -143,7 +143,7 @@ namespace Autodesk.Civil.DatabaseServices
         }
 
         private ObjectIdCollection Related<T>(Func<T, ObjectId> alignmentOf) where T : AutoCAD.DatabaseServices.DBObject
-            => new ObjectIdCollection(Civil.IdsOf<T>().Cast<ObjectId>().Where(id => alignmentOf((T)id.GetObject(OpenMode.ForRead)) == ObjectId).ToArray());
+            => new ObjectIdCollection(Civil.IdsOf<T>().Cast<ObjectId>().Where(id => alignmentOf((T)id.Open(OpenMode.ForRead)) == ObjectId).ToArray());
 
         public ObjectIdCollection GetProfileIds() => Related<Profile>(p => p.AlignmentId);
         public ObjectIdCollection GetProfileViewIds() => Related<ProfileView>(v => v.AlignmentId);
@@ -255,12 +255,12 @@ namespace Autodesk.Civil.DatabaseServices
         /// <summary>A feature line from a polyline's vertices (all PI points), on its layer.</summary>
         public static ObjectId Create(string featureLineName, ObjectId curveId)
         {
-            var curve = (Curve)curveId.GetObject(OpenMode.ForRead);
+            var curve = (Curve)curveId.Open(OpenMode.ForRead);
             var line = new FeatureLine { Name = featureLineName, Layer = curve.Layer, Closed = curve.Closed };
             var vertices = curve is Polyline p ? Enumerable.Range(0, p.NumberOfVertices).Select(p.GetPoint3dAt).ToList() : curve.Outline().ToList();
             line.Points.AddRange(vertices);
             line.IsPI.AddRange(vertices.Select(v => true));
-            var ms = (BlockTableRecord)SymbolUtilityServices.GetBlockModelSpaceId(curveId.Database).GetObject(OpenMode.ForWrite);
+            var ms = (BlockTableRecord)SymbolUtilityServices.GetBlockModelSpaceId(curveId.Database).Open(OpenMode.ForWrite);
             return ms.AppendEntity(line);
         }
 
@@ -290,8 +290,8 @@ namespace Autodesk.Civil.DatabaseServices
         {
             var db = alignmentId.Database;
             profile.AlignmentId = alignmentId;
-            profile.Layer = layerId.IsValid ? ((LayerTableRecord)layerId.GetObject(OpenMode.ForRead)).Name : null;
-            var ms = (BlockTableRecord)SymbolUtilityServices.GetBlockModelSpaceId(db).GetObject(OpenMode.ForWrite);
+            profile.Layer = layerId.IsValid ? ((LayerTableRecord)layerId.Open(OpenMode.ForRead)).Name : null;
+            var ms = (BlockTableRecord)SymbolUtilityServices.GetBlockModelSpaceId(db).Open(OpenMode.ForWrite);
             return ms.AppendEntity(profile);
         }
 
@@ -309,8 +309,8 @@ namespace Autodesk.Civil.DatabaseServices
         /// where the surface is, joined by tangents.</summary>
         public static ObjectId CreateFromSurface(string profileName, ObjectId alignmentId, ObjectId surfaceId, ObjectId layerId, ObjectId styleId, ObjectId labelSetId)
         {
-            var alignment = (Alignment)alignmentId.GetObject(OpenMode.ForRead);
-            var surface = (Surface)surfaceId.GetObject(OpenMode.ForRead);
+            var alignment = (Alignment)alignmentId.Open(OpenMode.ForRead);
+            var surface = (Surface)surfaceId.Open(OpenMode.ForRead);
             var profile = new Profile { Name = profileName, StyleId = styleId };
             var samples = new List<Point2d>();
             int count = (int)Math.Ceiling(alignment.Length);
@@ -452,8 +452,8 @@ namespace Autodesk.Civil.DatabaseServices
         public double VerticalExaggeration { get; set; } = 1;
         public List<ProfileHatchArea> HatchAreas { get; set; } = new List<ProfileHatchArea>();
 
-        private Alignment Alignment => (Alignment)AlignmentId.GetObject(OpenMode.ForRead);
-        private IEnumerable<Profile> Profiles => Alignment.GetProfileIds().Cast<ObjectId>().Select(id => (Profile)id.GetObject(OpenMode.ForRead)).Where(p => p.Items.Count > 0);
+        private Alignment Alignment => (Alignment)AlignmentId.Open(OpenMode.ForRead);
+        private IEnumerable<Profile> Profiles => Alignment.GetProfileIds().Cast<ObjectId>().Select(id => (Profile)id.Open(OpenMode.ForRead)).Where(p => p.Items.Count > 0);
 
         [JsonIgnore] public double StationStart => Alignment.StartingStation;
         [JsonIgnore] public double StationEnd => Alignment.EndingStation;
@@ -462,10 +462,10 @@ namespace Autodesk.Civil.DatabaseServices
 
         public static ObjectId Create(ObjectId alignmentId, Point3d insertPosition)
         {
-            var alignment = (Alignment)alignmentId.GetObject(OpenMode.ForRead);
+            var alignment = (Alignment)alignmentId.Open(OpenMode.ForRead);
             int n = CivilDocument.GetCivilDocument(alignmentId.Database).IdsOf<ProfileView>().Count + 1;
             var view = new ProfileView { Name = $"{alignment.Name} Profile View ({n})", AlignmentId = alignmentId, Location = insertPosition };
-            var ms = (BlockTableRecord)SymbolUtilityServices.GetBlockModelSpaceId(alignmentId.Database).GetObject(OpenMode.ForWrite);
+            var ms = (BlockTableRecord)SymbolUtilityServices.GetBlockModelSpaceId(alignmentId.Database).Open(OpenMode.ForWrite);
             return ms.AppendEntity(view);
         }
 
@@ -494,11 +494,11 @@ namespace Autodesk.Civil.DatabaseServices
             => alignmentId.Database.AddDBObject(new SampleLineGroup { Name = groupName, AlignmentId = alignmentId });
 
         public ObjectIdCollection GetSampleLineIds()
-            => new ObjectIdCollection(CivilDocument.GetCivilDocument(Database).IdsOf<SampleLine>().Cast<ObjectId>().Where(id => ((SampleLine)id.GetObject(OpenMode.ForRead)).GroupId == ObjectId).ToArray());
+            => new ObjectIdCollection(CivilDocument.GetCivilDocument(Database).IdsOf<SampleLine>().Cast<ObjectId>().Where(id => ((SampleLine)id.Open(OpenMode.ForRead)).GroupId == ObjectId).ToArray());
 
         public override void Erase(bool erasing)
         {
-            foreach (ObjectId id in GetSampleLineIds()) id.GetObject(OpenMode.ForWrite).Erase(erasing);
+            foreach (ObjectId id in GetSampleLineIds()) id.Open(OpenMode.ForWrite).Erase(erasing);
             base.Erase(erasing);
         }
     }
@@ -523,8 +523,8 @@ namespace Autodesk.Civil.DatabaseServices
 
         public static ObjectId Create(string sampleLineName, ObjectId groupId, Point2dCollection points)
         {
-            var group = (SampleLineGroup)groupId.GetObject(OpenMode.ForRead);
-            var alignment = (Alignment)group.AlignmentId.GetObject(OpenMode.ForRead);
+            var group = (SampleLineGroup)groupId.Open(OpenMode.ForRead);
+            var alignment = (Alignment)group.AlignmentId.Open(OpenMode.ForRead);
             var line = new SampleLine { Name = sampleLineName, GroupId = groupId };
             foreach (Point2d p in points) line.Vertices.Add(new SampleLineVertex { Location = new Point3d(p.X, p.Y, 0) });
             var crossing = new Point3dCollection();
@@ -539,7 +539,7 @@ namespace Autodesk.Civil.DatabaseServices
                 try { alignment.StationOffset(v.Location.X, v.Location.Y, ref s, ref o); } catch (PointNotOnEntityException) { o = 0; }
                 v.Side = Math.Abs(o) < 1e-6 ? SampleLineVertexSideType.Center : o > 0 ? SampleLineVertexSideType.Right : SampleLineVertexSideType.Left;
             }
-            var ms = (BlockTableRecord)SymbolUtilityServices.GetBlockModelSpaceId(groupId.Database).GetObject(OpenMode.ForWrite);
+            var ms = (BlockTableRecord)SymbolUtilityServices.GetBlockModelSpaceId(groupId.Database).Open(OpenMode.ForWrite);
             return ms.AppendEntity(line);
         }
     }

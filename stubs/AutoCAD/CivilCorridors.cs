@@ -19,11 +19,11 @@ namespace Autodesk.Civil.ApplicationServices
         internal CorridorCollection(CivilDocument doc) { this.doc = doc; }
 
         public int Count => doc.GetCorridorIds().Count;
-        public ObjectId this[string name] => doc.GetCorridorIds().Cast<ObjectId>().FirstOrDefault(id => ((Corridor)id.GetObject(OpenMode.ForRead)).Name == name);
+        public ObjectId this[string name] => doc.GetCorridorIds().Cast<ObjectId>().FirstOrDefault(id => ((Corridor)id.Open(OpenMode.ForRead)).Name == name);
 
         public ObjectId Add(string corridorName)
         {
-            var ms = (BlockTableRecord)SymbolUtilityServices.GetBlockModelSpaceId(doc.Database).GetObject(OpenMode.ForWrite);
+            var ms = (BlockTableRecord)SymbolUtilityServices.GetBlockModelSpaceId(doc.Database).Open(OpenMode.ForWrite);
             return ms.AppendEntity(new Corridor { Name = corridorName });
         }
 
@@ -59,7 +59,7 @@ namespace Autodesk.Civil.DatabaseServices
         public ObjectId AlignmentId { get; set; }
         [JsonIgnore] internal Corridor Corridor { get; set; }
 
-        private Alignment Alignment => (Alignment)AlignmentId.GetObject(OpenMode.ForRead);
+        private Alignment Alignment => (Alignment)AlignmentId.Open(OpenMode.ForRead);
         [JsonIgnore] public double StartStation => Alignment.StartingStation;
         [JsonIgnore] public double EndStation => Alignment.EndingStation;
 
@@ -234,7 +234,7 @@ namespace Autodesk.Civil.DatabaseServices
         public ObjectId NetworkId { get; set; }
         public ObjectId PartFamilyId { get; set; }
         public ObjectId PartSizeId { get; set; }
-        [JsonIgnore] public string NetworkName => NetworkId.IsValid ? ((Network)NetworkId.GetObject(OpenMode.ForRead)).Name : "";
+        [JsonIgnore] public string NetworkName => NetworkId.IsValid ? ((Network)NetworkId.Open(OpenMode.ForRead)).Name : "";
     }
 
     /// <summary>A straight pipe; its covers are the ground (the network's reference surface) above its ends' tops.</summary>
@@ -247,7 +247,7 @@ namespace Autodesk.Civil.DatabaseServices
         public ObjectId RefSurfaceId { get; set; }
         [JsonIgnore] public double OuterDiameterOrWidth => InnerDiameterOrWidth + 2 * WallThickness;
 
-        private double Cover(Point3d p) => ((Surface)RefSurfaceId.GetObject(OpenMode.ForRead)).FindElevationAtXY(p.X, p.Y) - (p.Z + OuterDiameterOrWidth / 2);
+        private double Cover(Point3d p) => ((Surface)RefSurfaceId.Open(OpenMode.ForRead)).FindElevationAtXY(p.X, p.Y) - (p.Z + OuterDiameterOrWidth / 2);
         [JsonIgnore] public double CoverOfStartPoint => Cover(StartPoint);
         [JsonIgnore] public double CoverOfEndpoint => Cover(EndPoint);
 
@@ -270,14 +270,14 @@ namespace Autodesk.Civil.DatabaseServices
         /// <summary>A new network; a name already used gets a number added, and the name given back.</summary>
         public static ObjectId Create(CivilDocument document, ref string networkName)
         {
-            var taken = new HashSet<string>(document.GetPipeNetworkIds().Cast<ObjectId>().Select(id => ((Network)id.GetObject(OpenMode.ForRead)).Name));
+            var taken = new HashSet<string>(document.GetPipeNetworkIds().Cast<ObjectId>().Select(id => ((Network)id.Open(OpenMode.ForRead)).Name));
             string name = networkName;
             for (int i = 1; taken.Contains(name); i++) name = $"{networkName} ({i})";
             networkName = name;
             return document.Database.AddDBObject(new Network { Name = name });
         }
 
-        private IEnumerable<Part> Parts => CivilDocument.GetCivilDocument(Database).IdsOf<Part>().Cast<ObjectId>().Select(id => (Part)id.GetObject(OpenMode.ForRead)).Where(p => p.NetworkId == ObjectId);
+        private IEnumerable<Part> Parts => CivilDocument.GetCivilDocument(Database).IdsOf<Part>().Cast<ObjectId>().Select(id => (Part)id.Open(OpenMode.ForRead)).Where(p => p.NetworkId == ObjectId);
 
         public ObjectIdCollection GetPipeIds() => new ObjectIdCollection(Parts.OfType<Pipe>().Select(p => p.ObjectId).ToArray());
 
@@ -285,14 +285,14 @@ namespace Autodesk.Civil.DatabaseServices
         {
             part.NetworkId = ObjectId; part.PartFamilyId = partFamilyId; part.PartSizeId = partSizeId; part.StyleId = StyleId;
             part.Name = $"{(part is Pipe ? "Pipe" : "Structure")} - ({Parts.Count(p => p.GetType() == part.GetType()) + 1})";
-            var ms = (BlockTableRecord)SymbolUtilityServices.GetBlockModelSpaceId(Database).GetObject(OpenMode.ForWrite);
+            var ms = (BlockTableRecord)SymbolUtilityServices.GetBlockModelSpaceId(Database).Open(OpenMode.ForWrite);
             return ms.AppendEntity(part);
         }
 
         /// <summary>A straight pipe of the given family and size; its diameter and wall come from the size's data.</summary>
         public void AddLinePipe(ObjectId partFamilyId, ObjectId partSizeId, LineSegment3d line, ref ObjectId pipeId, bool applyRules)
         {
-            var size = (PartSize)partSizeId.GetObject(OpenMode.ForRead);
+            var size = (PartSize)partSizeId.Open(OpenMode.ForRead);
             double Field(string ctx) => Convert.ToDouble(size.SizeDataRecord.Fields.FirstOrDefault(f => f.ContextString == ctx)?.Value ?? 0.0);
             pipeId = Append(new Pipe { StartPoint = line.StartPoint, EndPoint = line.EndPoint, InnerDiameterOrWidth = Field("PipeInnerDiameter"), WallThickness = Field("WallThickness"), RefSurfaceId = ReferenceSurfaceId }, partFamilyId, partSizeId);
         }
@@ -325,6 +325,6 @@ namespace Autodesk.Civil.DatabaseServices.Styles
         public List<ObjectId> PartFamilyIds { get; set; } = new List<ObjectId>();
 
         public ObjectIdCollection GetPartFamilyIdsByDomain(DomainType domain)
-            => new ObjectIdCollection(PartFamilyIds.Where(id => ((PartFamily)id.GetObject(OpenMode.ForRead)).Domain == domain).ToArray());
+            => new ObjectIdCollection(PartFamilyIds.Where(id => ((PartFamily)id.Open(OpenMode.ForRead)).Domain == domain).ToArray());
     }
 }

@@ -108,9 +108,9 @@ namespace Autodesk.Civil.ApplicationServices
 
         public int Count => Ids.Count;
         public ObjectId this[int index] => Ids[index];
-        public ObjectId this[string name] => Ids.FirstOrDefault(id => string.Equals(((StyleBase)id.GetObject(OpenMode.ForRead)).Name, name, StringComparison.OrdinalIgnoreCase)) is var id && !id.IsNull
+        public ObjectId this[string name] => Ids.FirstOrDefault(id => string.Equals(((StyleBase)id.Open(OpenMode.ForRead)).Name, name, StringComparison.OrdinalIgnoreCase)) is var id && !id.IsNull
             ? id : throw new ArgumentException($"No {kind} named {name}.");
-        public bool Contains(string name) => Ids.Any(id => string.Equals(((StyleBase)id.GetObject(OpenMode.ForRead)).Name, name, StringComparison.OrdinalIgnoreCase));
+        public bool Contains(string name) => Ids.Any(id => string.Equals(((StyleBase)id.Open(OpenMode.ForRead)).Name, name, StringComparison.OrdinalIgnoreCase));
 
         public ObjectId Add(string name)
         {
@@ -131,7 +131,7 @@ namespace Autodesk.Civil.ApplicationServices
         private readonly CivilDocument doc;
         internal CogoPointCollection(CivilDocument doc) { this.doc = doc; }
 
-        private IEnumerable<CogoPoint> Points => doc.IdsOf<CogoPoint>().Select(id => (CogoPoint)id.GetObject(OpenMode.ForRead));
+        private IEnumerable<CogoPoint> Points => doc.IdsOf<CogoPoint>().Select(id => (CogoPoint)id.Open(OpenMode.ForRead));
 
         public int Count => doc.IdsOf<CogoPoint>().Count;
 
@@ -141,7 +141,7 @@ namespace Autodesk.Civil.ApplicationServices
         public ObjectId Add(Point3d location, string description, bool useNextPointNumber)
         {
             var point = new CogoPoint { Location = location, RawDescription = description, PointNumber = Points.Select(p => p.PointNumber).DefaultIfEmpty(0u).Max() + 1 };
-            var ms = (BlockTableRecord)SymbolUtilityServices.GetBlockModelSpaceId(doc.Database).GetObject(OpenMode.ForWrite);
+            var ms = (BlockTableRecord)SymbolUtilityServices.GetBlockModelSpaceId(doc.Database).Open(OpenMode.ForWrite);
             return ms.AppendEntity(point);
         }
 
@@ -163,9 +163,9 @@ namespace Autodesk.Civil.ApplicationServices
 
         public int Count => Ids.Count;
         public ObjectId this[int index] => Ids[index];
-        public ObjectId this[string name] => Ids.Cast<ObjectId>().FirstOrDefault(id => string.Equals(((PointGroup)id.GetObject(OpenMode.ForRead)).Name, name, StringComparison.OrdinalIgnoreCase)) is var id && !id.IsNull
+        public ObjectId this[string name] => Ids.Cast<ObjectId>().FirstOrDefault(id => string.Equals(((PointGroup)id.Open(OpenMode.ForRead)).Name, name, StringComparison.OrdinalIgnoreCase)) is var id && !id.IsNull
             ? id : throw new ArgumentException($"No point group named {name}.");
-        public bool Contains(string name) => Ids.Cast<ObjectId>().Any(id => string.Equals(((PointGroup)id.GetObject(OpenMode.ForRead)).Name, name, StringComparison.OrdinalIgnoreCase));
+        public bool Contains(string name) => Ids.Cast<ObjectId>().Any(id => string.Equals(((PointGroup)id.Open(OpenMode.ForRead)).Name, name, StringComparison.OrdinalIgnoreCase));
 
         public ObjectId Add(string name)
         {
@@ -230,7 +230,7 @@ namespace Autodesk.Civil.Settings
         private readonly SettingsBase owner;
         internal SettingsStyles(SettingsBase owner) { this.owner = owner; }
 
-        private PropertyString Name(string kind) => new PropertyString(owner.StyleId(kind).IsNull ? "" : ((StyleBase)owner.StyleId(kind).GetObject(OpenMode.ForRead)).Name);
+        private PropertyString Name(string kind) => new PropertyString(owner.StyleId(kind).IsNull ? "" : ((StyleBase)owner.StyleId(kind).Open(OpenMode.ForRead)).Name);
         public PropertyString AlignmentStyle => Name("AlignmentStyle");
         public PropertyString AlignmentLabelSet => Name("AlignmentLabelSet");
         public PropertyString ProfileStyle => Name("ProfileStyle");
@@ -273,7 +273,7 @@ namespace Autodesk.Civil.DatabaseServices
         public Dictionary<string, List<ObjectId>> Styles { get; set; } = new Dictionary<string, List<ObjectId>>();
 
         internal static CivilDrawingSettings Of(Database db)
-            => (CivilDrawingSettings)((DBDictionary)db.NamedObjectsDictionaryId.GetObject(OpenMode.ForRead)).GetAt(Key).GetObject(OpenMode.ForRead);
+            => (CivilDrawingSettings)((DBDictionary)db.NamedObjectsDictionaryId.Open(OpenMode.ForRead)).GetAt(Key).Open(OpenMode.ForRead);
 
         internal void AddDefaultStyles()
         {
@@ -301,8 +301,8 @@ namespace Autodesk.Civil.DatabaseServices
         public ObjectId StyleId { get; set; }
         [JsonIgnore] public string StyleName
         {
-            get => StyleId.IsValid ? ((StyleBase)StyleId.GetObject(OpenMode.ForRead)).Name : "";
-            set => StyleId = CivilDrawingSettings.Of(Database).Styles.SelectMany(s => s.Value).FirstOrDefault(id => ((StyleBase)id.GetObject(OpenMode.ForRead)).Name == value);
+            get => StyleId.IsValid ? ((StyleBase)StyleId.Open(OpenMode.ForRead)).Name : "";
+            set => StyleId = CivilDrawingSettings.Of(Database).Styles.SelectMany(s => s.Value).FirstOrDefault(id => ((StyleBase)id.Open(OpenMode.ForRead)).Name == value);
         }
         [JsonIgnore] public string DisplayName => Name;
 
@@ -336,7 +336,7 @@ namespace Autodesk.Civil.DatabaseServices
 
         public uint[] GetPointNumbers()
         {
-            var all = CivilDocument.GetCivilDocument(Database).CogoPoints.Select(id => ((CogoPoint)id.GetObject(OpenMode.ForRead)).PointNumber).ToList();
+            var all = CivilDocument.GetCivilDocument(Database).CogoPoints.Select(id => ((CogoPoint)id.Open(OpenMode.ForRead)).PointNumber).ToList();
             return (IncludesAllPoints ? all : all.Where(PointNumbers.Contains)).OrderBy(n => n).ToArray();
         }
     }

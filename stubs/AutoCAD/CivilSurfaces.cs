@@ -88,7 +88,7 @@ namespace Autodesk.Civil.DatabaseServices
             var op = new SurfaceOperationAddBoundary { BoundaryType = type };
             foreach (ObjectId id in boundaryEntities)
             {
-                var e = (AutoCAD.DatabaseServices.Entity)id.GetObject(OpenMode.ForRead);
+                var e = (AutoCAD.DatabaseServices.Entity)id.Open(OpenMode.ForRead);
                 op.Boundaries.Add(new SurfaceBoundary { BoundaryType = type, Vertices = new Point3dCollection(e.Outline().ToArray()) });
             }
             surface.BoundaryOperations.Add(op);
@@ -250,9 +250,9 @@ namespace Autodesk.Civil.DatabaseServices
         public static ObjectId Create(Database database, string surfaceName)
         {
             var doc = CivilDocument.GetCivilDocument(database);
-            if (doc.GetSurfaceIds().Cast<ObjectId>().Any(id => ((Surface)id.GetObject(OpenMode.ForRead)).Name == surfaceName))
+            if (doc.GetSurfaceIds().Cast<ObjectId>().Any(id => ((Surface)id.Open(OpenMode.ForRead)).Name == surfaceName))
                 throw new ArgumentException($"A surface named {surfaceName} exists.");
-            var ms = (BlockTableRecord)SymbolUtilityServices.GetBlockModelSpaceId(database).GetObject(OpenMode.ForWrite);
+            var ms = (BlockTableRecord)SymbolUtilityServices.GetBlockModelSpaceId(database).Open(OpenMode.ForWrite);
             return ms.AppendEntity(new TinSurface { Name = surfaceName, StyleId = doc.Styles.SurfaceStyles[0] });
         }
 
@@ -317,7 +317,7 @@ namespace Autodesk.Civil.DatabaseServices
             var shared = new HashSet<(int, int)>(edges.Where(e => edges.Contains((e.Item2, e.Item1))));
             var next = edges.Where(e => !shared.Contains(e)).ToDictionary(e => e.Item1, e => e.Item2);
             var ids = new ObjectIdCollection();
-            var ms = (BlockTableRecord)SymbolUtilityServices.GetBlockModelSpaceId(Database).GetObject(OpenMode.ForWrite);
+            var ms = (BlockTableRecord)SymbolUtilityServices.GetBlockModelSpaceId(Database).Open(OpenMode.ForWrite);
             while (next.Count > 0)
             {
                 var loop = new Point3dCollection();
@@ -361,8 +361,8 @@ namespace Autodesk.Civil.DatabaseServices
 
         [JsonIgnore] private List<Point3d[]> triangles;
 
-        private Surface Base => (Surface)BaseSurface.GetObject(OpenMode.ForRead);
-        private Surface Comparison => (Surface)ComparisonSurface.GetObject(OpenMode.ForRead);
+        private Surface Base => (Surface)BaseSurface.Open(OpenMode.ForRead);
+        private Surface Comparison => (Surface)ComparisonSurface.Open(OpenMode.ForRead);
 
         public override void Rebuild()
         {
@@ -428,7 +428,7 @@ namespace Autodesk.Civil.DatabaseServices
         public double Orientation { get; set; }
 
         private double Delta(double x, double y)
-            => ((Surface)ComparisonSurface.GetObject(OpenMode.ForRead)).FindElevationAtXY(x, y) - ((Surface)BaseSurface.GetObject(OpenMode.ForRead)).FindElevationAtXY(x, y);
+            => ((Surface)ComparisonSurface.Open(OpenMode.ForRead)).FindElevationAtXY(x, y) - ((Surface)BaseSurface.Open(OpenMode.ForRead)).FindElevationAtXY(x, y);
 
         /// <summary>The grid's own axes are turned by Orientation about the origin.</summary>
         public override double FindElevationAtXY(double x, double y)
@@ -441,7 +441,7 @@ namespace Autodesk.Civil.DatabaseServices
         }
 
         /// <summary>The grid covers its base surface.</summary>
-        internal override IList<Point3d> Outline() => ((Surface)BaseSurface.GetObject(OpenMode.ForRead)).Outline();
+        internal override IList<Point3d> Outline() => ((Surface)BaseSurface.Open(OpenMode.ForRead)).Outline();
 
         public GridSurfaceProperties GetGridProperties() => new GridSurfaceProperties { SpacingX = SpacingX, SpacingY = SpacingY, Orientation = Orientation };
 
@@ -449,7 +449,7 @@ namespace Autodesk.Civil.DatabaseServices
         public VolumeSurfaceProperties GetVolumeProperties()
         {
             double cut = 0, fill = 0;
-            var b = (Surface)BaseSurface.GetObject(OpenMode.ForRead);
+            var b = (Surface)BaseSurface.Open(OpenMode.ForRead);
             var ext = Extents3d.Of(b.Outline());
             double c = Math.Cos(Orientation), s = Math.Sin(Orientation), r = Math.Max(ext.MaxPoint.X - ext.MinPoint.X, ext.MaxPoint.Y - ext.MinPoint.Y) + Math.Abs(ext.MinPoint.X) + Math.Abs(ext.MinPoint.Y);
             for (double i = Math.Floor(-r / SpacingX); i < r / SpacingX; i++)

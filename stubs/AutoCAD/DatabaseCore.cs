@@ -1,7 +1,10 @@
 // Stand-in for the AutoCAD drawing database (Autodesk.AutoCAD.DatabaseServices): not the real API.
 // A Database keeps its DBObjects by handle in memory; ObjectIds point into it; transactions hand out
 // the objects and on Abort take back what was added in them. The drawing's JSON form (Newtonsoft,
-// with type names) plays the .dwg: ReadDwgFile / SaveAs read and write it.
+// with type names) plays the .dwg: ReadDwgFile / SaveAs read and write it. As in AutoCAD,
+// ObjectId.GetObject opens through the top transaction of its drawing and with none open throws
+// NoActiveTransactions; the stand-in's own properties and lookups read objects through an internal
+// path (ObjectId.Open) that asks for no transaction, as AutoCAD's own properties do.
 using System.Reflection;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.Geometry;
@@ -35,10 +38,18 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Handle Handle => new Handle(HandleValue);
         public RXClass ObjectClass => IsValid ? RXClass.GetClass(Database.Objects[HandleValue].GetType()) : null;
 
-        /// <summary>Opens the object (it lives in memory, so any mode hands out the same object).</summary>
+        /// <summary>Opens the object through the top transaction of its drawing, as AutoCAD does: with none
+        /// open it refuses (it lives in memory, so any mode hands out the same object).</summary>
         public DBObject GetObject(OpenMode mode) => GetObject(mode, false);
 
         public DBObject GetObject(OpenMode mode, bool openErased)
+        {
+            if (!IsNull && Database?.TransactionManager.TopTransaction == null) throw new Runtime.Exception(ErrorStatus.NoActiveTransactions);
+            return Open(mode, openErased);
+        }
+
+        /// <summary>The stand-in's own read of an object, as AutoCAD's own properties read theirs: no transaction asked for.</summary>
+        internal DBObject Open(OpenMode mode, bool openErased = false)
         {
             if (IsNull) throw new Runtime.Exception(ErrorStatus.NullObjectId);
             if (!Database.Objects.TryGetValue(HandleValue, out var obj)) throw new Runtime.Exception(ErrorStatus.InvalidInput, "The object is not in the drawing.");
@@ -197,7 +208,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased) => GetObject(id, mode, openErased, false);
         public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased, bool forceOpenOnLockedLayer)
         {
-            var obj = id.GetObject(mode, openErased);
+            var obj = id.Open(mode, openErased);
             if (mode == OpenMode.ForWrite)
             {
                 if (!forceOpenOnLockedLayer && obj is Entity e && e.Database != null && e.Database.IsOnLockedLayer(e))
@@ -295,7 +306,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         private Extents3d? ModelSpaceExtents()
         {
             Extents3d? ext = null;
-            var ms = (BlockTableRecord)SymbolUtilityServices.GetBlockModelSpaceId(this).GetObject(OpenMode.ForRead);
+            var ms = (BlockTableRecord)SymbolUtilityServices.GetBlockModelSpaceId(this).Open(OpenMode.ForRead);
             foreach (ObjectId id in ms)
             {
                 if (!(Objects[id.HandleValue] is Entity e)) continue;
@@ -342,7 +353,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal bool IsOnLockedLayer(Entity e)
         {
             var layers = (LayerTable)Objects[LayerTableId.HandleValue];
-            return layers.Has(e.Layer) && ((LayerTableRecord)layers[e.Layer].GetObject(OpenMode.ForRead)).IsLocked;
+            return layers.Has(e.Layer) && ((LayerTableRecord)layers[e.Layer].Open(OpenMode.ForRead)).IsLocked;
         }
 
         /// <summary>A new drawing: the symbol tables with layer "0", text style "Standard", the ACAD

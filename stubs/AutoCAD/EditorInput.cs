@@ -190,8 +190,8 @@ namespace Autodesk.AutoCAD.EditorInput
 
         private IEnumerable<Entity> CurrentSpace()
         {
-            var space = (BlockTableRecord)Document.Database.CurrentSpaceId.GetObject(OpenMode.ForRead);
-            foreach (ObjectId id in space) if (id.GetObject(OpenMode.ForRead) is Entity e) yield return e;
+            var space = (BlockTableRecord)Document.Database.CurrentSpaceId.Open(OpenMode.ForRead);
+            foreach (ObjectId id in space) if (id.Open(OpenMode.ForRead) is Entity e) yield return e;
         }
 
         public PromptSelectionResult GetSelection() => GetSelection(new PromptSelectionOptions(), null);
@@ -225,8 +225,8 @@ namespace Autodesk.AutoCAD.EditorInput
         {
             var db = Document.Database;
             var ids = new[] { SymbolUtilityServices.GetBlockModelSpaceId(db), SymbolUtilityServices.GetBlockPaperSpaceId(db) }
-                .SelectMany(s => ((BlockTableRecord)s.GetObject(OpenMode.ForRead)).Cast<ObjectId>())
-                .Where(id => id.GetObject(OpenMode.ForRead) is Entity e && (filter == null || filter.Matches(e))).ToArray();
+                .SelectMany(s => ((BlockTableRecord)s.Open(OpenMode.ForRead)).Cast<ObjectId>())
+                .Where(id => id.Open(OpenMode.ForRead) is Entity e && (filter == null || filter.Matches(e))).ToArray();
             return ids.Length == 0 ? new PromptSelectionResult(PromptStatus.Error, null) : new PromptSelectionResult(PromptStatus.OK, SelectionSet.FromObjectIds(ids));
         }
 

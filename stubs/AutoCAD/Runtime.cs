@@ -84,7 +84,7 @@ namespace Autodesk.AutoCAD.Runtime
         }
     }
 
-    public enum ErrorStatus { OK = 0, NotImplementedYet = 2, NotApplicable = 3, InvalidInput = 5, OutOfRange = 13, InvalidIndex = 23, InvalidExtents = 33, NoDatabase = 49, KeyNotFound = 52, DuplicateRecordName = 55, NullObjectId = 89, WrongObjectType = 90, WasErased = 91, UserBreak = 107, FilerError = 146, AlreadyInDb = 202, RegisteredApplicationIdNotFound = 208, OnLockedLayer = 289, PointNotOnEntity = 445, InvalidDxfCode = 27 }
+    public enum ErrorStatus { OK = 0, NotImplementedYet = 2, NotApplicable = 3, InvalidInput = 5, OutOfRange = 13, InvalidIndex = 23, InvalidExtents = 33, NoDatabase = 49, KeyNotFound = 52, DuplicateRecordName = 55, NullObjectId = 89, WrongObjectType = 90, WasErased = 91, UserBreak = 107, FilerError = 146, AlreadyInDb = 202, RegisteredApplicationIdNotFound = 208, OnLockedLayer = 289, PointNotOnEntity = 445, InvalidDxfCode = 27, NoActiveTransactions = 127 }
 
     public class Exception : System.Exception
     {

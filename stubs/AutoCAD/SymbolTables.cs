@@ -114,7 +114,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             if (Database == null) throw new Runtime.Exception(Runtime.ErrorStatus.NoDatabase);
             var id = Database.Add(entity, ObjectId);
             entities.Add(id);
-            if (entity.Layer == null) entity.Layer = ((LayerTableRecord)Database.Clayer.GetObject(OpenMode.ForRead)).Name;
+            if (entity.Layer == null) entity.Layer = ((LayerTableRecord)Database.Clayer.Open(OpenMode.ForRead)).Name;
             return id;
         }
 
@@ -178,7 +178,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public static LayoutManager Current { get; } = new LayoutManager();
 
         private static Database Db => HostApplicationServices.WorkingDatabase;
-        private static DBDictionary Layouts => (DBDictionary)Db.LayoutDictionaryId.GetObject(OpenMode.ForRead);
+        private static DBDictionary Layouts => (DBDictionary)Db.LayoutDictionaryId.Open(OpenMode.ForRead);
 
         public int LayoutCount => Layouts.Count;
 
@@ -186,10 +186,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             get
             {
-                var space = (BlockTableRecord)Db.CurrentSpaceId.GetObject(OpenMode.ForRead);
-                return ((Layout)space.LayoutId.GetObject(OpenMode.ForRead)).LayoutName;
+                var space = (BlockTableRecord)Db.CurrentSpaceId.Open(OpenMode.ForRead);
+                return ((Layout)space.LayoutId.Open(OpenMode.ForRead)).LayoutName;
             }
-            set => Db.CurrentSpaceId = ((Layout)Layouts.GetAt(value).GetObject(OpenMode.ForRead)).BlockTableRecordId;
+            set => Db.CurrentSpaceId = ((Layout)Layouts.GetAt(value).Open(OpenMode.ForRead)).BlockTableRecordId;
         }
 
     }
