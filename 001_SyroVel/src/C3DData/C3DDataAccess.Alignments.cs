@@ -61,14 +61,15 @@ namespace SyroVel.C3DData
         public RoadElevationDefaultsM GetRoadElevationDefaults()
         {
             var defaults = new RoadElevationDefaultsM();
-            Transaction t = GetTransaction(out bool own);
-            foreach (ObjectId id in (TextStyleTable)t.GetObject(GetDatabase().TextStyleTableId, OpenMode.ForRead))
+            return InTransaction(t =>
             {
-                var style = (TextStyleTableRecord)t.GetObject(id, OpenMode.ForRead);
-                defaults.TextStyleColl.Add(new TextStyleM { Name = style.Name, TextSize = style.TextSize, AutocadId = id });
-            }
-            if (own) { t.Commit(); t.Dispose(); }
-            return defaults;
+                foreach (ObjectId id in (TextStyleTable)t.GetObject(GetDatabase().TextStyleTableId, OpenMode.ForRead))
+                {
+                    var style = (TextStyleTableRecord)t.GetObject(id, OpenMode.ForRead);
+                    defaults.TextStyleColl.Add(new TextStyleM { Name = style.Name, TextSize = style.TextSize, AutocadId = id });
+                }
+                return defaults;
+            });
         }
 
         /// <summary>AutoCAD's colour dialog; null when it is cancelled.</summary>
@@ -78,12 +79,13 @@ namespace SyroVel.C3DData
         public RoadSlopeCalcCollectionsM GetRoadSlopeCalcData()
         {
             var coll = new RoadSlopeCalcCollectionsM { RoadSlopeCalcColl = new ObservableCollection<RoadSlopeCalcM>() };
-            Transaction t = GetTransaction(out bool own);
-            foreach (Alignment al in Alignments())
-                foreach (ObjectId id in al.GetProfileIds())
-                    coll.RoadSlopeCalcColl.Add(new RoadSlopeCalcM(al.Name, ((Profile)t.GetObject(id, OpenMode.ForRead)).Name));
-            if (own) { t.Commit(); t.Dispose(); }
-            return coll;
+            return InTransaction(t =>
+            {
+                foreach (Alignment al in Alignments())
+                    foreach (ObjectId id in al.GetProfileIds())
+                        coll.RoadSlopeCalcColl.Add(new RoadSlopeCalcM(al.Name, ((Profile)t.GetObject(id, OpenMode.ForRead)).Name));
+                return coll;
+            });
         }
 
         /// <summary>The junction tree: each alignment, the alignments crossing it, the crossing
@@ -91,28 +93,26 @@ namespace SyroVel.C3DData
         public JunctionsSettingsM GetJunctionsData()
         {
             var bl = new JunctionsBL(new JunctionsSettingsM());
-            Transaction t = GetTransaction(out bool own);
-            JunctionsSettingsM settings = bl.FindIntersectionPoints(new Plane(), bl.GetAllAlignments());
-            if (own) { t.Commit(); t.Dispose(); }
-            return settings;
+            return InTransaction(t => bl.FindIntersectionPoints(new Plane(), bl.GetAllAlignments()));
         }
 
         /// <summary>Every alignment with the names of its sample line groups.</summary>
         public StationCtrlCollectionsM GetStationCtrlData()
         {
             var coll = new StationCtrlCollectionsM { AlignmentColl = new ObservableCollection<PL.Models.StationCtrl.AlignmentM>() };
-            Transaction t = GetTransaction(out bool own);
-            foreach (Alignment al in Alignments())
+            return InTransaction(t =>
             {
-                var groups = new List<string>();
-                foreach (ObjectId id in al.GetSampleLineGroupIds())
-                    groups.Add(((SampleLineGroup)t.GetObject(id, OpenMode.ForRead)).Name);
-                coll.DataColl[al.Name] = groups;
-                coll.AlignmentColl.Add(new PL.Models.StationCtrl.AlignmentM(al.Name,
-                    new ObservableCollection<StationCtrlSampleLineGroupM>(groups.Select(g => new StationCtrlSampleLineGroupM(g)))));
-            }
-            if (own) { t.Commit(); t.Dispose(); }
-            return coll;
+                foreach (Alignment al in Alignments())
+                {
+                    var groups = new List<string>();
+                    foreach (ObjectId id in al.GetSampleLineGroupIds())
+                        groups.Add(((SampleLineGroup)t.GetObject(id, OpenMode.ForRead)).Name);
+                    coll.DataColl[al.Name] = groups;
+                    coll.AlignmentColl.Add(new PL.Models.StationCtrl.AlignmentM(al.Name,
+                        new ObservableCollection<StationCtrlSampleLineGroupM>(groups.Select(g => new StationCtrlSampleLineGroupM(g)))));
+                }
+                return coll;
+            });
         }
 
         /// <summary>
@@ -123,16 +123,17 @@ namespace SyroVel.C3DData
         {
             Alignment? al = ReadAlignment(settings.SelectedAlignment?.Name ?? "", OpenMode.ForRead);
             if (al == null || settings.SelectedSampleLineGroup == null) return;
-            Transaction t = GetTransaction(out bool own);
-            foreach (ObjectId groupId in al.GetSampleLineGroupIds())
+            InTransaction(t =>
             {
-                var group = (SampleLineGroup)t.GetObject(groupId, OpenMode.ForRead);
-                if (group.Name != settings.SelectedSampleLineGroup.Name) continue;
-                ObjectIdCollection lineIds = group.GetSampleLineIds();
-                for (int i = 0; i < lineIds.Count; i++)
-                    vm.UpdateProgressBar(lineIds.Count, i + 1, false);
-            }
-            if (own) { t.Commit(); t.Dispose(); }
+                foreach (ObjectId groupId in al.GetSampleLineGroupIds())
+                {
+                    var group = (SampleLineGroup)t.GetObject(groupId, OpenMode.ForRead);
+                    if (group.Name != settings.SelectedSampleLineGroup.Name) continue;
+                    ObjectIdCollection lineIds = group.GetSampleLineIds();
+                    for (int i = 0; i < lineIds.Count; i++)
+                        vm.UpdateProgressBar(lineIds.Count, i + 1, false);
+                }
+            });
         }
 
         /// <summary>Every point group and every alignment.</summary>
@@ -156,20 +157,18 @@ namespace SyroVel.C3DData
 
         private IEnumerable<Alignment> Alignments()
         {
-            Transaction t = GetTransaction(out bool own);
-            List<Alignment> alignments = CivilApplication.ActiveDocument.GetAlignmentIds().Cast<ObjectId>().Select(id => t.GetObject(id, OpenMode.ForRead)).OfType<Alignment>().ToList();
-            if (own) { t.Commit(); t.Dispose(); }
-            return alignments;
+            return InTransaction(t => CivilApplication.ActiveDocument.GetAlignmentIds().Cast<ObjectId>().Select(id => t.GetObject(id, OpenMode.ForRead)).OfType<Alignment>().ToList());
         }
 
         private List<string> PointGroupNames()
         {
             var names = new List<string>();
-            Transaction t = GetTransaction(out bool own);
-            foreach (ObjectId id in CivilApplication.ActiveDocument.PointGroups)
-                names.Add(((PointGroup)t.GetObject(id, OpenMode.ForRead)).Name);
-            if (own) { t.Commit(); t.Dispose(); }
-            return names;
+            return InTransaction(t =>
+            {
+                foreach (ObjectId id in CivilApplication.ActiveDocument.PointGroups)
+                    names.Add(((PointGroup)t.GetObject(id, OpenMode.ForRead)).Name);
+                return names;
+            });
         }
     }
 }

@@ -12,14 +12,15 @@ namespace SyroVel.C3DData
         public SurfacePointsAnnotationCollectionsM GetSurfacePointsAnnotationData()
         {
             var colls = new SurfacePointsAnnotationCollectionsM { SurfaceColl = [], AlignmentColl = [] };
-            Transaction t = GetTransaction(out bool own);
-            foreach (Surface surface in GetSurfaces())
-                if (surface is TinSurface)
-                    colls.SurfaceColl.Add(new SurfacePointsAnnotationM(surface.Name));
-            foreach (ObjectId id in CivilApplication.ActiveDocument.GetAlignmentIds())
-                colls.AlignmentColl.Add(new AlignmentM(((Alignment)t.GetObject(id, OpenMode.ForRead)).Name));
-            if (own) { t.Commit(); t.Dispose(); }
-            return colls;
+            return InTransaction(t =>
+            {
+                foreach (Surface surface in GetSurfaces())
+                    if (surface is TinSurface)
+                        colls.SurfaceColl.Add(new SurfacePointsAnnotationM(surface.Name));
+                foreach (ObjectId id in CivilApplication.ActiveDocument.GetAlignmentIds())
+                    colls.AlignmentColl.Add(new AlignmentM(((Alignment)t.GetObject(id, OpenMode.ForRead)).Name));
+                return colls;
+            });
         }
     }
 }

@@ -53,6 +53,25 @@ namespace SyroVel.C3DData
             return tCurrent;
         }
 
+        /// <summary>Runs work in the caller's open transaction, else in one of its own that is committed
+        /// after it, or ended without commit when the work throws.</summary>
+        private T InTransaction<T>(Func<Transaction, T> work)
+        {
+            Transaction t = GetTransaction(out bool own);
+            try
+            {
+                T result = work(t);
+                if (own) t.Commit();
+                return result;
+            }
+            finally
+            {
+                if (own) t.Dispose();
+            }
+        }
+
+        private void InTransaction(Action<Transaction> work) => InTransaction<object?>(t => { work(t); return null; });
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public BlockTable GetBlockTable(Transaction t, OpenMode mode)
         {
@@ -77,22 +96,20 @@ namespace SyroVel.C3DData
         [MethodImpl(MethodImplOptions.NoInlining)]
         public Surface OpenSurface(string surfaceName, OpenMode mode)
         {
-            Transaction t = GetTransaction(out bool own);
-            Surface surface = CivilApplication.ActiveDocument.GetSurfaceIds().Cast<ObjectId>().Select(id => (Surface)t.GetObject(id, mode)).FirstOrDefault(s => s.Name == surfaceName)!;
-            if (own) { t.Commit(); t.Dispose(); }
-            return surface;
+            return InTransaction(t => CivilApplication.ActiveDocument.GetSurfaceIds().Cast<ObjectId>().Select(id => (Surface)t.GetObject(id, mode)).FirstOrDefault(s => s.Name == surfaceName)!);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ObjectId Create3DPoly(Point3dCollection points, string? layerName = null)
         {
-            Transaction t = GetTransaction(out bool own);
-            var poly = new Polyline3d(Poly3dType.SimplePoly, points, false);
-            if (layerName != null) poly.Layer = CreateLayer(layerName);
-            ObjectId id = GetBlockTableRec(t, GetBlockTable(t, OpenMode.ForRead), OpenMode.ForWrite).AppendEntity(poly);
-            t.AddNewlyCreatedDBObject(poly, true);
-            if (own) { t.Commit(); t.Dispose(); }
-            return id;
+            return InTransaction(t =>
+            {
+                var poly = new Polyline3d(Poly3dType.SimplePoly, points, false);
+                if (layerName != null) poly.Layer = CreateLayer(layerName);
+                ObjectId id = GetBlockTableRec(t, GetBlockTable(t, OpenMode.ForRead), OpenMode.ForWrite).AppendEntity(poly);
+                t.AddNewlyCreatedDBObject(poly, true);
+                return id;
+            });
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -129,36 +146,35 @@ namespace SyroVel.C3DData
         /// <summary>Creates the layer when the drawing lacks it; gives its name back.</summary>
         public string CreateLayer(string sName, int iColor = 7, bool isFrozen = false)
         {
-            Transaction t = GetTransaction(out bool own);
-            var lt = (LayerTable)t.GetObject(GetDatabase().LayerTableId, OpenMode.ForRead);
-            if (!lt.Has(sName))
+            return InTransaction(t =>
             {
-                var ltr = new LayerTableRecord { Name = sName, Color = Color.FromColorIndex(ColorMethod.ByAci, (short)iColor), IsFrozen = isFrozen };
-                lt.UpgradeOpen();
-                lt.Add(ltr);
-                t.AddNewlyCreatedDBObject(ltr, true);
-            }
-            if (own) { t.Commit(); t.Dispose(); }
-            return sName;
+                var lt = (LayerTable)t.GetObject(GetDatabase().LayerTableId, OpenMode.ForRead);
+                if (!lt.Has(sName))
+                {
+                    var ltr = new LayerTableRecord { Name = sName, Color = Color.FromColorIndex(ColorMethod.ByAci, (short)iColor), IsFrozen = isFrozen };
+                    lt.UpgradeOpen();
+                    lt.Add(ltr);
+                    t.AddNewlyCreatedDBObject(ltr, true);
+                }
+                return sName;
+            });
         }
 
         public ObjectId GetOrCreateLayer(string name)
         {
             CreateLayer(name);
-            Transaction t = GetTransaction(out bool own);
-            ObjectId id = ((LayerTable)t.GetObject(GetDatabase().LayerTableId, OpenMode.ForRead))[name];
-            if (own) { t.Commit(); t.Dispose(); }
-            return id;
+            return InTransaction(t => ((LayerTable)t.GetObject(GetDatabase().LayerTableId, OpenMode.ForRead))[name]);
         }
 
         public List<LayerM> GetDrawingLayers()
         {
-            Transaction t = GetTransaction(out bool own);
-            var layers = new List<LayerM>();
-            foreach (ObjectId id in (LayerTable)t.GetObject(GetDatabase().LayerTableId, OpenMode.ForRead))
-                layers.Add(new LayerM(((LayerTableRecord)t.GetObject(id, OpenMode.ForRead)).Name));
-            if (own) { t.Commit(); t.Dispose(); }
-            return layers;
+            return InTransaction(t =>
+            {
+                var layers = new List<LayerM>();
+                foreach (ObjectId id in (LayerTable)t.GetObject(GetDatabase().LayerTableId, OpenMode.ForRead))
+                    layers.Add(new LayerM(((LayerTableRecord)t.GetObject(id, OpenMode.ForRead)).Name));
+                return layers;
+            });
         }
 
         /// <summary>Unlocks every locked layer and gives back those it unlocked.</summary>
@@ -185,11 +201,12 @@ namespace SyroVel.C3DData
         /// <summary>ObjectId.Null when the drawing has no text style of that name.</summary>
         public ObjectId TextStyleID(string name)
         {
-            Transaction t = GetTransaction(out bool own);
-            var tst = (TextStyleTable)t.GetObject(GetDatabase().TextStyleTableId, OpenMode.ForRead);
-            ObjectId id = tst.Has(name) ? tst[name] : ObjectId.Null;
-            if (own) { t.Commit(); t.Dispose(); }
-            return id;
+            return InTransaction(t =>
+            {
+                var tst = (TextStyleTable)t.GetObject(GetDatabase().TextStyleTableId, OpenMode.ForRead);
+                ObjectId id = tst.Has(name) ? tst[name] : ObjectId.Null;
+                return id;
+            });
         }
 
         public ObjectId GetCurrentTestStyleID() => GetDatabase().Textstyle;
@@ -197,35 +214,37 @@ namespace SyroVel.C3DData
         /// <summary>Registers the application name when needed and gives the xdata for an entity.</summary>
         public ResultBuffer CreateXData(string appName, string value)
         {
-            Transaction t = GetTransaction(out bool own);
-            var rat = (RegAppTable)t.GetObject(GetDatabase().RegAppTableId, OpenMode.ForRead);
-            if (!rat.Has(appName))
+            return InTransaction(t =>
             {
-                var app = new RegAppTableRecord { Name = appName };
-                rat.UpgradeOpen();
-                rat.Add(app);
-                t.AddNewlyCreatedDBObject(app, true);
-            }
-            if (own) { t.Commit(); t.Dispose(); }
-            return new ResultBuffer(new TypedValue((int)DxfCode.ExtendedDataRegAppName, appName), new TypedValue((int)DxfCode.ExtendedDataAsciiString, value));
+                var rat = (RegAppTable)t.GetObject(GetDatabase().RegAppTableId, OpenMode.ForRead);
+                if (!rat.Has(appName))
+                {
+                    var app = new RegAppTableRecord { Name = appName };
+                    rat.UpgradeOpen();
+                    rat.Add(app);
+                    t.AddNewlyCreatedDBObject(app, true);
+                }
+                return new ResultBuffer(new TypedValue((int)DxfCode.ExtendedDataRegAppName, appName), new TypedValue((int)DxfCode.ExtendedDataAsciiString, value));
+            });
         }
 
         /// <summary>Erases the model space entities whose xdata of appName holds value; gives their count.</summary>
         public int DeleteByXData(string appName, string value)
         {
-            Transaction t = GetTransaction(out bool own);
-            int count = 0;
-            foreach (ObjectId id in GetBlockTableRec(t, GetBlockTable(t, OpenMode.ForRead), OpenMode.ForRead))
+            return InTransaction(t =>
             {
-                var ent = (Entity)t.GetObject(id, OpenMode.ForRead);
-                using ResultBuffer? rb = ent.GetXDataForApplication(appName);
-                if (rb == null || !rb.AsArray().Any(v => value.Equals(v.Value))) continue;
-                ent.UpgradeOpen();
-                ent.Erase();
-                count++;
-            }
-            if (own) { t.Commit(); t.Dispose(); }
-            return count;
+                int count = 0;
+                foreach (ObjectId id in GetBlockTableRec(t, GetBlockTable(t, OpenMode.ForRead), OpenMode.ForRead))
+                {
+                    var ent = (Entity)t.GetObject(id, OpenMode.ForRead);
+                    using ResultBuffer? rb = ent.GetXDataForApplication(appName);
+                    if (rb == null || !rb.AsArray().Any(v => value.Equals(v.Value))) continue;
+                    ent.UpgradeOpen();
+                    ent.Erase();
+                    count++;
+                }
+                return count;
+            });
         }
 
         /// <summary>The metric scale is Civil 3D's drawing scale: 500 stands for 1:500.</summary>
@@ -254,30 +273,26 @@ namespace SyroVel.C3DData
 
         private IEnumerable<Surface> GetSurfaces(OpenMode mode)
         {
-            Transaction t = GetTransaction(out bool own);
-            var surfaces = new List<Surface>();
-            foreach (ObjectId id in CivilApplication.ActiveDocument.GetSurfaceIds())
-                surfaces.Add((Surface)t.GetObject(id, mode));
-            if (own) { t.Commit(); t.Dispose(); }
-            return surfaces;
+            return InTransaction(t =>
+            {
+                var surfaces = new List<Surface>();
+                foreach (ObjectId id in CivilApplication.ActiveDocument.GetSurfaceIds())
+                    surfaces.Add((Surface)t.GetObject(id, mode));
+                return surfaces;
+            });
         }
 
         public TinVolumeSurface? OpenTinVolumeSurface(string surfaceName, OpenMode mode) => OpenSurface(surfaceName, mode) as TinVolumeSurface;
 
         public Alignment? ReadAlignment(string name, OpenMode mode)
         {
-            Transaction t = GetTransaction(out bool own);
-            Alignment? found = CivilApplication.ActiveDocument.GetAlignmentIds().Cast<ObjectId>().Select(id => t.GetObject(id, mode)).OfType<Alignment>().FirstOrDefault(al => al.Name == name);
-            if (own) { t.Commit(); t.Dispose(); }
-            return found;
+            return InTransaction(t => CivilApplication.ActiveDocument.GetAlignmentIds().Cast<ObjectId>().Select(id => t.GetObject(id, mode)).OfType<Alignment>().FirstOrDefault(al => al.Name == name));
         }
 
         public Profile? ReadProfile(ref Alignment alignment, string name, OpenMode mode)
         {
-            Transaction t = GetTransaction(out bool own);
-            Profile? found = alignment.GetProfileIds().Cast<ObjectId>().Select(id => t.GetObject(id, mode)).OfType<Profile>().FirstOrDefault(p => p.Name == name);
-            if (own) { t.Commit(); t.Dispose(); }
-            return found;
+            ObjectIdCollection profileIds = alignment.GetProfileIds();
+            return InTransaction(t => profileIds.Cast<ObjectId>().Select(id => t.GetObject(id, mode)).OfType<Profile>().FirstOrDefault(p => p.Name == name));
         }
 
         public List<ObjectId> GetAllCorridors() => CivilApplication.ActiveDocument.CorridorCollection.Cast<ObjectId>().ToList();
@@ -288,12 +303,13 @@ namespace SyroVel.C3DData
 
         private List<ObjectId> ModelSpaceIds<T>() where T : DBObject
         {
-            Transaction t = GetTransaction(out bool own);
-            var ids = new List<ObjectId>();
-            foreach (ObjectId id in GetBlockTableRec(t, GetBlockTable(t, OpenMode.ForRead), OpenMode.ForRead))
-                if (t.GetObject(id, OpenMode.ForRead) is T) ids.Add(id);
-            if (own) { t.Commit(); t.Dispose(); }
-            return ids;
+            return InTransaction(t =>
+            {
+                var ids = new List<ObjectId>();
+                foreach (ObjectId id in GetBlockTableRec(t, GetBlockTable(t, OpenMode.ForRead), OpenMode.ForRead))
+                    if (t.GetObject(id, OpenMode.ForRead) is T) ids.Add(id);
+                return ids;
+            });
         }
 
         public bool SelectGridBasePoint(out double x, out double y)
@@ -317,15 +333,16 @@ namespace SyroVel.C3DData
         public PL.Models.CLElev.CLElevCollectionsM GetCLElevData()
         {
             var colls = new PL.Models.CLElev.CLElevCollectionsM();
-            Transaction t = GetTransaction(out bool own);
-            foreach (ObjectId id in CivilApplication.ActiveDocument.GetAlignmentIds())
+            return InTransaction(t =>
             {
-                var al = (Alignment)t.GetObject(id, OpenMode.ForRead);
-                foreach (ObjectId pid in al.GetProfileIds())
-                    colls.AxisAndProfileColl.Add(new PL.Models.CLElev.CLElevProfileM { Title = al.Name, Text = ((Profile)t.GetObject(pid, OpenMode.ForRead)).Name });
-            }
-            if (own) { t.Commit(); t.Dispose(); }
-            return colls;
+                foreach (ObjectId id in CivilApplication.ActiveDocument.GetAlignmentIds())
+                {
+                    var al = (Alignment)t.GetObject(id, OpenMode.ForRead);
+                    foreach (ObjectId pid in al.GetProfileIds())
+                        colls.AxisAndProfileColl.Add(new PL.Models.CLElev.CLElevProfileM { Title = al.Name, Text = ((Profile)t.GetObject(pid, OpenMode.ForRead)).Name });
+                }
+                return colls;
+            });
         }
 
         public PL.Models.CompVolAnnot.CompVolAnnotCollectionsM GetCompVolAnnotData()
@@ -338,15 +355,16 @@ namespace SyroVel.C3DData
         public PL.Models.PointsVSSurfaceCompare.PointsVSSurfaceCompareCollectionsM GetPointsVSSurfaceCompareData()
         {
             var colls = new PL.Models.PointsVSSurfaceCompare.PointsVSSurfaceCompareCollectionsM();
-            Transaction t = GetTransaction(out bool own);
-            foreach (ObjectId id in CivilApplication.ActiveDocument.PointGroups)
-                colls.PointGroupColl.Add(((PointGroup)t.GetObject(id, OpenMode.ForRead)).Name);
-            foreach (ObjectId id in CivilApplication.ActiveDocument.GetAlignmentIds())
-                colls.AlignmentColl.Add(((Alignment)t.GetObject(id, OpenMode.ForRead)).Name);
-            foreach (Surface surface in GetSurfaces())
-                colls.SurfaceColl.Add(surface.Name);
-            if (own) { t.Commit(); t.Dispose(); }
-            return colls;
+            return InTransaction(t =>
+            {
+                foreach (ObjectId id in CivilApplication.ActiveDocument.PointGroups)
+                    colls.PointGroupColl.Add(((PointGroup)t.GetObject(id, OpenMode.ForRead)).Name);
+                foreach (ObjectId id in CivilApplication.ActiveDocument.GetAlignmentIds())
+                    colls.AlignmentColl.Add(((Alignment)t.GetObject(id, OpenMode.ForRead)).Name);
+                foreach (Surface surface in GetSurfaces())
+                    colls.SurfaceColl.Add(surface.Name);
+                return colls;
+            });
         }
 
         /// <summary>The drawing's layers, block definitions (no layouts, anonymous or external ones),
@@ -354,20 +372,21 @@ namespace SyroVel.C3DData
         public PL.Models.Objects2Sections.Objects2SectionsCollectionsM GetObjects2SectionsData()
         {
             var colls = new PL.Models.Objects2Sections.Objects2SectionsCollectionsM { LayerColl = new(GetDrawingLayers()) };
-            Transaction t = GetTransaction(out bool own);
-            foreach (ObjectId id in GetBlockTable(t, OpenMode.ForRead))
-                if (t.GetObject(id, OpenMode.ForRead) is BlockTableRecord btr && !btr.IsLayout && !btr.IsAnonymous && !btr.IsFromExternalReference)
-                    colls.BlockColl.Add(new PL.Models.Objects2Sections.BlockM(btr.Name));
-            foreach (ObjectId id in CivilApplication.ActiveDocument.GetAlignmentIds())
+            return InTransaction(t =>
             {
-                var al = (Alignment)t.GetObject(id, OpenMode.ForRead);
-                foreach (ObjectId pid in al.GetProfileIds())
-                    colls.ProfileColl.Add(new PL.Models.Common.ProfileM(((Profile)t.GetObject(pid, OpenMode.ForRead)).Name) { AlignmentName = al.Name });
-            }
-            foreach (Surface surface in GetSurfaces())
-                colls.SurfaceColl.Add(new PL.Models.Common.SurfaceM(surface.Name));
-            if (own) { t.Commit(); t.Dispose(); }
-            return colls;
+                foreach (ObjectId id in GetBlockTable(t, OpenMode.ForRead))
+                    if (t.GetObject(id, OpenMode.ForRead) is BlockTableRecord btr && !btr.IsLayout && !btr.IsAnonymous && !btr.IsFromExternalReference)
+                        colls.BlockColl.Add(new PL.Models.Objects2Sections.BlockM(btr.Name));
+                foreach (ObjectId id in CivilApplication.ActiveDocument.GetAlignmentIds())
+                {
+                    var al = (Alignment)t.GetObject(id, OpenMode.ForRead);
+                    foreach (ObjectId pid in al.GetProfileIds())
+                        colls.ProfileColl.Add(new PL.Models.Common.ProfileM(((Profile)t.GetObject(pid, OpenMode.ForRead)).Name) { AlignmentName = al.Name });
+                }
+                foreach (Surface surface in GetSurfaces())
+                    colls.SurfaceColl.Add(new PL.Models.Common.SurfaceM(surface.Name));
+                return colls;
+            });
         }
 
         /// <summary>The default category and palette of the plug-in's tool palette.</summary>
@@ -387,26 +406,27 @@ namespace SyroVel.C3DData
         /// </summary>
         public ExportDisAndRegCollectionsM GetExportDisRegData()
         {
-            Transaction t = GetTransaction(out bool own);
-            var items = new ObservableCollection<PL.Models.ExportDisAndReg.SurfaceM>();
-            foreach (ObjectId id in GetBlockTableRec(t, GetBlockTable(t, OpenMode.ForRead), OpenMode.ForRead))
+            return InTransaction(t =>
             {
-                var e = (Entity)t.GetObject(id, OpenMode.ForRead);
-                string name = $"{e.GetType().Name} {e.Handle}";
-                switch (e)
+                var items = new ObservableCollection<PL.Models.ExportDisAndReg.SurfaceM>();
+                foreach (ObjectId id in GetBlockTableRec(t, GetBlockTable(t, OpenMode.ForRead), OpenMode.ForRead))
                 {
-                    case BlockReference br: items.Add(new(id, br.Name, 1, br.Position.Z, br.Position.Z)); break;
-                    case DBPoint pt: items.Add(new(id, name, 1, pt.Position.Z, pt.Position.Z)); break;
-                    case CogoPoint cp: items.Add(new(id, name, 1, cp.Location.Z, cp.Location.Z)); break;
-                    case Polyline3d or Polyline2d or Polyline or FeatureLine:
-                        Extents3d ext = e.GeometricExtents;
-                        int count = e is Polyline pl ? pl.NumberOfVertices : e is FeatureLine fl ? fl.GetPoints(FeatureLinePointType.AllPoints).Count : ((System.Collections.IEnumerable)e).Cast<ObjectId>().Count();
-                        items.Add(new(id, name, count, ext.MinPoint.Z, ext.MaxPoint.Z));
-                        break;
+                    var e = (Entity)t.GetObject(id, OpenMode.ForRead);
+                    string name = $"{e.GetType().Name} {e.Handle}";
+                    switch (e)
+                    {
+                        case BlockReference br: items.Add(new(id, br.Name, 1, br.Position.Z, br.Position.Z)); break;
+                        case DBPoint pt: items.Add(new(id, name, 1, pt.Position.Z, pt.Position.Z)); break;
+                        case CogoPoint cp: items.Add(new(id, name, 1, cp.Location.Z, cp.Location.Z)); break;
+                        case Polyline3d or Polyline2d or Polyline or FeatureLine:
+                            Extents3d ext = e.GeometricExtents;
+                            int count = e is Polyline pl ? pl.NumberOfVertices : e is FeatureLine fl ? fl.GetPoints(FeatureLinePointType.AllPoints).Count : ((System.Collections.IEnumerable)e).Cast<ObjectId>().Count();
+                            items.Add(new(id, name, count, ext.MinPoint.Z, ext.MaxPoint.Z));
+                            break;
+                    }
                 }
-            }
-            if (own) { t.Commit(); t.Dispose(); }
-            return new ExportDisAndRegCollectionsM { SurfaceColl = items, CurExportFullName = ExportFullName() };
+                return new ExportDisAndRegCollectionsM { SurfaceColl = items, CurExportFullName = ExportFullName() };
+            });
         }
 
         /// <summary>The drawing's TIN surfaces with their point count and elevation range.</summary>
