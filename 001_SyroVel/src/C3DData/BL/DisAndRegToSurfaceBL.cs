@@ -107,12 +107,12 @@ namespace SyroVel.C3DData.BL
         }
 
         /// <summary>
-        /// This opens its own nested transaction when called inside one, and commits only if it
-        /// started that transaction itself.
+        /// This opens its own nested transaction when called inside one, and always commits it so
+        /// that the erase is kept in the enclosing transaction.
         /// </summary>
         private void RemoveSurfaceIfExists(DisAndRegToSurfaceSettingsM settings)
         {
-            using Transaction transaction = _c3dSrv.StartTransaction(out bool isNewTransaction);
+            using Transaction transaction = _c3dSrv.StartTransaction(out _, true);
 
             //если есть поверхность с точно таким же именем - удалим ее
             Autodesk.Civil.DatabaseServices.Surface delSurface = _c3dSrv.OpenSurface(settings.SurfaceName, OpenMode.ForWrite);
@@ -121,10 +121,7 @@ namespace SyroVel.C3DData.BL
                 delSurface.Erase();
             }
 
-            if (isNewTransaction)
-            {
-                transaction.Commit();
-            }
+            transaction.Commit();
         }
 
         /// <summary>
@@ -182,9 +179,9 @@ namespace SyroVel.C3DData.BL
 
                             _c3dSrv.TryParsRegImport(line, out num, out y, out z);
 
-                            string numStr = num.ToString();
-                            string yStr = y.ToString();
-                            string zStr = z.ToString();
+                            string numStr = num.ToString(CultureInfo.InvariantCulture);
+                            string yStr = y.ToString(CultureInfo.InvariantCulture);
+                            string zStr = z.ToString(CultureInfo.InvariantCulture);
 
                             // The source row number is used as the point number, which keeps each
                             // point traceable to its row in the file.
@@ -199,9 +196,9 @@ namespace SyroVel.C3DData.BL
                 }
             }
 
-            // Doubled backslashes in the joined path are collapsed into single ones.
+            // Doubled backslashes in the joined path are collapsed into single ones, keeping a leading UNC prefix.
             string regPointFileName = regFile + ".pts";
-            regPointFileName = regPointFileName.Replace(@"\\", @"\");
+            regPointFileName = (regPointFileName.StartsWith(@"\\") ? @"\" : "") + regPointFileName.Replace(@"\\", @"\");
 
             try
             {
@@ -358,7 +355,7 @@ namespace SyroVel.C3DData.BL
 
             //чтение файла дисциплины закончили. пишем drw файл
             disDrwFile = disFile + ".drw";
-            disDrwFile = disDrwFile.Replace(@"\\", @"\");
+            disDrwFile = (disDrwFile.StartsWith(@"\\") ? @"\" : "") + disDrwFile.Replace(@"\\", @"\");
 
             try
             {
@@ -464,11 +461,11 @@ namespace SyroVel.C3DData.BL
                 mPoint3D lpt = linePoints.ElementAt(i);
                 if (i == 0)
                 {
-                    sb.Append($"{i},{lpt.X:F14},{lpt.Y:F14},{lpt.Z:F14}{Environment.NewLine}");
+                    sb.Append(FormattableString.Invariant($"{i},{lpt.X:F14},{lpt.Y:F14},{lpt.Z:F14}{Environment.NewLine}"));
                 }
                 else
                 {
-                    sb.Append($",{lpt.X:F14},{lpt.Y:F14},{lpt.Z:F14}{Environment.NewLine}");
+                    sb.Append(FormattableString.Invariant($",{lpt.X:F14},{lpt.Y:F14},{lpt.Z:F14}{Environment.NewLine}"));
                 }
             }
 
