@@ -593,7 +593,7 @@ namespace SyroVel.C3DData.BL
                 trans.AddNewlyCreatedDBObject(attributeDefinitionArg1, true);
 
                 AttributeDefinition attributeDefinitionArg2 = new AttributeDefinition();
-                attributeDefinitionArg2.Position = new Point3d(0, 41, 0);
+                attributeDefinitionArg2.Position = new Point3d(0, 41 + height + 1, 0);
                 attributeDefinitionArg2.Verifiable = true;
                 attributeDefinitionArg2.Prompt = "Message:";
                 attributeDefinitionArg2.Tag = SD.ARG2;
@@ -615,7 +615,7 @@ namespace SyroVel.C3DData.BL
 
                 AttributeDefinition attributeDefinitionArg3 = new AttributeDefinition()
                 {
-                    Position = new Point3d(0, 41, 0),
+                    Position = new Point3d(0, 41 + (height * 2) + 2, 0),
                     Verifiable = true,
                     Prompt = "Message:",
                     Tag = SD.ARG1,
@@ -837,9 +837,9 @@ namespace SyroVel.C3DData.BL
                     }
                     catch (Exception ex)
                     {
-                        // An error whose message is "Value cannot be null." is treated as no
+                        // An argument-null error, or one whose message is "Value cannot be null.", is treated as no
                         // crossing; any other error aborts the whole search with both road names.
-                        if (!ex.Message.Equals("Value cannot be null.", StringComparison.OrdinalIgnoreCase))
+                        if (!(ex is ArgumentNullException) && !ex.Message.Equals("Value cannot be null.", StringComparison.OrdinalIgnoreCase))
                         {
                             throw new Exception($"Fallo el alineamiento: {mainJunction.Name} Junction {subJunction.Name}");
                         }
