@@ -477,6 +477,7 @@ namespace SyroVel.C3DData.BL
                         {
                             // Only selected codes that match this subassembly's intersection point
                             // name are written as points.
+                            if (asmcode == "$INTERSECTION_POINT$")
                             foreach (SubAssemblyPointM pt in GetTargetCollection(selectedPoints, pointName))
                             {
                                 try
@@ -521,6 +522,7 @@ namespace SyroVel.C3DData.BL
                     {
                         foreach (string asmcode in ((Autodesk.Civil.DatabaseServices.CalculatedSubentity)asmPoint).CorridorCodes)
                         {
+                            if (asmcode == "$INTERSECTION_POINT$")
                             foreach (SubAssemblyPointM pt in GetTargetCollection(selectedPoints, pointName))
                             {
                                 try
@@ -1152,6 +1154,7 @@ namespace SyroVel.C3DData.BL
         {
             foreach (var targetFoundObject in targetFoundObjects)
             {
+                targetFoundObject.UpgradeOpen();
                 targetFoundObject.Erase(true);
             }
         }
@@ -1160,9 +1163,9 @@ namespace SyroVel.C3DData.BL
             var retObjs = new List<DBObject>();
             foreach (var id in ids)
             {
-                // Objects are opened for write, with erased ones included, because every one of
-                // them may be erased in the next step.
-                var obj = trans.GetObject(id, OpenMode.ForWrite, true);
+                // Objects are opened for read, with erased ones included; only the ones chosen
+                // for erasing are opened for write in the next step.
+                var obj = trans.GetObject(id, OpenMode.ForRead, true);
                 retObjs.Add(obj);
             }
             return retObjs;
