@@ -126,7 +126,7 @@ namespace SyroVel.C3DData.BL
                         {
                             if (baseline.AlignmentId == alignment.Id)
                             {
-                                if ((sampleLine.Station <= baseline.StartStation) || (sampleLine.Station < baseline.EndStation))
+                                if ((sampleLine.Station >= baseline.StartStation) && (sampleLine.Station <= baseline.EndStation))
                                 {
                                     AppliedAssembly appliedAssembly = CollectAppliedAssemblyAtStation(sampleLine.Station, baseline);
 
