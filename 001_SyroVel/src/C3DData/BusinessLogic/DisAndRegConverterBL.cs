@@ -83,11 +83,11 @@ namespace SyroVel.C3DData.BusinessLogic
 
                             _civ3dService.TryParsRegImport(line, out x, out y, out z);
 
-                            // ToString uses the current culture, so the decimal separator depends
-                            // on the system locale.
-                            string x_to_string = x.ToString();
-                            string y_to_string = y.ToString();
-                            string z_to_string = z.ToString();
+                            // The invariant culture keeps the decimal separator a dot regardless
+                            // of the system locale.
+                            string x_to_string = x.ToString(CultureInfo.InvariantCulture);
+                            string y_to_string = y.ToString(CultureInfo.InvariantCulture);
+                            string z_to_string = z.ToString(CultureInfo.InvariantCulture);
 
                             // A source line 5 with 1.5, 2, 3 gives "5, 1.5, 2, 3".
                             sb.Append($"{lineCount}, {x_to_string}, {y_to_string}, {z_to_string}{Environment.NewLine}");
@@ -157,6 +157,10 @@ namespace SyroVel.C3DData.BusinessLogic
                     while ((line = streamReader.ReadLine()) != null)
                     {
                         lineCount++;
+                        if (string.IsNullOrWhiteSpace(line))
+                        {
+                            continue;
+                        }
                         double x = 0;
                         double y = 0;
                         double z = 0;
@@ -322,11 +326,11 @@ namespace SyroVel.C3DData.BusinessLogic
                 var element = pointList.ElementAt(vertexCounter);
                 if (vertexCounter == 0)
                 {
-                    sb.Append($"{element.X:F3}, {element.Y:F3}, {element.Z:F3}{Environment.NewLine}");
+                    sb.Append(FormattableString.Invariant($"{element.X:F3}, {element.Y:F3}, {element.Z:F3}{Environment.NewLine}"));
                 }
                 else
                 {
-                    sb.Append($", {element.X:F3}, {element.Y:F3}, {element.Z:F3}{Environment.NewLine}");
+                    sb.Append(FormattableString.Invariant($", {element.X:F3}, {element.Y:F3}, {element.Z:F3}{Environment.NewLine}"));
                 }
             }
             // Through ref, this clears the caller's current group so the next profile starts
