@@ -47,7 +47,7 @@ namespace SyroVel.C3DData.BusinessLogic
             // The transaction is only aborted when this method started it, so a caller's
             // transaction is left for the caller to end.
             Transaction transaction = _acadUtils.StartTransaction(out bool ownsTransaction, false);
-            using (transaction)
+            using (ownsTransaction ? transaction : null)
             {
                 double x = 0.0;
                 double y = 0.0;
@@ -178,7 +178,7 @@ namespace SyroVel.C3DData.BusinessLogic
         {
             List<string> list = [];
             Transaction transaction = _acadUtils.GetTransaction(out bool ownsTransaction, false);
-            using (transaction)
+            using (ownsTransaction ? transaction : null)
             {
                 // num is the line code shared by all vertices of one line; it runs 1 to 99, then
                 // starts again at 1.
@@ -364,13 +364,13 @@ namespace SyroVel.C3DData.BusinessLogic
         }
 
         /// <summary>
-        /// Takes the feature line's elevation points, dropping any point within 0.01 of the last
+        /// Takes all of the feature line's points, PI and elevation, dropping any point within 0.01 of the last
         /// point kept.
         /// </summary>
         private Point3dCollection GetFeatureLinePoints(FeatureLine fl)
         {
             Point3dCollection point3dCollection = [];
-            Point3dCollection elevationPoints = fl.GetPoints(FeatureLinePointType.ElevationPoint);
+            Point3dCollection elevationPoints = fl.GetPoints(FeatureLinePointType.AllPoints);
             // (PI, PI, PI) marks that no point has been kept yet; a real first point at exactly
             // that spot would not be told apart and would be compared against itself.
             Point3d point3d = new(Math.PI, Math.PI, Math.PI);
