@@ -5,6 +5,7 @@ using Autodesk.Civil.ApplicationServices;
 using Autodesk.Civil.DatabaseServices;
 using SyroVel.Services;
 using System;
+using System.Linq;
 using Entity = Autodesk.AutoCAD.DatabaseServices.Entity;
 
 namespace SyroVel.C3DData.BusinessLogic
@@ -42,16 +43,26 @@ namespace SyroVel.C3DData.BusinessLogic
                     var subass = baseline.GetAppliedAssemblyAtStation(station);
                     var appliedSubass = subass.GetAppliedSubassemblies();
                     // Applied subassemblies are taken by position: the parameter at index 1 of the
-                    // first one, then the second and third, so the assembly needs enough
-                    // subassemblies and parameters or indexing throws.
+                    // first one, then the second and third; stations whose assembly lacks enough
+                    // subassemblies or parameters are skipped.
+                    if (appliedSubass.Count < 3)
+                    {
+                        continue;
+                    }
+
                     var test = appliedSubass[0];
+                    if (test.Parameters.Cast<object>().Count() < 2)
+                    {
+                        continue;
+                    }
+
                     var railAngleName = test.Parameters[1].KeyName;
                     var railAngle = test.Parameters[1].ValueAsObject;
-                    // The parse runs before the null test below and uses the current culture, so a
-                    // null or non-numeric value throws here.
-                    double railAngleNum = double.Parse(railAngle.ToString());
+                    // The parse uses the current culture; a null or non-numeric value is not
+                    // processed further.
+                    bool isRailAngleNum = double.TryParse(railAngle?.ToString(), out double railAngleNum);
 
-                    if (railAngle != null)
+                    if (railAngle != null && isRailAngleNum)
                     {
                         var subass2 = appliedSubass[1];
                         var subass3 = appliedSubass[2];
