@@ -8,6 +8,8 @@ using Autodesk.Civil.DatabaseServices;
 using Autodesk.Civil.Settings;
 using System.Globalization;
 using System.Runtime.CompilerServices;
+using TransactionManager = Autodesk.AutoCAD.DatabaseServices.TransactionManager;
+using Surface = Autodesk.Civil.DatabaseServices.Surface;
 using SyroVel.Core.MVVM;
 using SyroVel.PL.Models.DisAndRegToDrawing;
 using System.Collections.ObjectModel;
