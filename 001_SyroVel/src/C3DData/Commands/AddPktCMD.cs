@@ -105,9 +105,10 @@ namespace SyroVel.C3DData.Commands
                 };
                 if (FindOrCreatePalette())
                 {
-                    // The button text comes from the stored PktName, but the load command embeds
-                    // fPath as picked, so a cancelled dialog gives a button with an empty path.
-                    _mt.CreateCommandTool(_tlp, _dt.PktName, imageInfo, "(command \"_.NetLoad\" \"" + fPath + "\" pause)");
+                    // The button text and the load command both come from the stored PktName and
+                    // PktPath; forward slashes keep the path intact inside the LISP string.
+                    var loadPath = Path.Combine(_dt.PktPath ?? "", _dt.PktName ?? "").Replace("\\", "/");
+                    _mt.CreateCommandTool(_tlp, _dt.PktName, imageInfo, "(command \"_.NetLoad\" \"" + loadPath + "\" pause)");
                 }
 
                 // Reloads catalogs so the new tool shows up without a restart.
