@@ -81,9 +81,9 @@ namespace SyroVel.C3DData.Commands {
         public void PlotLastVPoint() {
             PlotVLine vLine0 = new PlotVLine(PLOT_LINE_TYPE.VER_LAST);
             vLine0.Chainage = Numbers.Round(profile.Length, 3);
-            // The end elevation is read from the last entity by collection position; for a profile
+            // The end elevation is read from the last entity in linked order; for a profile
             // with no entities this throws, and the caller catches it.
-            vLine0.Z = Numbers.Round(profile.Entities.ElementAt(profile.Entities.Count - 1).EndElevation, 3);
+            vLine0.Z = Numbers.Round(profile.Entities.EntityAtId(profile.Entities.LastEntity).EndElevation, 3);
             vLine0.TypeOfPoint = TYPE_OF_POINT.POE;
             htmJunct.AddVPlotLine( vLine0 );
         }
