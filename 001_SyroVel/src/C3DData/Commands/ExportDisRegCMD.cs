@@ -162,10 +162,12 @@ namespace SyroVel.C3DData.Commands
         private bool Validate()
         {
             bool ret = true;
-            // Selecting neither file passes validation, and the export then runs with nothing
-            // chosen.
+            // Selecting neither file fails validation, since at least one file must be chosen.
             if (!_edrVM!.Settings.IsRegFile && !_edrVM!.Settings.IsDisFile)
-                return ret;
+            {
+                _diag.ShowErr(_dialogTitle, SelectFileStr);
+                return false;
+            }
 
             // A general message is shown first, then one for each missing path, so a user can see
             // up to two dialogs.
