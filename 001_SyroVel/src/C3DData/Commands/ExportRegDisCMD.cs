@@ -10,6 +10,7 @@ using SyroVel.Utils;
 using Autodesk.Civil.DatabaseServices;
 using SyroVel.PL.Models.ExportRegDis;
 using System.Runtime.CompilerServices;
+using System.Globalization;
 
 using AcadApp = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 
@@ -389,9 +390,9 @@ namespace SyroVel.C3DData.Commands
             // which makes that row wider than the rest.
             return string.Format("{0},{1},{2},{3};",
                                                 FixtoRight(numHouse.ToString(), 10),
-                                                FixtoRight(string.Format(special_format, x), 10),
-                                                FixtoRight(string.Format(special_format, y), 10),
-                                                FixtoRight(string.Format(special_format, z), 10) );
+                                                FixtoRight(string.Format(CultureInfo.InvariantCulture, special_format, x), 10),
+                                                FixtoRight(string.Format(CultureInfo.InvariantCulture, special_format, y), 10),
+                                                FixtoRight(string.Format(CultureInfo.InvariantCulture, special_format, z), 10) );
         }
         /// <summary>
         /// Left-pads the string with spaces up to n characters and never truncates it, so "7" with
@@ -538,9 +539,8 @@ namespace SyroVel.C3DData.Commands
         {
             Point3dCollection validPts = new Point3dCollection();
 
-            // Only the elevation points of a feature line are read, so any other point types it
-            // has are not exported.
-            Point3dCollection? ptCollection = plAcad.GetPoints(FeatureLinePointType.ElevationPoint);
+            // All points of a feature line are read, both PI points and elevation points.
+            Point3dCollection? ptCollection = plAcad.GetPoints(FeatureLinePointType.AllPoints);
             Point3d prev = new Point3d(Math.PI, Math.PI, Math.PI);
             foreach (Point3d pnt in ptCollection)
             {
@@ -568,9 +568,9 @@ namespace SyroVel.C3DData.Commands
 
             return string.Format("{0},{1},{2},{3},{4};",
                                                 FixtoRight(numHouse.ToString(), 10),
-                                                FixtoRight(string.Format(special_format, x), 10),
-                                                FixtoRight(string.Format(special_format, y), 10),
-                                                FixtoRight(string.Format(special_format, z), 10),
+                                                FixtoRight(string.Format(CultureInfo.InvariantCulture, special_format, x), 10),
+                                                FixtoRight(string.Format(CultureInfo.InvariantCulture, special_format, y), 10),
+                                                FixtoRight(string.Format(CultureInfo.InvariantCulture, special_format, z), 10),
                                                 FixtoRight(numDis.ToString(), 5));
         }
         private double CalculateDistance3d(Point3d pointA, Point3d pointB)
