@@ -64,12 +64,11 @@ namespace SyroVel.C3DData.Commands
                     return;
                 ls?.Inf("Start of the " + string.Format(VERSION_MSG, this.Version) + "\n");
 
-                // Each call hands a single text expression to the LISP evaluator, so these run as
-                // LISP setvar calls. Type code 5005 marks the value as a LISP text expression.
-                Application.Invoke(new ResultBuffer(new TypedValue(5005, "(setvar \"roundtrip\" 0)")));
-                Application.Invoke(new ResultBuffer(new TypedValue(5005, "(setvar \"peditaccept\" 1)")));
+                // Each call sets a system variable directly.
+                Application.SetSystemVariable("roundtrip", 0);
+                Application.SetSystemVariable("peditaccept", 1);
                 // cmdecho 0 keeps the command line quiet for the commands that follow.
-                Application.Invoke(new ResultBuffer(new TypedValue(5005, "(setvar \"cmdecho\" 0)")));
+                Application.SetSystemVariable("cmdecho", 0);
 
                 // The transaction is committed only when isDiag is set; otherwise disposal at the
                 // end of the method ends it without a commit.
