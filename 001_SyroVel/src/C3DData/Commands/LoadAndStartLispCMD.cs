@@ -123,23 +123,29 @@ namespace SyroVel.C3DData.Commands
                         // scanned the same way.
                         if (line.StartsWith(VAR_COMMAND_DEFINITION))
                         {
+                            int depth = 0;
                             do
                             {
                                 // Lines are joined with no separator. A definition split across
                                 // lines only survives if each break falls where Lisp needs no
                                 // whitespace.
                                 commSender += line;
+                                depth += ParenBalance(line);
                                 line = fileReader.ReadLine();
-                            }while (line != ")" && line!= null);
+                            }while (depth > 0 && line!= null);
                             
-                            // The closing parenthesis is added whether the loop stopped on a lone
-                            // ")" line or at end of file.
-                            commSender += ")";
+                            // A closing parenthesis is added only when end of file is reached
+                            // before the definition is balanced.
+                            if (depth > 0)
+                            {
+                                commSender += ")";
+                            }
 
                             // Queued after the load string. SendStringToExecute runs only once the
                             // command ends, so definitions execute after all loads, in file order.
                             SendCommand(commSender);
                             commSender = string.Empty;
+                            continue;
                         }
                         line = fileReader.ReadLine();
                     }
@@ -176,6 +182,23 @@ namespace SyroVel.C3DData.Commands
                 logger.Err(RES_OPERATION_ERR + ex.Message + SD.NL);
             }
             return false;
+        }
+
+        private static int ParenBalance(string text)
+        {
+            int balance = 0;
+            foreach (char c in text)
+            {
+                if (c == '(')
+                {
+                    balance++;
+                }
+                else if (c == ')')
+                {
+                    balance--;
+                }
+            }
+            return balance;
         }
 
         private void SendCommand(string command)
