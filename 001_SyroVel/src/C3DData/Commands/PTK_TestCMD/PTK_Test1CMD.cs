@@ -97,10 +97,10 @@ namespace SyroVel.C3DData.Commands.PTK_TestCMD
                 // string starts an escape sequence.
                 string relativeGlobalPath = globalPath.Replace("\\", "/");
                 string relativeScriptFilePath = scriptFilePath.Replace("\\", "/");
-                string pass = "(command \"SCRIPT\" \"" + relativeGlobalPath + "\"" + '\n';
+                string pass = "(command \"SCRIPT\" \"" + relativeGlobalPath + "\")" + '\n';
                 // The LISP file is loaded from DWGPREFIX, the folder of the current drawing, so
                 // PTK_Test1.lsp has to sit next to it.
-                string doubleTap = "(load \"" + value.ToString() + "PTK_Test1.lsp" + "\") (TP-CREATE  " + '\u0022' + fileNamePart + ".bmp" + '\u0022' + " \"" + relativeScriptFilePath + "\")";
+                string doubleTap = "(load \"" + value.ToString().Replace("\\", "/") + "PTK_Test1.lsp" + "\") (TP-CREATE  " + '\u0022' + fileNamePart + ".bmp" + '\u0022' + " \"" + relativeScriptFilePath + "\")";
                 string InsertString = pass + doubleTap;
                 // Strings of 255 characters or fewer go as one call. Longer ones are split into
                 // two sends, and the first part gets its own newline.
