@@ -53,8 +53,9 @@ namespace SyroVel.C3DData.Commands
 
                 logService.Inf(startMsg + string.Format(cmdMsg, Version) + Environment.NewLine);
 
-                // Errors inside this method are logged there and not rethrown, so the success
-                // message still prints after a failed export.
+                // Errors inside this method are logged there and rethrown, so a failed export
+                // is reported as a failure; a viewer that fails to start after the file is
+                // written is only logged.
                 MTPipesIElevation();
 
                 ed.WriteMessage("The command was successfully completed");
@@ -131,6 +132,8 @@ namespace SyroVel.C3DData.Commands
             catch (System.Exception ex)
             {
                 logService.Err(elevationFailMsg + ex.Message + Environment.NewLine);
+                if (ex is not System.ComponentModel.Win32Exception)
+                    throw;
             }
         }
     }
