@@ -178,6 +178,7 @@ namespace SyroVel.C3DData.Commands
                 DirectoryInfo fTable = new(AppPath.SubAssemblyDir);
                 bool updated = false;
                 LogService _ilog = (LogService)App.GetService<ILogService>();
+                progressDialog = new();
                 AutoCADSrv.ShowModelessWindow(AutoCADSrv.MainWindow.Handle, progressDialog, false);
                 progressDialog.Topmost = true;
                 progressDialog.pbStatus.Value = 0;
@@ -209,6 +210,7 @@ namespace SyroVel.C3DData.Commands
                 DeleteAllFilesExceptRTFiles(fTable);
                 foreach (KeyValuePair<string, PL.Models.Pkt.PktFileM> kvp in PktInformationM.RemoteFiles)
                 {
+                    updated = false;
                     progressDialog.pbStatus.Value += progressValue;
                     progressDialog.tbProgress.Text = progressValue.ToString();
                     // File Name
@@ -294,9 +296,9 @@ namespace SyroVel.C3DData.Commands
         private static List<XmlNode> PktT_GetTableList()
         {
             List<XmlNode> _TableList = new();
-            // Obtener la lista de archivos con el patrón "ISR-.*-layers.pkt" en la carpeta específica
+            // Obtener la lista de archivos con el patrón "ISR-*layers*.pkt" en la carpeta específica
             DirectoryInfo lTable = new(Path.Combine(AppPath.AppDataC3DILDir, _TOOLS_FOLDER_NAME));
-            string fileEndsWith = "ISR-.*-layers*.pkt";
+            string fileEndsWith = "ISR-*layers*.pkt";
             string tableStylesFileName = "*TableStyles.xml";
             var tableFilesType = Directory.GetFiles(lTable.FullName, fileEndsWith);
             foreach (string path in tableFilesType)
@@ -455,6 +457,10 @@ namespace SyroVel.C3DData.Commands
                     foreach (var f in localDirectory.GetFiles())
                     {
                         f.Delete();
+                    }
+                    foreach (var d in localDirectory.GetDirectories())
+                    {
+                        d.Delete(true);
                     }
                 }
                 else
