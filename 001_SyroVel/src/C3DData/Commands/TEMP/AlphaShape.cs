@@ -36,10 +36,10 @@ namespace SyroVel.C3DData.Commands.TEMP
 
         private void DefineClosedLines(int[] closedLines)
         {
+            if (closedLines.Length < 2) return;
             foreach (int vertex in closedLines)
             {
-                // If there is only one open end, the candidate list is empty and Aggregate throws
-                // InvalidOperationException.
+                // With fewer than two open ends there is no candidate to join, so nothing is added.
                 int closestJ = FindClosestOf(closedLines, vertex);
                 // AddEdge ignores the pair in either direction, so A-B and B-A are stored once.
                 AddEdge(_vertices[vertex], _vertices[closestJ]);
@@ -141,7 +141,7 @@ namespace SyroVel.C3DData.Commands.TEMP
         private static Tuple<Point2d, Point2d> CalcCalcSpareCenter(Vector2d vector, Point2d center, double distance)
         {
             // This vector is perpendicular to p1→p2, turned a quarter turn clockwise.
-            var spareCenter = new Point2d(vector.Y, -vector.X);
+            var spareCenter = new Point2d(vector.Y / vector.Length, -vector.X / vector.Length);
             var cen1 = new Point2d(center.X + spareCenter.X * distance, center.Y + spareCenter.Y * distance);
             var cen2 = new Point2d(center.X - spareCenter.X * distance, center.Y - spareCenter.Y * distance);
             return new Tuple<Point2d, Point2d>(cen1, cen2);
