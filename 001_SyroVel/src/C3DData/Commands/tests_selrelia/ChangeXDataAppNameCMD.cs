@@ -37,9 +37,9 @@ namespace SyroVel.C3DData.Commands.tests_selrelia
                 var modelSpace = (BlockTableRecord)tr.GetObject(blockTable[BlockTableRecord.ModelSpace], OpenMode.ForRead);
                 foreach (ObjectId id in modelSpace)
                 {
-                    // Every model-space object is opened for write, even those with no XData to
-                    // change.
-                    var entity = tr.GetObject(id, OpenMode.ForWrite) as Entity;
+                    // Objects are opened for read; only those whose XData changes are opened for
+                    // write.
+                    var entity = tr.GetObject(id, OpenMode.ForRead) as Entity;
                     if (entity == null || entity.XData == null)
                     {
                         continue;
@@ -62,7 +62,11 @@ namespace SyroVel.C3DData.Commands.tests_selrelia
                     {
                         // The whole buffer is assigned back, because changing the array alone
                         // leaves the entity untouched.
-                        entity.XData = new ResultBuffer(values);
+                        // A lone group name for the old application clears its own XData group.
+                        var buffer = new ResultBuffer(values);
+                        buffer.Add(new TypedValue(1001, oldAppName));
+                        entity = (Entity)tr.GetObject(id, OpenMode.ForWrite, false, true);
+                        entity.XData = buffer;
                     }
                 }
 
