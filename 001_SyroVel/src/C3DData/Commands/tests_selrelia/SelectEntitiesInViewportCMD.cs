@@ -130,9 +130,13 @@ namespace SyroVel.C3DData.Commands.tests_selrelia
             // Transform min and max view points to model space
             var modelMin = minView.TransformBy(matrixViewToWorld);
             var modelMax = maxView.TransformBy(matrixViewToWorld);
+            var modelExtents = new Extents3d(modelMin, modelMin);
+            modelExtents.AddPoint(modelMax);
+            modelExtents.AddPoint(new Point3d(minView.X, maxView.Y, 0).TransformBy(matrixViewToWorld));
+            modelExtents.AddPoint(new Point3d(maxView.X, minView.Y, 0).TransformBy(matrixViewToWorld));
 
-            // Only the two opposite corners are transformed and used to build the extents.
-            return new Extents3d(modelMin, modelMax);
+            // All four corners are transformed and used to build the extents.
+            return modelExtents;
         }
     }
 }
