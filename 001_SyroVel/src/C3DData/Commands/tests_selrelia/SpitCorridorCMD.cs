@@ -61,7 +61,7 @@ namespace SyroVel.C3DData.Commands.tests_selrelia
                     var polyline2d = (Polyline)acTrans.GetObject(sel, OpenMode.ForRead);
                     corridorEntities.Add(polyline2d);
 
-                    Corridor corridor = (Corridor)acTrans.GetObject(tr, OpenMode.ForRead);
+                    Corridor corridor = (Corridor)acTrans.GetObject(tr, OpenMode.ForWrite);
 
                     CheckGiaocat(corridor, corridorEntities);
                 }
@@ -102,16 +102,19 @@ namespace SyroVel.C3DData.Commands.tests_selrelia
                     Point3dCollection intersectionPoints = new Point3dCollection();
                     foreach (var alignment in corridorAlignments)
                     {
+                        intersectionPoints.Clear();
+                        intersectionsList.Clear();
                         // OnBothOperands keeps only points that lie on both curves, with neither
                         // curve extended.
                         polyline.IntersectWith(alignment, Intersect.OnBothOperands, intersectionPoints, IntPtr.Zero, IntPtr.Zero);
                         foreach (Point3d intersectPoint in intersectionPoints)
                         {
                             // The crossing is snapped onto the alignment without extending it.
-                            // GetDistAtPoint then gives the distance from the alignment's start,
-                            // which is used as the station compared against region stations.
+                            // StationOffset then gives the alignment station of that point,
+                            // which is compared against region stations.
                             Point3d closestPointOnAlignment = alignment.GetClosestPointTo(intersectPoint, false);
-                            double closestPointStation = alignment.GetDistAtPoint(closestPointOnAlignment);
+                            double closestPointStation = 0.0, closestPointOffset = 0.0;
+                            alignment.StationOffset(closestPointOnAlignment.X, closestPointOnAlignment.Y, ref closestPointStation, ref closestPointOffset);
                             // This is exact double equality, so stations that differ in the last
                             // bit are both kept.
                             if (intersectionsList.Contains(closestPointStation) == false)
