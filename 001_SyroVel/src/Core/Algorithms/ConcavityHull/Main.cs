@@ -49,6 +49,7 @@ namespace SyroVel.Core.Algorithms.ConcavityHull
         {
             List<ConcaveHull.Node> inputvertexs = convertPoint2dToConcaveNode(points);
 
+            ConcaveHull.Hull.Clear();
             ConcaveHull.Hull.setConvexHull(inputvertexs);
             List<ConcaveHull.Line> hull = ConcaveHull.Hull.getHull(inputvertexs);
 
