@@ -89,7 +89,7 @@ namespace SyroVel.Core.Algorithms.ConvexHull
             if (minXVal == maxXVal)
                 minXIndex = maxXIndex = minYIndex;
 
-            var polyCorners = new List<int>(new int[] { minXIndex, minSumIndex, minYIndex, minDiffIndex, maxXIndex, maxSumIndex, maxYIndex, maxDiffIndex });
+            var polyCorners = new List<int>(new int[] { minXIndex, minSumIndex, minYIndex, maxDiffIndex, maxXIndex, maxSumIndex, maxYIndex, minDiffIndex });
             int cornerCount = 8;
 
             // Walks backwards so RemoveAt does not shift entries still to be visited. A corner is
