@@ -38,7 +38,7 @@ namespace SyroVel.Core.Algorithms.ConvexHull
 
         public static List<Vertex> ComputeConcaveHull(List<Vertex> points, double alpha)
         {
-            var delaunay = DelaunayTriangulation<Vertex, DefaultTriangulationCell<Vertex>>.Create(points, 0.5);
+            var delaunay = DelaunayTriangulation<Vertex, DefaultTriangulationCell<Vertex>>.Create(points, Constants.DefaultTolerance);
 
             HashSet<(Vertex, Vertex)> edges = new();
 
