@@ -21,13 +21,18 @@ namespace SyroVel.Core.Algorithms.concavman
 
             // Two doubles per point, so a list of 5 points gives a 10-element array.
             double[] flat_points = new double[points.Count * 2];
+            for (int i = 0; i < points.Count; i++)
+            {
+                flat_points[i * 2] = points[i].X;
+                flat_points[i * 2 + 1] = points[i].Y;
+            }
 
             // The 3 passed as num_hull_points below must match this array's length.
             int[] hullInputIndices = { 0, 1, 3 };
             // Sized like flat_points, two doubles per input point.
             double[] outputHullPoints = new double[(points.Count * 2)];
 
-            pyconcaveman2d(flat_points, 4, hullInputIndices, 3, 2.0, 1.0, outputHullPoints);
+            pyconcaveman2d(flat_points, points.Count, hullInputIndices, 3, 2.0, 1.0, outputHullPoints);
         }
     }
 }
