@@ -40,17 +40,20 @@ namespace SyroVel.PL.Models
         }
 
         /// <summary>
-        /// Whenever a dispatcher is set the method returns early, so no event is raised. Both
-        /// constructors set one, and CurrentDispatcher is never null.
+        /// When called off the dispatcher's thread, the events are raised through the dispatcher;
+        /// otherwise they are raised directly: this class's own and the base's, which is the
+        /// INotifyPropertyChanged event that bindings listen to.
         /// </summary>
         protected virtual void Notify([CallerMemberName] string propertyName = "")
         {
-            if (dispatcher != null)
+            if (dispatcher != null && !dispatcher.CheckAccess())
             {
+                dispatcher.InvokeAsync(() => Notify(propertyName));
                 return;
             }
 
             this.propertyChangedEvent?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            base.Notify(propertyName);
         }
 
         /// <summary>
