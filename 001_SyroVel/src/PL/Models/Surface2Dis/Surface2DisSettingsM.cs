@@ -190,7 +190,7 @@ namespace SyroVel.PL.Models.Surface2Dis
                     {
                         // For C:\out\road.reg this looks for C:\out\road.dis, and the comparison
                         // ignores case.
-                        var currFile = saveFileName.Replace(Path.GetExtension(saveFileName), ".dis");
+                        var currFile = Path.ChangeExtension(saveFileName, ".dis");
                         if (string.Equals(file.FullName, currFile, StringComparison.OrdinalIgnoreCase))
                         {
                             OutputDisFile = currFile;
@@ -229,7 +229,7 @@ namespace SyroVel.PL.Models.Surface2Dis
                     var filessCount = new FileInfo(saveFileName).Directory.GetFiles().Length;
                     foreach (var file in new FileInfo(saveFileName).Directory.GetFiles())
                     {
-                        var currFile = saveFileName.Replace(Path.GetExtension(saveFileName), ".reg");
+                        var currFile = Path.ChangeExtension(saveFileName, ".reg");
                         if (string.Equals(file.FullName, currFile, StringComparison.OrdinalIgnoreCase))
                         {
                             OutputRegFile = currFile;
