@@ -275,7 +275,7 @@ namespace SyroVel.PL.Models.Templates
             }
             catch (Exception ex)
             {
-                throw;
+                this._logSrv.Err("Error Updating Template: " + ex.Message);
             }
         }
 
