@@ -515,7 +515,7 @@ namespace SyroVel.PL.ViewModels
                 }
                 finally
                 {
-                    transaction?.Dispose();
+                    if (isOwnTransaction) transaction?.Dispose();
                 }
             }
             catch (System.Exception ex) { 
@@ -545,7 +545,7 @@ namespace SyroVel.PL.ViewModels
             }
             finally
             {
-                transaction?.Dispose();
+                if (isOwnTransaction) transaction?.Dispose();
             }
         } 
 
