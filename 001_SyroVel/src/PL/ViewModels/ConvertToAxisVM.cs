@@ -166,7 +166,7 @@ namespace SyroVel.PL.ViewModels
         {
             ((System.Windows.Window)Window).Close();
 
-            plines = selectPolyLines("Select Polylines to Move", "*POLYLINE", "0");
+            plines = selectPolyLines("Select Polylines to Move", "*POLYLINE", "*");
             // SelectedLayer.Name is overwritten with the count of picked polylines. Zero is
             // written when nothing was selected.
             Settings.SelectedLayer.Name = (plines?.Length ?? 0).ToString();
@@ -334,7 +334,7 @@ namespace SyroVel.PL.ViewModels
                     plines = selectPolyLines("Select Polylines", "*POLYLINE", Settings.SelectedLayer.Name);
                 }
                 else
-                    plines = selectPolyLines("Manually select Polylines", "*POLYLINE", "0");
+                    plines = selectPolyLines("Manually select Polylines", "*POLYLINE", "*");
             }
             catch (Exception ex)
             {
@@ -347,7 +347,7 @@ namespace SyroVel.PL.ViewModels
             try
             {
                 // The filter matches the entity type by wildcard and restricts the layer. The
-                // manual path passes "0", so only polylines on layer 0 are accepted there.
+                // manual path passes "*", so polylines on any layer are accepted there.
                 SelectionFilter f = new SelectionFilter(new TypedValue[]
                 {
                   new TypedValue((int)DxfCode.Start, objName),
