@@ -335,7 +335,7 @@ namespace SyroVel.PL.ViewModels
 			}
 			else
 			{
-				if (string.IsNullOrWhiteSpace(this.Settings.RegFilePath))
+				if (string.IsNullOrWhiteSpace(this.Settings.DisFilePath))
 				{
 					this.Settings.IsDisFile = false;
 				}
@@ -429,7 +429,7 @@ namespace SyroVel.PL.ViewModels
 
 		public void WriteSettings()
 		{
-			this._ioSrv.Write<ExportDisRegVM>(this.Settings, this.SettingsFilePath);
+			this._ioSrv.Write<ExportDisAndRegSettingsM>(this.Settings, this.SettingsFilePath);
 		}
 
 	}
