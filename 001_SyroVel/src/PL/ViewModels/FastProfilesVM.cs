@@ -245,7 +245,8 @@ public class FastProfilesVM : BaseDialogVM, ICommandInfo
     {
       // Dispose runs even when the loop throws, so an uncommitted transaction created here is
       // rolled back.
-      tr?.Dispose();
+      if (createdTr)
+        tr?.Dispose();
     }
 
 
