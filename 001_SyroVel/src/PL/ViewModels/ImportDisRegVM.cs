@@ -392,8 +392,8 @@ namespace SyroVel.PL.ViewModels
 
         /// <summary>
         /// On first run the defaults are written to disk and then read back, so Settings always
-        /// comes from the file. On an exception the error is logged and shown. _settings then keeps
-        /// whatever was assigned before the failure, which can be null.
+        /// comes from the file. On an exception the error is logged and shown. _settings then falls
+        /// back to the defaults derived from _collections.
         /// </summary>
         private void InitializeSettings()
         {
@@ -414,6 +414,7 @@ namespace SyroVel.PL.ViewModels
             {
                 _logSrv.Err(string.Format(msgErrInitUI, e.Message));
                 _dlgSrv.ShowErr(Title ?? "", string.Format(msgErrInitUI, e.Message));
+                _settings = DisAndRegToDrawingSettingsM.GetDefaults(_collections);
             }
         }
 
