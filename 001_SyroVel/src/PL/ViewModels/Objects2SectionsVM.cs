@@ -470,9 +470,8 @@ public class Objects2SectionsVM : BaseDialogVM, ICommandInfo
         }
         if (!f)
         {
-            // The warning disables the button while showing the message; nothing shown here turns
-            // it back on.
-            IsToSectionViewEnabled = false;
+            // The warning shows the message and leaves the button as it is, so it can be clicked
+            // again once a layer is checked.
             this.SectionLabelErrorMsg = "Select layer(s) before click OK";
             return;
         }
@@ -505,7 +504,6 @@ public class Objects2SectionsVM : BaseDialogVM, ICommandInfo
         }
         if (!f)
         {
-            IsToProfileViewEnabled = false;
             this.ProfileLabelErrorMsg = "Select layer(s) before click OK";
             return;
         }
@@ -540,6 +538,7 @@ public class Objects2SectionsVM : BaseDialogVM, ICommandInfo
             return;
         }
 
+        this.Window.Hide();
         ToSectionView(ref names);
         _ioSrv.Write(this.Settings, this._settingsDataFullName);
         DialogResult = DialogResult.OK;
