@@ -257,7 +257,7 @@ namespace SyroVel.PL.ViewModels
                     {
                         FileInfo localFile = new(Path.Combine(AppPath.AppDataC3DILDir, $"{SUB_ASSEMBLY}S", kv.Value.Name));
                         string localDirectory = Path.Combine(ValidatedPAth.FullName, Path.GetFileNameWithoutExtension(kv.Key)) ?? "";
-                        if (!localFile.Exists || DateTime.Compare(kv.Value.modified_date_time, localFile.LastWriteTime) < 0)
+                        if (!localFile.Exists || DateTime.Compare(kv.Value.modified_date_time, localFile.LastWriteTime) > 0)
                         {
                             c.DownloadFile(kv.Value.url ?? "", Path.Combine(ValidatedPAth.FullName, kv.Key) ?? "");
 
@@ -310,14 +310,15 @@ namespace SyroVel.PL.ViewModels
             {
                 //Atc file
                 string atcFilePath = _c3dSrv.GetAtcFile();
-                RemoveOldAttributes(atcFilePath);//in case we update/change existing attributes in resources. we need to remove the attribute nodes and re-add them
                 //Get and return a list of attrNodes to append
                 List<XmlNode> attrNodes = GetAttributeNodes();
+                RemoveOldAttributes(atcFilePath);//in case we update/change existing attributes in resources. we need to remove the attribute nodes and re-add them
                 SaveAttributes(attrNodes, atcFilePath);
             }
             catch (Exception e)
             {
                 Console.WriteLine("Error: " + e.Message);
+                throw;
             }
 
             return;
