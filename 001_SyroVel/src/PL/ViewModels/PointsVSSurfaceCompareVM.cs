@@ -573,7 +573,7 @@ namespace SyroVel.PL.ViewModels
                     {
                         acTable.Cells[nCurRow + 2, nCurCol].TextHeight = 1.9*scaleTable;
                         var dd = dataGrd.Columns[nCurCol].GetCellContent(dataGrd.Items[nCurRow]) as System.Windows.Controls.TextBlock;
-                        acTable.Cells[nCurRow + 2, nCurCol].TextString = dd.Text;
+                        acTable.Cells[nCurRow + 2, nCurCol].TextString = dd?.Text ?? string.Empty;
                         acTable.Cells[nCurRow + 2, nCurCol].Alignment = CellAlignment.MiddleCenter;
                     }
                 }
@@ -696,9 +696,7 @@ namespace SyroVel.PL.ViewModels
                     sw.Write(dt.Columns[i]);
                     if (i < colCount - 1)
                     {
-                        // Headers are joined with SD.SeparatorCSV, but data cells are joined with
-                        // the current culture's list separator. The two agree only when those
-                        // values match.
+                        // Headers and data cells are both joined with SD.SeparatorCSV.
                         sw.Write(SD.SeparatorCSV);
                     }
                 }
@@ -709,16 +707,16 @@ namespace SyroVel.PL.ViewModels
                 {
                     for (int i = 0; i < colCount; i++)
                     {
-                        if (!Convert.IsDBNull(dr[i]))
+                        if (!Convert.IsDBNull(dr[i]) && !string.IsNullOrEmpty(dr[i].ToString()))
                         {
                             // Each cell is parsed as a double in the current culture and written
-                            // in SD.CSV_Locale. A non-numeric cell, such as an empty station,
-                            // makes Convert throw.
+                            // in SD.CSV_Locale. An empty cell, such as a missing station, is
+                            // written blank.
                             sw.Write(Convert.ToDouble(dr[i]).ToString(SD.CSV_Locale));
                         }
                         if (i < colCount - 1)
                         {
-                            sw.Write(System.Globalization.CultureInfo.CurrentCulture.TextInfo.ListSeparator);
+                            sw.Write(SD.SeparatorCSV);
                         }
 
                     }
