@@ -359,10 +359,12 @@ namespace SyroVel.PL.ViewModels
 
 		private void OnExecuteSetDefaultPoint(object a)
 		{
-			// The command parameter must be the points DataGrid with a row selected. Any other
-			// parameter, or no selected row, throws on the next lines.
+			// The command parameter must be the points DataGrid. Any other parameter throws on the
+			// next lines; with no selected row nothing is reset.
 			var dataGrid = a as DataGrid;
 			var item = dataGrid.SelectedItem as SubAssemblyPointM;
+			if (item == null)
+				return;
 
 			// Resets the same four fields as SetDefaultPoints, so keep the two in step.
 			item.IsSelected = false;
