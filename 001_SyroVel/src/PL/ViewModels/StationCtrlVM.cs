@@ -157,6 +157,7 @@ namespace SyroVel.PL.ViewModels {
                     sampleLines.Add(new StationCtrlSampleLineGroupM(item));
                 }
                 Settings.SelectedAlignment.SampleLineGroupColl = new ObservableCollection<StationCtrlSampleLineGroupM>(sampleLines);
+                Settings.SelectedSampleLineGroup = Settings.SelectedAlignment.SampleLineGroupColl.FirstOrDefault();
             }
             else {
                 Settings.SelectedAlignment.SampleLineGroupColl = new ObservableCollection<StationCtrlSampleLineGroupM>();
