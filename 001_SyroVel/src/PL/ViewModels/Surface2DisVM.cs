@@ -317,8 +317,8 @@ namespace SyroVel.PL.ViewModels
 
         /// <summary>
         /// Settings are saved before the export, so the user's choices persist even if the export
-        /// fails. The export runs on a worker thread via Task.Run, and the window closes after both
-        /// success and failure.
+        /// fails. The export runs on the calling thread, and the window closes after both success
+        /// and failure.
         /// </summary>
         private async void pExecuteCmd_Execute(object? p)
         {
@@ -333,7 +333,7 @@ namespace SyroVel.PL.ViewModels
                 WriteSettings(Settings!);
 
                 ProgressBarIsIndeterminate = true;
-                await Task.Run(() => OnOKBtn());
+                OnOKBtn();
                 ProgressBarIsIndeterminate = false;
 
                 // OK is set only when OnOKBtn completes without throwing. Errors inside the three
@@ -758,7 +758,13 @@ namespace SyroVel.PL.ViewModels
                 Window!.Close();
                 Editor ed = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
                 PromptEntityOptions pOptions = new PromptEntityOptions("选择属于表面的实体：");
-                ObjectId id = ed.GetEntity(pOptions).ObjectId;
+                PromptEntityResult per = ed.GetEntity(pOptions);
+                if (per.Status != PromptStatus.OK)
+                {
+                    _plSrv.ShowSurface2Dis(this); // reopen 
+                    return;
+                }
+                ObjectId id = per.ObjectId;
 
                 // Cleared first and set again only when the picked entity is a Civil surface.
                 // Picking something else leaves the breakline export off and the previous surface
