@@ -152,20 +152,21 @@ namespace SyroVel.PL.ViewModels
             // The dialog values are copied into fields before the window closes, so ExecuteAction
             // and AddBou work from these copies rather than from the bound settings.
             stripFlag = Settings.IsRemove;
-            pgMinOffset = 0;
-            // An entry that does not parse as a number leaves the offset at 0. For example,
-            // "0.050" gives 0.05, while an empty entry gives 0.
-            if (double.TryParse(Settings.SelectedMidOrdinateDistance, out double num))
+            pgMinOffset = 0.01;
+            // The entries are written with a dot, so they are read in the invariant culture. An
+            // entry that does not parse leaves the 0.01 used before any choice. For example,
+            // "0.050" gives 0.05, while an empty entry gives 0.01.
+            if (double.TryParse(Settings.SelectedMidOrdinateDistance, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double num))
             {
                 pgMinOffset = num;
             }
 
             ((System.Windows.Window)this.Window).Close();
-            ExecuteAction();
+            bool executed = ExecuteAction();
 
             WriteSettings(Settings);
 
-            this.DialogResult = System.Windows.Forms.DialogResult.OK;
+            this.DialogResult = executed ? System.Windows.Forms.DialogResult.OK : System.Windows.Forms.DialogResult.Cancel;
         }
 
         private bool CanExecuteCmdAction(object a) => true;
@@ -511,9 +512,8 @@ namespace SyroVel.PL.ViewModels
                                 if (num > 0) { surf.Rebuild(); }
                             }
 
-                            // The value passed by the caller as dMidOrd is not used here; the
-                            // mid-ordinate distance is always 0.01 whatever the dialog chose.
-                            surf.BoundariesDefinition.AddBoundaries(oobColl, 0.01, itype, true);
+                            // The mid-ordinate distance is the value passed by the caller as dMidOrd.
+                            surf.BoundariesDefinition.AddBoundaries(oobColl, dMidOrd, itype, true);
                             surf.Rebuild();
 
                             // The surface is disposed only on the success path; if an exception is
@@ -524,6 +524,7 @@ namespace SyroVel.PL.ViewModels
                         catch (Exception e)
                         {
                             _logSrv.Err(String.Format(logAddBoundariesFail, e.Message) + Environment.NewLine);
+                            throw;
                         }
 
                     }
@@ -535,6 +536,7 @@ namespace SyroVel.PL.ViewModels
             catch (Exception e)
             {
                 _logSrv.Err(String.Format(logAddBoundariesFail, e.Message) + Environment.NewLine);
+                throw;
             }
 
 
