@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Windows;
@@ -133,11 +134,11 @@ namespace SyroVel.PL.ViewModels
                 string[] values = line.Split(' ');
 
                 // Extract the X, Y, Z coordinates
-                double x = double.Parse(values[0].Trim());
-                // double.Parse uses the current culture, so a comma-decimal locale can reject or
-                // misread "12.5".
-                double y = double.Parse(values[1].Trim());
-                double z = double.Parse(values[2].Trim());
+                double x = double.Parse(values[0].Trim(), CultureInfo.InvariantCulture);
+                // double.Parse uses the invariant culture, so "12.5" reads the same in any
+                // locale.
+                double y = double.Parse(values[1].Trim(), CultureInfo.InvariantCulture);
+                double z = double.Parse(values[2].Trim(), CultureInfo.InvariantCulture);
                 string type = values[3];
 
                 AddPointToCurrentLine(ref currentLinePoints, new mPoint3D(x, y, z, type));
