@@ -265,7 +265,7 @@ namespace SyroVel.PL.ViewModels
         /// </summary>
         private void RefreshSingleXElementsCollection()
         {
-            var l_list = new List<Autodesk.AutoCAD.DatabaseServices.Entity>();
+            var l_list = new List<KeyValuePair<Autodesk.AutoCAD.DatabaseServices.ObjectId, Autodesk.AutoCAD.DatabaseServices.TypedValue[]>>();
             XdataSingleElmentsCollM.Clear();
 
             var l_ms_id = m_acadDb.CurrentSpaceId;
@@ -294,7 +294,7 @@ namespace SyroVel.PL.ViewModels
                         // Only entities whose extended data has at least one value are kept;
                         // entities without any are never listed.
                         if (l_ent != null && l_ent.XData != null && l_ent.XData.AsArray().Length != 0)
-                            l_list.Add(l_ent);
+                            l_list.Add(new KeyValuePair<Autodesk.AutoCAD.DatabaseServices.ObjectId, Autodesk.AutoCAD.DatabaseServices.TypedValue[]>(l_ent.Id, l_ent.XData.AsArray()));
                     }
 
                     // The transaction is committed only when the service reports it should be;
@@ -323,7 +323,7 @@ namespace SyroVel.PL.ViewModels
                         // Viewports are skipped so the layout's viewport entities never form a
                         // group of their own.
                         if (!(l_ent is Autodesk.AutoCAD.DatabaseServices.Viewport) && l_ent != null && l_ent.XData != null && l_ent.XData.AsArray().Length != 0)
-                            l_list.Add(l_ent);
+                            l_list.Add(new KeyValuePair<Autodesk.AutoCAD.DatabaseServices.ObjectId, Autodesk.AutoCAD.DatabaseServices.TypedValue[]>(l_ent.Id, l_ent.XData.AsArray()));
                     }
 
                     if (l_NeedCommit)
@@ -333,7 +333,7 @@ namespace SyroVel.PL.ViewModels
             }
 
             //группируем по имени Xdata
-            var l_fullList = l_list.GroupBy(grp => GetFirstOccurrenceOfXdataId(grp))
+            var l_fullList = l_list.GroupBy(grp => GetFirstOccurrenceOfXdataId(grp.Value))
                 .Select(grp =>
                 {
                     return grp.ToList();
@@ -344,14 +344,14 @@ namespace SyroVel.PL.ViewModels
             {
                 // GroupBy never yields an empty group, so item[0] always exists; the row's data
                 // comes from that first entity only.
-                var l_newXEM = new XdataElementM(item[0].XData.AsArray());
+                var l_newXEM = new XdataElementM(item[0].Value);
                 // For example, three lines and two circles sharing one first application name give
                 // a single row with ElementCount 5 and five ids.
                 l_newXEM.ElementCount = item.Count;
                 l_newXEM.ObjectIds = new List<Autodesk.AutoCAD.DatabaseServices.ObjectId>();
                 foreach (var itemEnt in item)
                 {
-                    l_newXEM.ObjectIds.Add(itemEnt.Id);
+                    l_newXEM.ObjectIds.Add(itemEnt.Key);
                 }
                 XdataSingleElmentsCollM.Add(l_newXEM);
             }
@@ -688,7 +688,7 @@ namespace SyroVel.PL.ViewModels
 
         }
         /// <summary>
-        /// Merges the extents of every id that opens as an entity and returns false when none did,
+        /// Merges the extents of every id that opens as an entity with computable extents and returns false when none did,
         /// in which case both points stay at the origin.
         /// </summary>
         private bool GetSelectionExtentPoints(Autodesk.AutoCAD.DatabaseServices.ObjectId[] obj, out Point3d minPt, out Point3d maxPt)
@@ -707,9 +707,11 @@ namespace SyroVel.PL.ViewModels
                         continue;
 
 
-                    // An entity whose extents cannot be computed throws here, and the exception is
-                    // rethrown to the caller.
-                    var l_ext = l_ent.GeometricExtents;
+                    // An entity whose extents cannot be computed is left out of the merged box.
+                    var l_extN = GetExtents3d(l_ent);
+                    if (l_extN == null)
+                        continue;
+                    var l_ext = l_extN.Value;
 
                     if (l_IsInitial)
                     {
