@@ -265,9 +265,10 @@ namespace SyroVel.Services
             // The progress window is shown modelessly so the host stays usable while points
             // update. It stays open until ClosePktUpdateAsync closes it.
             Application.ShowModelessWindow(Application.MainWindow.Handle, pWindow, false);
-            // The outcome is read from the hosted dialog immediately after the progress window is
-            // shown modelessly. It is true only when the host reports a result and that result is
-            // true, so a dialog with no result counts as cancelled.
+            Application.ShowModalDialog((System.Windows.Forms.Form)viewHost);
+            // The outcome is read from the hosted dialog once it closes. It is true only when the
+            // host reports a result and that result is true, so a dialog with no result counts as
+            // cancelled.
             if (viewHost.HasResult() && viewHost.DialogResult == true)
             {
                 return true;
