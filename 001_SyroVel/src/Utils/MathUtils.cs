@@ -109,8 +109,8 @@ public struct mPoint3D // точка для использования в ста
 
     /// <summary>
     /// Gaps shorter than maxLength get no points. For a gap of 10 and maxLength 3,
-    /// currentInterpDistance is (int)(3*3)=9, i runs 2..8, and seven points land at fractions
-    /// 2/9..8/9.
+    /// currentInterpDistance is 3, i runs 1..2, and two points land at fractions
+    /// 1/3 and 2/3.
     /// </summary>
     public List<mPoint3D> GetInterpolationByXY(mPoint3D other, double maxLength) // добавить точки между пронумерованными
     {
@@ -124,13 +124,13 @@ public struct mPoint3D // точка для использования в ста
         // This truncates toward zero, so any remainder of distance/maxLength is dropped.
         int interpolationLength = (int)(distance / maxLength); // получить кол-во отрезком для интерполяции
 
-        int currentInterpDistance = (int)(maxLength * interpolationLength);
+        int currentInterpDistance = interpolationLength;
 
         for (int i = 1; i <= currentInterpDistance; i++)
         {
-            // Skipping i=1 and the last i leaves both endpoints out, since the caller adds them
-            // itself.
-            if (i == 1 || i == currentInterpDistance)
+            // Starting at i=1 and skipping the last i leaves both endpoints out, since the caller
+            // adds them itself.
+            if (i == currentInterpDistance)
                 continue;
 
             var u = (double)i / currentInterpDistance;
