@@ -42,8 +42,8 @@ namespace WelroNo.UI.Model
         }
         public override int GetHashCode()
         {
-            // Name and Path must both be non-null, or Insert throws.
-            return this.Path.Insert(0,this.Name).GetHashCode();
+            // Equality matches on either Path or Name, so only a constant hash agrees with Equals.
+            return 0;
         }
 
         public bool CheckFields()
