@@ -248,6 +248,10 @@ namespace SyroVel.C3DData.BL
                     while ((line = sr.ReadLine()) != null)
                     {
                         rowCount++;
+                        if (String.IsNullOrWhiteSpace(line))
+                        {
+                            continue;
+                        }
 
                         double xx = 0;
                         double yy = 0;
