@@ -1,6 +1,7 @@
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.Civil.DatabaseServices;
+using Surface = Autodesk.Civil.DatabaseServices.Surface;
 using Autodesk.Civil.Settings;
 using System.Reflection;
 using System.Windows.Forms;
