@@ -2,6 +2,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.Civil.ApplicationServices;
 using Autodesk.Civil.DatabaseServices;
+using Surface = Autodesk.Civil.DatabaseServices.Surface;
 using SyroVel.C3DData.BL;
 using SyroVel.C3DData.InputCmdData;
 using SyroVel.Core.MVVM;
