@@ -1,6 +1,7 @@
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.Civil.ApplicationServices;
 using Autodesk.Civil.DatabaseServices;
+using Surface = Autodesk.Civil.DatabaseServices.Surface;
 using SyroVel.Core.MVVM;
 using SyroVel.PL.Models.SurfacePointsAnnotation;
 
