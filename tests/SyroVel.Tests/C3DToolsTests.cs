@@ -282,7 +282,8 @@ public class C3DToolsTests
         Assert.Empty(Editor.Answers);
         Editor.Answers.Enqueue(corridorId.Handle.ToString());
         Drawing.InTransaction(() => Open<Corridor>(corridorId).Baselines[0].Regions[0].AppliedAssemblies[0].Subassemblies[0].ParameterValues[1].ValueAsObject = "steep");
-        Assert.Throws<FormatException>(() => new RailSlopUpdatesBL());
+        _ = new RailSlopUpdatesBL();
+        Assert.Empty(Editor.Answers);
     }
 
     [Fact]
