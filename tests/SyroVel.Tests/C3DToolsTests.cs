@@ -70,22 +70,22 @@ public class C3DToolsTests
     }
 
     /// <summary>
-    /// Alignment (0,0)-(100,0), a sample line across it at station 50 with a corridor section, and a
+    /// Alignment (0,0)-(100,0), a sample line across it at station 50 (or the one given) with a corridor section, and a
     /// section view of that sample line; the corridor's top link runs from offset -5 to 5.
     /// </summary>
-    private static ObjectId AddSectionView() => Drawing.InTransaction(() =>
+    private static ObjectId AddSectionView(double station = 50) => Drawing.InTransaction(() =>
     {
         var alignmentId = AddAlignment("Road", 0, 0, 0, 100, 0, 0);
         var groupId = SampleLineGroup.Create("SLG", alignmentId);
-        var sampleLineId = SampleLine.Create("SL-50", groupId, new Point2dCollection(new[] { new Point2d(50, -20), new Point2d(50, 20) }));
+        var sampleLineId = SampleLine.Create("SL-50", groupId, new Point2dCollection(new[] { new Point2d(station, -20), new Point2d(station, 20) }));
         var link = new CalculatedLink { CorridorCodes = { "C_CY_TOP_FIN" } };
         foreach (var (offset, z) in new[] { (-5.0, 99.9), (0.0, 100.0), (5.0, 99.9) })
-            link.CalculatedPoints.Add(new CalculatedPoint { StationOffsetElevationToBaseline = new Point3d(50, offset, z) });
+            link.CalculatedPoints.Add(new CalculatedPoint { StationOffsetElevationToBaseline = new Point3d(station, offset, z) });
         var corridorId = CivilApplication.ActiveDocument.CorridorCollection.Add("C1");
         Open<Corridor>(corridorId).Baselines.Add(new Baseline
         {
             AlignmentId = alignmentId,
-            Regions = { new BaselineRegion { StartStation = 0, EndStation = 100, AppliedAssemblies = { new AppliedAssembly { Station = 50, Subassemblies = { new AppliedSubassembly { Links = { link } } } } } } }
+            Regions = { new BaselineRegion { StartStation = 0, EndStation = 100, AppliedAssemblies = { new AppliedAssembly { Station = station, Subassemblies = { new AppliedSubassembly { Links = { link } } } } } } }
         });
         var sectionId = ModelSpaceAppend(new CorridorSection { CorridorId = corridorId });
         Open<SampleLine>(sampleLineId).SectionIds.Add(sectionId);
@@ -123,6 +123,11 @@ public class C3DToolsTests
         Assert.Contains(Annotations(viewId), e => e is Line);
         Assert.Equal(100, settings.Scale);
         Assert.Equal(first, Run(""));
+
+        // A sample line at the baseline's end station is labelled too.
+        NewDrawing();
+        viewId = AddSectionView(100);
+        Assert.True(Run("100") > 0);
     }
 
     [Fact]
@@ -280,6 +285,9 @@ public class C3DToolsTests
         Editor.Answers.Enqueue(corridorId.Handle.ToString());
         _ = new RailSlopUpdatesBL();
         Assert.Empty(Editor.Answers);
+        Editor.Answers.Enqueue(corridorId.Handle.ToString());
+        Drawing.InTransaction(() => Open<Corridor>(corridorId).Baselines[0].Regions[0].AppliedAssemblies[0].Subassemblies.RemoveAt(2));
+        _ = new RailSlopUpdatesBL();
         Editor.Answers.Enqueue(corridorId.Handle.ToString());
         Drawing.InTransaction(() => Open<Corridor>(corridorId).Baselines[0].Regions[0].AppliedAssemblies[0].Subassemblies[0].ParameterValues[1].ValueAsObject = "steep");
         _ = new RailSlopUpdatesBL();
