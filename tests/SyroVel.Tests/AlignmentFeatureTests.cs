@@ -105,6 +105,8 @@ public class AlignmentFeatureTests
         Assert.Equal(40, marker.Position.X, 6);
         var atts = marker.AttributeCollection.Cast<ObjectId>().Select(id => (AttributeReference)tr.GetObject(id, OpenMode.ForRead)).ToDictionary(r => r.Tag, r => r.TextString);
         Assert.Equal(("B", "40", "205"), (atts["ARG1"], atts["ARG2"], atts["ARG3"]));
+        // The three left-justified attributes stand one above another, not on one spot.
+        Assert.Equal(3, marker.AttributeCollection.Cast<ObjectId>().Select(id => ((AttributeReference)tr.GetObject(id, OpenMode.ForRead)).Position).Distinct().Count());
         Assert.True(((RegAppTable)tr.GetObject(db.RegAppTableId, OpenMode.ForRead)).Has(SD.APP_NAME_UPPER_CASE));
         Assert.NotNull(marker.GetXDataForApplication(SD.APP_NAME_UPPER_CASE));
     }
