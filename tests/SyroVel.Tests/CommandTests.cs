@@ -78,11 +78,13 @@ public class CommandTests
     {
         var doc = Drawing.Active;
         string dir = Directory.CreateDirectory(Path.Combine(AppPath.AppDataC3DILDir, "LispFiles")).FullName;
-        File.WriteAllText(Path.Combine(dir, "a.lsp"), "(DEFUN C:A ()\n(princ)\n)\n");
+        File.WriteAllText(Path.Combine(dir, "a.lsp"), "(DEFUN C:A ()\n(princ)\n)\n(DEFUN C:B () (princ))\n(DEFUN C:C ()\n(princ))\n");
         doc.SentStrings.Clear();
         new LoadAndStartLispCMD().Execute();
         Assert.Contains(doc.SentStrings, s => s.StartsWith("(load \"a\""));
         Assert.Contains("(DEFUN C:A ()(princ))\n", doc.SentStrings);
+        Assert.Contains("(DEFUN C:B () (princ))\n", doc.SentStrings);
+        Assert.Contains("(DEFUN C:C ()(princ))\n", doc.SentStrings);
         File.Delete(Path.Combine(dir, "a.lsp"));
     }
 
