@@ -244,6 +244,11 @@ public class C3DToolsTests
         Assert.All(lines, l => Assert.Equal(new[] { "P1", 0.4.ToString(), pipeId.Handle.ToString() }, new[] { l[0], l[1], l[5] }));
         Assert.Equal(new[] { 9.8, 8.8 }, lines.Select(l => double.Parse(l[4])));
         Assert.Equal(new[] { "0", "20" }, lines.Select(l => l[2]));
+        // a file that can't be written fails the export, so the command reports a failure
+        File.Delete(file);
+        Directory.CreateDirectory(file);
+        try { Assert.ThrowsAny<System.Exception>(() => new PipesElevationCMD().MTPipesIElevation()); }
+        finally { Directory.Delete(file); }
     }
 
     [Fact]
