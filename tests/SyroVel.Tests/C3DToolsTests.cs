@@ -424,6 +424,7 @@ public class C3DToolsTests
         string script = Path.Combine(dir, "Scripts", "Road.scr");
         Assert.Equal("TP-CREATE Road.bmp", File.ReadAllText(script));
         Assert.Contains(doc.SentStrings, s => s.Contains("(TP-CREATE  \"Road.bmp\" \"" + dir + "/Scripts/Road.scr\")"));
+        Assert.Contains(doc.SentStrings, s => s.StartsWith("(command \"SCRIPT\" \"" + dir + "/Road.atc\")\n"));
 
         var result = cmd.CreateToolPaletteCommand(new ResultBuffer(new TypedValue((int)LispDataType.Text, "Road.bmp"), new TypedValue((int)LispDataType.Text, script)));
         Assert.Equal("Road.bmp", result.AsArray()[0].Value);
