@@ -337,7 +337,7 @@ namespace SyroVel.C3DData.Commands
         private static void DeleteAllFilesExceptRTFiles(DirectoryInfo fTable)
         {
             //Borrar LocalPath files not included in the JSON file
-            List<string> tableFiles = Directory.GetFiles(fTable.FullName, "ISR-.*-layers*.pkt").ToList();
+            List<string> tableFiles = Directory.GetFiles(fTable.FullName, "ISR-*layers*.pkt").ToList();
             foreach (string file in tableFiles)
             {
                 bool fileToDelete = false;
