@@ -178,11 +178,9 @@ namespace SyroVel.PL.Models.DisAndRegConverter
                     {
                         IsDisFile = true;
                     }
-                    // Replace swaps every occurrence of the extension text, not only the suffix.
-                    // For example, "a.dis.b.dis" has the extension ".dis", and both occurrences
-                    // are replaced. The guessed path is used only if that file exists, so a
-                    // missing partner leaves RegFilePath unchanged.
-                    var guessedRegistrationFilePath = tmpDisFilePath.Replace(Path.GetExtension(tmpDisFilePath), Constants.AFilterSpatialInfo.RegExt);
+                    // The guessed path is used only if that file exists, so a missing partner
+                    // leaves RegFilePath unchanged.
+                    var guessedRegistrationFilePath = Path.ChangeExtension(tmpDisFilePath, Constants.AFilterSpatialInfo.RegExt);
                     if (File.Exists(guessedRegistrationFilePath))
                     {
                         RegFilePath = guessedRegistrationFilePath;
@@ -209,7 +207,7 @@ namespace SyroVel.PL.Models.DisAndRegConverter
                         IsRegFile = true;
                     }
 
-                    var guessedDisFilePath = tmpRegFilePath.Replace(Path.GetExtension(tmpRegFilePath), Constants.AFilterSpatialInfo.DisExt);
+                    var guessedDisFilePath = Path.ChangeExtension(tmpRegFilePath, Constants.AFilterSpatialInfo.DisExt);
                     if (File.Exists(guessedDisFilePath))
                     {
                         DisFilePath = guessedDisFilePath;
