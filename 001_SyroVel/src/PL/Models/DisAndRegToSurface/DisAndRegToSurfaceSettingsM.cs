@@ -267,7 +267,7 @@ namespace SyroVel.PL.Models.DisAndRegToSurface
                         // A sibling is the same full path with the extension swapped, for example
                         // "D:\survey\site.reg" to "D:\survey\site.dis". The comparison ignores
                         // case, and only the first match is taken.
-                        string disFileName = selectedPath.Replace(Path.GetExtension(selectedPath), ".dis");
+                        string disFileName = Path.ChangeExtension(selectedPath, ".dis");
                         if (string.Equals(file.FullName, disFileName, StringComparison.OrdinalIgnoreCase))
                         {
                             DisFilePath = disFileName;
@@ -276,7 +276,7 @@ namespace SyroVel.PL.Models.DisAndRegToSurface
                     }
                     foreach (var file in files)
                     {
-                        string bouFileName = selectedPath.Replace(Path.GetExtension(selectedPath), ".bou");
+                        string bouFileName = Path.ChangeExtension(selectedPath, ".bou");
                         if (string.Equals(file.FullName, bouFileName, StringComparison.OrdinalIgnoreCase))
                         {
                             BouFilePath = bouFileName;
@@ -313,7 +313,7 @@ namespace SyroVel.PL.Models.DisAndRegToSurface
 
                     foreach (var file in files)
                     {
-                        string regFileName = selectedPath.Replace(Path.GetExtension(selectedPath), ".reg");
+                        string regFileName = Path.ChangeExtension(selectedPath, ".reg");
                         if (string.Equals(file.FullName, regFileName, StringComparison.OrdinalIgnoreCase))
                         {
                             RegFilePath = regFileName;
@@ -322,7 +322,7 @@ namespace SyroVel.PL.Models.DisAndRegToSurface
                     }
                     foreach (var file in files)
                     {
-                        string bouFileName = selectedPath.Replace(Path.GetExtension(selectedPath), ".bou");
+                        string bouFileName = Path.ChangeExtension(selectedPath, ".bou");
                         if (string.Equals(file.FullName, bouFileName, StringComparison.OrdinalIgnoreCase))
                         {
                             BouFilePath = bouFileName;
@@ -358,7 +358,7 @@ namespace SyroVel.PL.Models.DisAndRegToSurface
 
                     foreach (var file in files)
                     {
-                        string regFileName = selectedPath.Replace(Path.GetExtension(selectedPath), ".reg");
+                        string regFileName = Path.ChangeExtension(selectedPath, ".reg");
                         if (string.Equals(file.FullName, regFileName, StringComparison.OrdinalIgnoreCase))
                         {
                             RegFilePath = regFileName;
@@ -367,7 +367,7 @@ namespace SyroVel.PL.Models.DisAndRegToSurface
                     }
                     foreach (var file in files)
                     {
-                        string disFileName = selectedPath.Replace(Path.GetExtension(selectedPath), ".dis");
+                        string disFileName = Path.ChangeExtension(selectedPath, ".dis");
                         if (string.Equals(file.FullName, disFileName, StringComparison.OrdinalIgnoreCase))
                         {
                             DisFilePath = disFileName;
