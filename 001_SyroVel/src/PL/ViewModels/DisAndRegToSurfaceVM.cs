@@ -296,7 +296,7 @@ namespace SyroVel.PL.ViewModels
                     // Swaps the chosen file's extension for the sibling one, so
                     // "C:\survey\site.dat" is checked as "C:\survey\site.dis". A sibling path is
                     // stored only when that file exists.
-                    var path = regFilePath.Replace(Path.GetExtension(regFilePath), ".dis");
+                    var path = Path.ChangeExtension(regFilePath, ".dis");
                     if (File.Exists(path))
                     {
                         // Only the path is filled in. IsDisFile is left unchanged, so
@@ -305,7 +305,7 @@ namespace SyroVel.PL.ViewModels
                         Settings.DisFilePath = path;
                     }
 
-                    var path2 = regFilePath.Replace(Path.GetExtension(regFilePath), ".bou");
+                    var path2 = Path.ChangeExtension(regFilePath, ".bou");
                     if (File.Exists(path2))
                     {
                         Settings.BouFilePath = path2;
@@ -338,13 +338,13 @@ namespace SyroVel.PL.ViewModels
                 if (File.Exists(disFilePath))
                 {
                     _ = new FileInfo(disFilePath).Directory.GetFiles().Length;
-                    var path = disFilePath.Replace(Path.GetExtension(disFilePath), ".reg");
+                    var path = Path.ChangeExtension(disFilePath, ".reg");
                     if (File.Exists(path))
                     {
                         Settings.RegFilePath = path;
                     }
 
-                    var path2 = disFilePath.Replace(Path.GetExtension(disFilePath), ".bou");
+                    var path2 = Path.ChangeExtension(disFilePath, ".bou");
                     if (File.Exists(path2))
                     {
                         Settings.BouFilePath = path2;
@@ -377,13 +377,13 @@ namespace SyroVel.PL.ViewModels
                 if (File.Exists(bouFilePath))
                 {
                     _ = new FileInfo(bouFilePath).Directory.GetFiles().Length;
-                    var path = bouFilePath.Replace(Path.GetExtension(bouFilePath), ".reg");
+                    var path = Path.ChangeExtension(bouFilePath, ".reg");
                     if (File.Exists(path))
                     {
                         Settings.RegFilePath = path;
                     }
 
-                    var path2 = bouFilePath.Replace(Path.GetExtension(bouFilePath), ".dis");
+                    var path2 = Path.ChangeExtension(bouFilePath, ".dis");
                     if (File.Exists(path2))
                     {
                         Settings.DisFilePath = path2;
