@@ -285,9 +285,6 @@ namespace SyroVel.PL.ViewModels
             catch (Exception ex)
             {
                 _logSrv.Err(ex.Message);
-                // This method is async void, so the rethrown exception is not observed by any
-                // caller. Only the logged message and the reset IsDownloading flag are reliable.
-                throw new Exception(ex.Message);
             }
             finally { IsDownloading = false; }
         }
