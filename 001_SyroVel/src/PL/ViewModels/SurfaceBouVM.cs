@@ -440,7 +440,8 @@ namespace SyroVel.PL.ViewModels
             {
                 //Start Transaction
                 Transaction t = _c3dSrv.StartTransaction(out bool startFlag, false);
-                using (t)
+                // ExecuteAction's transaction, handed back here, is left for it to end.
+                using (startFlag ? t : null)
                 {
                     BlockTable bt = t.GetObject(Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Database.BlockTableId, OpenMode.ForRead) as BlockTable;
                     using (BlockTableRecord btr = _c3dSrv.GetBlockTableRec(t, bt, OpenMode.ForWrite))
