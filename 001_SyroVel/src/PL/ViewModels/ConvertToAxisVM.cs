@@ -310,7 +310,9 @@ namespace SyroVel.PL.ViewModels
                 }
                 finally
                 {
-                    tr?.Dispose();
+                    // convertToAxis's transaction, handed back here, is left for it to end.
+                    if (isHostTransaction)
+                        tr?.Dispose();
                 }
 
             }
