@@ -479,7 +479,9 @@ namespace SyroVel.PL.ViewModels
             ObjectId groupId = ObjectId.Null;
             try
             {
-                using (var tr = _c3dSrv.GetTransaction(out bool isNewCreated, false))
+                // FillGrid's transaction, handed back here, is left for it to end.
+                var tr = _c3dSrv.GetTransaction(out bool isNewCreated, false);
+                using (isNewCreated ? tr : null)
                 {
                     groupId = Autodesk.Civil.ApplicationServices.CivilApplication.ActiveDocument.PointGroups[Name];
 
