@@ -1526,7 +1526,7 @@ public class Objects2SectionsVM : BaseDialogVM, ICommandInfo
             }
             finally
             {
-                transaction?.Dispose();
+                if (f) transaction?.Dispose();
             }
         }
         catch (Exception ex)
@@ -1543,7 +1543,7 @@ public class Objects2SectionsVM : BaseDialogVM, ICommandInfo
         {
             Transaction transaction;
             bool f;
-            transaction = _c3dSrv.StartTransaction(out f, false);
+            transaction = _c3dSrv.StartTransaction(out bool own, false);
             try
             {
                 var bt = transaction.GetObject(Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Database.BlockTableId, OpenMode.ForRead) as BlockTable;
@@ -1591,7 +1591,7 @@ public class Objects2SectionsVM : BaseDialogVM, ICommandInfo
                     transaction.AddNewlyCreatedDBObject(btr, true);
 
                     returnValue = btr.ObjectId;
-                    // Here f is reused to choose abort or commit: a new block must be committed,
+                    // Here f chooses abort or commit: a new block must be committed,
                     // while a reused one only needs an abort because nothing changed.
                     f = false;
                 }
@@ -1601,12 +1601,13 @@ public class Objects2SectionsVM : BaseDialogVM, ICommandInfo
                     f = true;
                 }
 
-                if (f) transaction.Abort();
-                else transaction.Commit();
+                // A transaction of the caller's, handed back here, is left for the caller to end.
+                if (own && f) transaction.Abort();
+                else if (own) transaction.Commit();
             }
             finally
             {
-                transaction?.Dispose();
+                if (own) transaction?.Dispose();
             }
         }
         catch (Exception ex)
@@ -1659,7 +1660,7 @@ public class Objects2SectionsVM : BaseDialogVM, ICommandInfo
             }
             finally
             {
-                transaction?.Dispose();
+                if (f) transaction?.Dispose();
             }
             // The name is returned even when the layer already existed, so the return value does
             // not show whether anything was created.
@@ -1711,7 +1712,7 @@ public class Objects2SectionsVM : BaseDialogVM, ICommandInfo
             }
             finally
             {
-                transaction?.Dispose();
+                if (f) transaction?.Dispose();
             }
         }
         catch (Exception)
@@ -1755,7 +1756,7 @@ public class Objects2SectionsVM : BaseDialogVM, ICommandInfo
             }
             finally
             {
-                transaction?.Dispose();
+                if (f) transaction?.Dispose();
             }
         }
         catch (Exception ex)
