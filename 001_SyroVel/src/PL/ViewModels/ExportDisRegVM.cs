@@ -264,7 +264,7 @@ namespace SyroVel.PL.ViewModels
 					FileInfo[] files = (new FileInfo(file)).Directory.GetFiles();
 					foreach (FileInfo fileInfo in files)
 					{
-						string tmpFileName = file.Replace(System.IO.Path.GetExtension(file), ".dis");
+						string tmpFileName = System.IO.Path.ChangeExtension(file, ".dis");
 						if (string.Equals(fileInfo.FullName, tmpFileName, StringComparison.OrdinalIgnoreCase))
 						{
 							this.Settings.DisFilePath = tmpFileName;
@@ -323,7 +323,7 @@ namespace SyroVel.PL.ViewModels
 					{
 						// For example, C:\out\site.dis becomes C:\out\site.reg, which is stored as
 						// the register path if that file exists.
-						string tmpFileName = file.Replace(System.IO.Path.GetExtension(file), ".reg");
+						string tmpFileName = System.IO.Path.ChangeExtension(file, ".reg");
 						if (string.Equals(fileInfo.FullName, tmpFileName, StringComparison.OrdinalIgnoreCase))
 						{
 							this.Settings.RegFilePath = tmpFileName;
