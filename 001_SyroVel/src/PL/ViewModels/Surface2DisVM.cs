@@ -242,7 +242,7 @@ namespace SyroVel.PL.ViewModels
                     var dirFiles = new FileInfo(newFile).Directory!.GetFiles().Length;
                     foreach (var file in new FileInfo(newFile).Directory!.GetFiles())
                     {
-                        var t = newFile.Replace(Path.GetExtension(newFile), ".dis");
+                        var t = Path.ChangeExtension(newFile, ".dis");
                         if (string.Equals(file.FullName, t, StringComparison.OrdinalIgnoreCase))
                         {
                             Settings.OutputDisFile = t;
@@ -292,7 +292,7 @@ namespace SyroVel.PL.ViewModels
                     var dirFiles = new FileInfo(newFile).Directory!.GetFiles().Length;
                     foreach (var file in new FileInfo(newFile).Directory!.GetFiles())
                     {
-                        var t = newFile.Replace(Path.GetExtension(newFile), ".reg");
+                        var t = Path.ChangeExtension(newFile, ".reg");
                         if (string.Equals(file.FullName, t, StringComparison.OrdinalIgnoreCase))
                         {
                             Settings.OutputRegFile = t;
