@@ -547,7 +547,7 @@ namespace SyroVel.PL.ViewModels
                 write.Close();
 
                 Transaction acTrans = _c3dSrv.GetTransaction_v2(out bool commit);
-                using (acTrans)
+                using (commit ? acTrans : null)
                 {
                     BlockTable acBlkTbl = acTrans.GetObject(_c3dSrv.GetActiveDocBlockTableId(), OpenMode.ForRead) as BlockTable;
                     using BlockTableRecord acBlkTblRec = _c3dSrv.GetBlockTableRec(acTrans, acBlkTbl, OpenMode.ForWrite);
@@ -688,7 +688,7 @@ namespace SyroVel.PL.ViewModels
             try
             {
                 Transaction acTrans = _c3dSrv.StartTransaction(out bool commit);
-                using (acTrans)
+                using (commit ? acTrans : null)
                 {
                     BlockTable acBlkTbl = acTrans.GetObject(_c3dSrv.GetActiveDocBlockTableId(), OpenMode.ForRead) as BlockTable;
                     using BlockTableRecord acBlkTblRec = _c3dSrv.GetBlockTableRec(acTrans, acBlkTbl, OpenMode.ForWrite);
@@ -739,7 +739,7 @@ namespace SyroVel.PL.ViewModels
                 rb = TestXData("tinArea", TVRP.TriLayer);
                 Transaction acTrans = _c3dSrv.StartTransaction(out bool commit);
 
-                using (acTrans)
+                using (commit ? acTrans : null)
                 {
                     BlockTable acBlkTbl = acTrans.GetObject(_c3dSrv.GetActiveDocBlockTableId(), OpenMode.ForRead) as BlockTable;
                     using BlockTableRecord acBlkTblRec = _c3dSrv.GetBlockTableRec(acTrans, acBlkTbl, OpenMode.ForWrite);
@@ -816,7 +816,7 @@ namespace SyroVel.PL.ViewModels
                 ObjectId[] getTblIds = sr.Value.GetObjectIds();
 
                 Transaction ta = _c3dSrv.GetTransaction(out bool commit);
-                using (ta)
+                using (commit ? ta : null)
                 {
                     foreach (ObjectId entId in getTblIds)
                     {
@@ -850,7 +850,7 @@ namespace SyroVel.PL.ViewModels
             {
                 Transaction acTrans = _c3dSrv.StartTransaction(out bool commit);
 
-                using (acTrans)
+                using (commit ? acTrans : null)
                 {
                     LayerTable acLyrTbl = acTrans.GetObject(Application.DocumentManager.MdiActiveDocument.Database.LayerTableId,
                                                                         OpenMode.ForRead) as LayerTable;
@@ -1438,7 +1438,7 @@ namespace SyroVel.PL.ViewModels
         private void aTestApp(string appname)
         {
             Transaction acTrans = _c3dSrv.StartTransaction(out bool commit);
-            using (acTrans)
+            using (commit ? acTrans : null)
             {
                 RegAppTable acRegAppTbl = acTrans.GetObject(Application.DocumentManager.MdiActiveDocument.Database.RegAppTableId, OpenMode.ForRead) as RegAppTable;
                 if ((acRegAppTbl.Has(appname) != true))
