@@ -599,7 +599,8 @@ namespace SyroVel.PL.ViewModels
             }
             finally
             {
-                tr?.Dispose();
+                // GetSurfacebyName's transaction, handed back here, is left for it to end.
+                if (closeTransaction) tr?.Dispose();
             }
             return _object;
         }
