@@ -528,7 +528,9 @@ namespace SyroVel.PL.ViewModels
 
             try
             {
-                using (var transaction =this._c3dSrv.GetTransaction(out bool isNew))
+                // CalculateCmdExec's transaction, handed back here, is left for it to end.
+                var transaction =this._c3dSrv.GetTransaction(out bool isNew);
+                using (isNew ? transaction : null)
                 {
                     
                     // The indexer looks up by name. A name that is missing throws, and the catch
