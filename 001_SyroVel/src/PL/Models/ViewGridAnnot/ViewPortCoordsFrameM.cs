@@ -120,9 +120,9 @@ public class ViewPortCoordsFrameM : BaseM
             if(selection.Status != PromptStatus.OK) return;
             
             ObjectId[] ObjIds = selection.Value.GetObjectIds();
-            Transaction acTrans;
+            Transaction acTrans = _objectAccess.StartTransaction(out var isNewTransaction);
             // Удаление найденных объектов
-            using(acTrans = _objectAccess.StartTransaction(out var isNewTransaction))
+            using(isNewTransaction ? acTrans : null)
             {
                 foreach(ObjectId id in ObjIds)
                 {
@@ -178,8 +178,8 @@ public class ViewPortCoordsFrameM : BaseM
         // Делит интервал на масштабный фактор вида
         _dInterval /= oVp.CustomScale;
 
-        Transaction loTrans;
-        using(loTrans = _objectAccess.StartTransaction(out bool isNewTransaction))
+        Transaction loTrans = _objectAccess.StartTransaction(out bool isNewTransaction);
+        using(isNewTransaction ? loTrans : null)
         {
             var bt = loTrans.GetObject(_objectAccess.GetActiveDocBlockTableId(), OpenMode.ForRead) as BlockTable;
             using(var btr = _objectAccess.GetBlockTableRec(loTrans, bt, OpenMode.ForWrite))
@@ -226,14 +226,14 @@ public class ViewPortCoordsFrameM : BaseM
     }
 
     /// <summary>
-    /// Builds a closed model-space polyline through the points given. It always commits its own
-    /// transaction.
+    /// Builds a closed model-space polyline through the points given. It commits only a
+    /// transaction it opened itself.
     /// </summary>
     public void DrawPolyline(Point3dCollection pCol)
     {
         //https://adndevblog.typepad.com/autocad/2012/06/create-a-closed-polyline-using-net.html
-        Transaction acTrans;
-        using(acTrans = _objectAccess.StartTransaction(out var isNewTransaction))
+        Transaction acTrans = _objectAccess.StartTransaction(out var isNewTransaction);
+        using(isNewTransaction ? acTrans : null)
         {
             
             
@@ -253,7 +253,7 @@ public class ViewPortCoordsFrameM : BaseM
             btr.AppendEntity(poly);
             acTrans.AddNewlyCreatedDBObject(poly, true);
       
-            acTrans.Commit();
+            if(isNewTransaction) acTrans.Commit();
         }
     }
 
@@ -265,8 +265,8 @@ public class ViewPortCoordsFrameM : BaseM
     {
         try
         {
-            Transaction acTrans;
-            using(acTrans = _objectAccess.GetTransaction_v2(out var isNew))
+            Transaction acTrans = _objectAccess.GetTransaction_v2(out var isNew);
+            using(isNew ? acTrans : null)
             {
                 var acLyrTbl = acTrans.GetObject(Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Database.LayerTableId, OpenMode.ForRead) as LayerTable;
 
@@ -307,8 +307,8 @@ public class ViewPortCoordsFrameM : BaseM
     /// </summary>
     public void WriteRegApp(string cname)
     {
-        Transaction trans;
-        using(trans = _objectAccess.GetTransaction_v2(out var isNew))
+        Transaction trans = _objectAccess.GetTransaction_v2(out var isNew);
+        using(isNew ? trans : null)
         {
             var regAppTbl = trans.GetObject(Application.DocumentManager.MdiActiveDocument.Database.RegAppTableId, OpenMode.ForRead) as RegAppTable;
             if(!regAppTbl.Has(cname))
@@ -748,8 +748,8 @@ public class ViewPortCoordsFrameM : BaseM
         var resultid = ObjectId.Null;
         try
         {
-            Transaction acTrans;
-            using(acTrans = _objectAccess.StartTransaction(out var isNew))
+            Transaction acTrans = _objectAccess.StartTransaction(out var isNew);
+            using(isNew ? acTrans : null)
             {
                 var bt = acTrans.GetObject(_objectAccess.GetActiveDocBlockTableId(), OpenMode.ForRead) as BlockTable;
                 var btblock = _objectAccess.GetBlockTableRec(acTrans, bt, OpenMode.ForWrite);
@@ -803,8 +803,8 @@ public class ViewPortCoordsFrameM : BaseM
         var resultid = ObjectId.Null;
         try
         {
-            Transaction acTrans;
-            using(acTrans = _objectAccess.StartTransaction(out var isNew))
+            Transaction acTrans = _objectAccess.StartTransaction(out var isNew);
+            using(isNew ? acTrans : null)
             {
                 var bt = acTrans.GetObject(_objectAccess.GetActiveDocBlockTableId(), OpenMode.ForRead) as BlockTable;
                 var btblock = new BlockTableRecord();
@@ -857,8 +857,8 @@ public class ViewPortCoordsFrameM : BaseM
         var resultid = ObjectId.Null;
         try
         {
-            Transaction acTrans;
-            using(acTrans = _objectAccess.StartTransaction(out var isNew))
+            Transaction acTrans = _objectAccess.StartTransaction(out var isNew);
+            using(isNew ? acTrans : null)
             {
                 var bt = acTrans.GetObject(_objectAccess.GetActiveDocBlockTableId(), OpenMode.ForRead) as BlockTable;
                 var btblock = _objectAccess.GetBlockTableRec(acTrans, bt, OpenMode.ForRead);
@@ -924,8 +924,8 @@ public class ViewPortCoordsFrameM : BaseM
         var resultid = ObjectId.Null;
         try
         {
-            Transaction acTrans;
-            using(acTrans = _objectAccess.StartTransaction(out var isNew))
+            Transaction acTrans = _objectAccess.StartTransaction(out var isNew);
+            using(isNew ? acTrans : null)
             {
                 var bt = acTrans.GetObject(_objectAccess.GetActiveDocBlockTableId(), OpenMode.ForRead) as BlockTable;
                 var btblock = new BlockTableRecord();
@@ -969,9 +969,7 @@ public class ViewPortCoordsFrameM : BaseM
                     resultid = bt[_lpoSym];
                 }
 
-                // Commits unconditionally, unlike the other block builders, which commit only a
-                // transaction they opened.
-                acTrans.Commit();
+                if(isNew) acTrans.Commit();
             }
         }
         catch(System.Exception e)
