@@ -432,7 +432,9 @@ namespace SyroVel.PL.ViewModels
             Autodesk.AutoCAD.Geometry.Point3dCollection pntCollFinal = new();
             try
             {
-                using (var trans = _c3dSrv.StartTransaction(out bool canCommit))
+                // DlgExecutingCmdExecute's transaction, handed back here, is left for it to end.
+                var trans = _c3dSrv.StartTransaction(out bool canCommit);
+                using (canCommit ? trans : null)
                 {
                     Autodesk.AutoCAD.DatabaseServices.PolylineVertex3d pVertex = null;
                     Autodesk.AutoCAD.Geometry.Point3dCollection ptColl_raw = new();
