@@ -370,11 +370,11 @@ namespace SyroVel.C3DData.BusinessLogic
         private Point3dCollection GetFeatureLinePoints(FeatureLine fl)
         {
             Point3dCollection point3dCollection = [];
-            Point3dCollection elevationPoints = fl.GetPoints(FeatureLinePointType.AllPoints);
+            Point3dCollection allPoints = fl.GetPoints(FeatureLinePointType.AllPoints);
             // (PI, PI, PI) marks that no point has been kept yet; a real first point at exactly
             // that spot would not be told apart and would be compared against itself.
             Point3d point3d = new(Math.PI, Math.PI, Math.PI);
-            foreach (Point3d item in elevationPoints)
+            foreach (Point3d item in allPoints)
             {
                 if (point3d.X == Math.PI && point3d.Y == Math.PI && point3d.Z == Math.PI)
                 {
