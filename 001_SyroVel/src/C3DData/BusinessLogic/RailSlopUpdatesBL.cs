@@ -50,14 +50,14 @@ namespace SyroVel.C3DData.BusinessLogic
                         continue;
                     }
 
-                    var test = appliedSubass[0];
-                    if (test.Parameters.Cast<object>().Count() < 2)
+                    var firstSubass = appliedSubass[0];
+                    if (firstSubass.Parameters.Cast<object>().Count() < 2)
                     {
                         continue;
                     }
 
-                    var railAngleName = test.Parameters[1].KeyName;
-                    var railAngle = test.Parameters[1].ValueAsObject;
+                    var railAngleName = firstSubass.Parameters[1].KeyName;
+                    var railAngle = firstSubass.Parameters[1].ValueAsObject;
                     // The parse uses the current culture; a null or non-numeric value is not
                     // processed further.
                     bool isRailAngleNum = double.TryParse(railAngle?.ToString(), out double railAngleNum);
