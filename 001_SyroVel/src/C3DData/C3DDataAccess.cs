@@ -16,7 +16,6 @@ using System.Collections.ObjectModel;
 using SyroVel.Services;
 using SyroVel.PL.Models.ExportDisAndReg;
 using SyroVel.PL.Models.Surface2Dis;
-using System.Collections.ObjectModel;
 
 namespace SyroVel.C3DData
 {
