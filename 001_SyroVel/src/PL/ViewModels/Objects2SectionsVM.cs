@@ -459,16 +459,16 @@ public class Objects2SectionsVM : BaseDialogVM, ICommandInfo
     private void OnToSectionView(object p)
     {
         List<string> names = new List<string>();
-        bool f = false;
+        bool anyChecked = false;
         foreach (var item in Settings.LayerColl)
         {
             if (item.IsChecked)
             {
-                f = true;
+                anyChecked = true;
                 names.Add(item.Title);
             }
         }
-        if (!f)
+        if (!anyChecked)
         {
             // The warning shows the message and leaves the button as it is, so it can be clicked
             // again once a layer is checked.
@@ -493,16 +493,16 @@ public class Objects2SectionsVM : BaseDialogVM, ICommandInfo
     private void OnToProfileView(object p)
     {
         List<string> names = new List<string>();
-        bool f = false;
+        bool anyChecked = false;
         foreach (var item in Settings.LayerColl)
         {
             if (item.IsChecked)
             {
-                f = true;
+                anyChecked = true;
                 names.Add(item.Title);
             }
         }
-        if (!f)
+        if (!anyChecked)
         {
             this.ProfileLabelErrorMsg = "Select layer(s) before click OK";
             return;
@@ -523,16 +523,16 @@ public class Objects2SectionsVM : BaseDialogVM, ICommandInfo
     private void OnExecute(object p)
     {
         List<string> names = new List<string>();
-        bool f = false;
+        bool anyChecked = false;
         foreach (var item in Settings.LayerColl)
         {
             if (item.IsChecked)
             {
-                f = true;
+                anyChecked = true;
                 names.Add(item.Title);
             }
         }
-        if (!f)
+        if (!anyChecked)
         {
             _dlgSrv.ShowMsg(Title, "No layers selected.");
             return;
