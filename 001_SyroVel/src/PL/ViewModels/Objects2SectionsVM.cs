@@ -602,9 +602,9 @@ public class Objects2SectionsVM : BaseDialogVM, ICommandInfo
         }
 
         Transaction tr;
-        bool f;
-        // f reports whether this call owns the transaction; commit happens only then.
-        tr = _c3dSrv.StartTransaction(out f, false);
+        bool ownsTransaction;
+        // ownsTransaction reports whether this call owns the transaction; commit happens only then.
+        tr = _c3dSrv.StartTransaction(out ownsTransaction, false);
         try
         {
             var bt = tr.GetObject(_c3dSrv.GetActiveDocBlockTableId(), OpenMode.ForRead) as BlockTable;
@@ -630,7 +630,7 @@ public class Objects2SectionsVM : BaseDialogVM, ICommandInfo
                             }
                         }
 
-                        if (f)
+                        if (ownsTransaction)
                         {
                             tr.Commit();
                         }
@@ -662,9 +662,9 @@ public class Objects2SectionsVM : BaseDialogVM, ICommandInfo
             return;
         }
         Transaction tr;
-        bool f;
+        bool ownsTransaction;
 
-        tr = _c3dSrv.StartTransaction(out f, false);
+        tr = _c3dSrv.StartTransaction(out ownsTransaction, false);
         try
         {
             var bt = tr.GetObject(_c3dSrv.GetActiveDocBlockTableId(), OpenMode.ForRead) as BlockTable;
@@ -687,7 +687,7 @@ public class Objects2SectionsVM : BaseDialogVM, ICommandInfo
                             }
                         }
 
-                        if (f)
+                        if (ownsTransaction)
                         {
                             tr.Commit();
                         }
@@ -1502,8 +1502,8 @@ public class Objects2SectionsVM : BaseDialogVM, ICommandInfo
         try
         {
             Transaction transaction;
-            bool f;
-            transaction = _c3dSrv.GetTransaction_v2(out f);
+            bool ownsTransaction;
+            transaction = _c3dSrv.GetTransaction_v2(out ownsTransaction);
             try
             {
                 Autodesk.AutoCAD.DatabaseServices.Database db = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Database;
@@ -1522,11 +1522,11 @@ public class Objects2SectionsVM : BaseDialogVM, ICommandInfo
                     tst.Add(tstr);
                     transaction.AddNewlyCreatedDBObject(tstr, true);
                 }
-                if (f) transaction.Commit();
+                if (ownsTransaction) transaction.Commit();
             }
             finally
             {
-                if (f) transaction?.Dispose();
+                if (ownsTransaction) transaction?.Dispose();
             }
         }
         catch (Exception ex)
@@ -1631,8 +1631,8 @@ public class Objects2SectionsVM : BaseDialogVM, ICommandInfo
         try
         {
             Transaction transaction;
-            bool f;
-            transaction = _c3dSrv.GetTransaction(out f, false);
+            bool ownsTransaction;
+            transaction = _c3dSrv.GetTransaction(out ownsTransaction, false);
             try
             {
                 var lt = transaction.GetObject(Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Database.LayerTableId, OpenMode.ForRead) as LayerTable;
@@ -1656,11 +1656,11 @@ public class Objects2SectionsVM : BaseDialogVM, ICommandInfo
                     ltr.IsFrozen = isFrozen;
                 }
 
-                if (f) transaction.Commit();
+                if (ownsTransaction) transaction.Commit();
             }
             finally
             {
-                if (f) transaction?.Dispose();
+                if (ownsTransaction) transaction?.Dispose();
             }
             // The name is returned even when the layer already existed, so the return value does
             // not show whether anything was created.
@@ -1688,8 +1688,8 @@ public class Objects2SectionsVM : BaseDialogVM, ICommandInfo
         try
         {
             Transaction transaction;
-            bool f;
-            transaction = _c3dSrv.GetTransaction(out f, false);
+            bool ownsTransaction;
+            transaction = _c3dSrv.GetTransaction(out ownsTransaction, false);
             try
             {
                 foreach (ObjectId id in objectIds)
@@ -1708,11 +1708,11 @@ public class Objects2SectionsVM : BaseDialogVM, ICommandInfo
                         }
                     }
                 }
-                if (f) transaction.Commit();
+                if (ownsTransaction) transaction.Commit();
             }
             finally
             {
-                if (f) transaction?.Dispose();
+                if (ownsTransaction) transaction?.Dispose();
             }
         }
         catch (Exception)
@@ -1730,8 +1730,8 @@ public class Objects2SectionsVM : BaseDialogVM, ICommandInfo
         try
         {
             Transaction transaction;
-            bool f;
-            transaction = _c3dSrv.GetTransaction_v2(out f);
+            bool ownsTransaction;
+            transaction = _c3dSrv.GetTransaction_v2(out ownsTransaction);
             try
             {
                 //RegAppTable represents the Registered Application Name table
@@ -1752,11 +1752,11 @@ public class Objects2SectionsVM : BaseDialogVM, ICommandInfo
                     // the transaction is committed
                     transaction.AddNewlyCreatedDBObject(ratr, true);
                 }
-                if (f) transaction.Commit();
+                if (ownsTransaction) transaction.Commit();
             }
             finally
             {
-                if (f) transaction?.Dispose();
+                if (ownsTransaction) transaction?.Dispose();
             }
         }
         catch (Exception ex)
