@@ -1542,7 +1542,7 @@ public class Objects2SectionsVM : BaseDialogVM, ICommandInfo
         try
         {
             Transaction transaction;
-            bool f;
+            bool blockExisted;
             transaction = _c3dSrv.StartTransaction(out bool own, false);
             try
             {
@@ -1591,18 +1591,18 @@ public class Objects2SectionsVM : BaseDialogVM, ICommandInfo
                     transaction.AddNewlyCreatedDBObject(btr, true);
 
                     returnValue = btr.ObjectId;
-                    // Here f chooses abort or commit: a new block must be committed,
+                    // Here blockExisted chooses abort or commit: a new block must be committed,
                     // while a reused one only needs an abort because nothing changed.
-                    f = false;
+                    blockExisted = false;
                 }
                 else
                 {
                     returnValue = bt[strBlockName];
-                    f = true;
+                    blockExisted = true;
                 }
 
                 // A transaction of the caller's, handed back here, is left for the caller to end.
-                if (own && f) transaction.Abort();
+                if (own && blockExisted) transaction.Abort();
                 else if (own) transaction.Commit();
             }
             finally
