@@ -97,11 +97,11 @@ namespace SyroVel.C3DData.Commands.PTK_TestCMD
                 // string starts an escape sequence.
                 string relativeGlobalPath = globalPath.Replace("\\", "/");
                 string relativeScriptFilePath = scriptFilePath.Replace("\\", "/");
-                string pass = "(command \"SCRIPT\" \"" + relativeGlobalPath + "\")" + '\n';
+                string scriptCommand = "(command \"SCRIPT\" \"" + relativeGlobalPath + "\")" + '\n';
                 // The LISP file is loaded from DWGPREFIX, the folder of the current drawing, so
                 // PTK_Test1.lsp has to sit next to it.
-                string doubleTap = "(load \"" + value.ToString().Replace("\\", "/") + "PTK_Test1.lsp" + "\") (TP-CREATE  " + '\u0022' + fileNamePart + ".bmp" + '\u0022' + " \"" + relativeScriptFilePath + "\")";
-                string InsertString = pass + doubleTap;
+                string loadAndCreateCommand = "(load \"" + value.ToString().Replace("\\", "/") + "PTK_Test1.lsp" + "\") (TP-CREATE  " + '\u0022' + fileNamePart + ".bmp" + '\u0022' + " \"" + relativeScriptFilePath + "\")";
+                string InsertString = scriptCommand + loadAndCreateCommand;
                 // Strings of 255 characters or fewer go as one call. Longer ones are split into
                 // two sends, and the first part gets its own newline.
                 if (InsertString.Length <= 255)
@@ -110,8 +110,8 @@ namespace SyroVel.C3DData.Commands.PTK_TestCMD
                 }
                 else
                 {
-                    doc.SendStringToExecute(pass + '\n', false, false, false);
-                    doc.SendStringToExecute(doubleTap, false, false, false);
+                    doc.SendStringToExecute(scriptCommand + '\n', false, false, false);
+                    doc.SendStringToExecute(loadAndCreateCommand, false, false, false);
                 }
 
                 ed.WriteMessage("Выполнено сохранение  " + globalPath + '\n');
