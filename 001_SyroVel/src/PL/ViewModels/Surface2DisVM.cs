@@ -242,10 +242,10 @@ namespace SyroVel.PL.ViewModels
                     var dirFiles = new FileInfo(newFile).Directory!.GetFiles().Length;
                     foreach (var file in new FileInfo(newFile).Directory!.GetFiles())
                     {
-                        var t = Path.ChangeExtension(newFile, ".dis");
-                        if (string.Equals(file.FullName, t, StringComparison.OrdinalIgnoreCase))
+                        var disFile = Path.ChangeExtension(newFile, ".dis");
+                        if (string.Equals(file.FullName, disFile, StringComparison.OrdinalIgnoreCase))
                         {
-                            Settings.OutputDisFile = t;
+                            Settings.OutputDisFile = disFile;
                             break;
                         }
                     }
@@ -292,10 +292,10 @@ namespace SyroVel.PL.ViewModels
                     var dirFiles = new FileInfo(newFile).Directory!.GetFiles().Length;
                     foreach (var file in new FileInfo(newFile).Directory!.GetFiles())
                     {
-                        var t = Path.ChangeExtension(newFile, ".reg");
-                        if (string.Equals(file.FullName, t, StringComparison.OrdinalIgnoreCase))
+                        var regFile = Path.ChangeExtension(newFile, ".reg");
+                        if (string.Equals(file.FullName, regFile, StringComparison.OrdinalIgnoreCase))
                         {
-                            Settings.OutputRegFile = t;
+                            Settings.OutputRegFile = regFile;
                             break;
                         }
                     }
