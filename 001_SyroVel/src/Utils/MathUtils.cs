@@ -96,7 +96,7 @@ public struct mPoint3D // точка для использования в ста
         var yd = Y - other.Y;
         var zd = Z - other.Z;
 
-        return (double)Math.Sqrt(xd * xd + yd * yd + zd * zd);
+        return Math.Sqrt(xd * xd + yd * yd + zd * zd);
     }
 
     public double GetDistanceXY(mPoint3D other) // Получить дистанции между точками
@@ -104,7 +104,7 @@ public struct mPoint3D // точка для использования в ста
         var xd = X - other.X;
         var yd = Y - other.Y;
 
-        return (double)Math.Sqrt(xd * xd + yd * yd);
+        return Math.Sqrt(xd * xd + yd * yd);
     }
 
     /// <summary>
