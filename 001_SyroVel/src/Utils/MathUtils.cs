@@ -109,7 +109,7 @@ public struct mPoint3D // точка для использования в ста
 
     /// <summary>
     /// Gaps shorter than maxLength get no points. For a gap of 10 and maxLength 3,
-    /// currentInterpDistance is 3, i runs 1..2, and two points land at fractions
+    /// interpolationLength is 3, i runs 1..2, and two points land at fractions
     /// 1/3 and 2/3.
     /// </summary>
     public List<mPoint3D> GetInterpolationByXY(mPoint3D other, double maxLength) // добавить точки между пронумерованными
@@ -124,16 +124,14 @@ public struct mPoint3D // точка для использования в ста
         // This truncates toward zero, so any remainder of distance/maxLength is dropped.
         int interpolationLength = (int)(distance / maxLength); // получить кол-во отрезком для интерполяции
 
-        int currentInterpDistance = interpolationLength;
-
-        for (int i = 1; i <= currentInterpDistance; i++)
+        for (int i = 1; i <= interpolationLength; i++)
         {
             // Starting at i=1 and skipping the last i leaves both endpoints out, since the caller
             // adds them itself.
-            if (i == currentInterpDistance)
+            if (i == interpolationLength)
                 continue;
 
-            var u = (double)i / currentInterpDistance;
+            var u = (double)i / interpolationLength;
 
             var xPos = X + u * (other.X - X);
             var yPos = Y + u * (other.Y - Y);
