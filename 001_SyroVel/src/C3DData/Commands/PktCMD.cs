@@ -298,9 +298,9 @@ namespace SyroVel.C3DData.Commands
             List<XmlNode> _TableList = new();
             // Obtener la lista de archivos con el patrón "ISR-*layers*.pkt" en la carpeta específica
             DirectoryInfo lTable = new(Path.Combine(AppPath.AppDataC3DILDir, _TOOLS_FOLDER_NAME));
-            string fileEndsWith = "ISR-*layers*.pkt";
+            string tableFilesPattern = "ISR-*layers*.pkt";
             string tableStylesFileName = "*TableStyles.xml";
-            var tableFilesType = Directory.GetFiles(lTable.FullName, fileEndsWith);
+            var tableFilesType = Directory.GetFiles(lTable.FullName, tableFilesPattern);
             foreach (string path in tableFilesType)
             {
                 // Ruta al archivo XML
