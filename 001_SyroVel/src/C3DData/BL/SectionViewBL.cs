@@ -1329,7 +1329,9 @@ namespace SyroVel.C3DData.BL
         public void WriteRegApp(string cname)
         {
             // The name must be in the RegAppTable before XData using it is saved with an entity.
-            using (Transaction transaction = _c3DDataAccess.StartTransaction(out bool isNewTransaction, false))
+            // A transaction of the caller's, handed back here, is left for the caller to end.
+            Transaction transaction = _c3DDataAccess.StartTransaction(out bool isNewTransaction, false);
+            using (isNewTransaction ? transaction : null)
             {
                 RegAppTable tab =
                     transaction.GetObject(Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Database.RegAppTableId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead) as RegAppTable;
@@ -1485,7 +1487,9 @@ namespace SyroVel.C3DData.BL
             ObjectId blkId = ObjectId.Null;
             try
             {
-                using (Transaction tr = _c3DDataAccess.StartTransaction(out bool isNewTransaction, false))
+                // A transaction of the caller's, handed back here, is left for the caller to end.
+                Transaction tr = _c3DDataAccess.StartTransaction(out bool isNewTransaction, false);
+                using (isNewTransaction ? tr : null)
                 {
                     BlockTable bt = tr.GetObject(_c3DDataAccess.GetActiveDocBlockTableId(), Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead) as BlockTable;
                     // The record object is built on every call but is added to the block table
