@@ -47,6 +47,7 @@ namespace SyroVel.C3DData.Commands
         private const string _QST_PKT_UPDATE_HEADER = "Update PKT";
         private const string _REMOTE_INFO_URL = "https://downloads.example/apps/civil3dil/";
         private const string _JSON_FILE = "sub_assembly_metas.json";
+        private const string _TABLE_FILES_PATTERN = "ISR-*layers*.pkt";
         private const string _SUB_ASSEMBLY_FILE = "SUB_ASSEMBLY";
         private const string _RESOURCES_FOLDER_NAME = "ToolPalettes";
         private const string _TOOLS_FOLDER_NAME = "App_Data";
@@ -298,9 +299,8 @@ namespace SyroVel.C3DData.Commands
             List<XmlNode> _TableList = new();
             // Obtener la lista de archivos con el patrón "ISR-*layers*.pkt" en la carpeta específica
             DirectoryInfo lTable = new(Path.Combine(AppPath.AppDataC3DILDir, _TOOLS_FOLDER_NAME));
-            string tableFilesPattern = "ISR-*layers*.pkt";
             string tableStylesFileName = "*TableStyles.xml";
-            var tableFilesType = Directory.GetFiles(lTable.FullName, tableFilesPattern);
+            var tableFilesType = Directory.GetFiles(lTable.FullName, _TABLE_FILES_PATTERN);
             foreach (string path in tableFilesType)
             {
                 // Ruta al archivo XML
@@ -337,7 +337,7 @@ namespace SyroVel.C3DData.Commands
         private static void DeleteAllFilesExceptRTFiles(DirectoryInfo fTable)
         {
             //Borrar LocalPath files not included in the JSON file
-            List<string> tableFiles = Directory.GetFiles(fTable.FullName, "ISR-*layers*.pkt").ToList();
+            List<string> tableFiles = Directory.GetFiles(fTable.FullName, _TABLE_FILES_PATTERN).ToList();
             foreach (string file in tableFiles)
             {
                 bool fileToDelete = false;
