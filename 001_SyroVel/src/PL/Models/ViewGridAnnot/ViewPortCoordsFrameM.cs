@@ -361,7 +361,7 @@ public class ViewPortCoordsFrameM : BaseM
         var min = borderpolyline.GeometricExtents.MinPoint;
         var max = borderpolyline.GeometricExtents.MaxPoint;
         // The interval is truncated to a whole number; 150.7 becomes 150.
-        dInterval = (short)dInterval;
+        dInterval = Math.Truncate(dInterval);
         // First grid X above min.X; if that is already past max.X there is nothing to draw.
         if(min.X + coordRemain(min.X, dInterval) > max.X)
             return false;
