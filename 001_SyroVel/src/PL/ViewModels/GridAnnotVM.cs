@@ -1828,8 +1828,8 @@ namespace SyroVel.PL.ViewModels
             // The edge from nCf to the other vertex crosses zero at a distance found by similar
             // triangles. For example, edge length 10 with nCf depth 2 and nSp depth -3 gives a
             // tangent of (2 + 3) / 10 = 0.5. The crossing is then 2 / 0.5 = 4 along the edge.
-            var tan12K = Math.Abs(nCf[2] + Math.Abs(nSp[2])) / dist12;
-            var tan13K = Math.Abs(nCf[2] + Math.Abs(cH3[2])) / dist13;
+            var tan12K = (Math.Abs(nCf[2]) + Math.Abs(nSp[2])) / dist12;
+            var tan13K = (Math.Abs(nCf[2]) + Math.Abs(cH3[2])) / dist13;
 
             var b23 = Math.Abs(nCf[2]) / tan12K;
             var b22 = Math.Abs(nCf[2]) / tan13K;
@@ -1862,7 +1862,7 @@ namespace SyroVel.PL.ViewModels
 
             //!                   The triangle dx2,dy2,dz2 Cut Fill, area and volume
 
-            if (Math.Abs(nCf[2]) > Math.Abs(nSp[2]))
+            if (nCf[2] < 0)
             {
                 var sqrF = area * nCf[2] / 3.0;
 
