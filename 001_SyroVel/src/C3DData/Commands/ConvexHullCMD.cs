@@ -358,7 +358,7 @@ namespace SyroVel.C3DData.Commands
         {
             List<Point2d> points2d = new List<Point2d>();
 
-            List<DBPoint> dbPoints = new List<DBPoint>();
+            List<Point3d> positions = new List<Point3d>();
 
             // Start the transaction.
             using (Transaction tr = _database.TransactionManager.StartTransaction())
@@ -374,20 +374,18 @@ namespace SyroVel.C3DData.Commands
 
                     if (curObj is DBPoint)
                     {
-                        dbPoints.Add(curObj as DBPoint);
+                        positions.Add((curObj as DBPoint).Position);
                     }
                 }
-                // The point positions are read after the commit, which is only safe while nothing
-                // else changes these objects in between.
                 tr.Commit();
             }
 
-            // Convert from DBPoint to Point2d
-            foreach (var dbPoint in dbPoints)
+            // Convert the positions to Point2d
+            foreach (var position in positions)
             {
                 // Elevation is dropped; only X and Y feed the hull, so points at different heights
                 // with the same X and Y count as the same location.
-                points2d.Add(new Point2d(dbPoint.Position.X, dbPoint.Position.Y));
+                points2d.Add(new Point2d(position.X, position.Y));
             }
 
             return points2d;
