@@ -564,6 +564,8 @@ namespace SyroVel.PL.ViewModels
                     tbl.SetSize(9, 2);
                     tbl.SetRowHeight(3.8 * scale);
                     tbl.SetColumnWidth(70 * scale);
+                    // The points layer exists only when point numbers were drawn.
+                    AddCreateLayer(TVRP.PoLayer);
                     tbl.Layer = TVRP.PoLayer;
                     tbl.XData = rb;
                     double TextHeight = 3;
@@ -862,10 +864,10 @@ namespace SyroVel.PL.ViewModels
                         acLyrTblRec.Color = Color.FromColorIndex(ColorMethod.ByAci, 1);
                         acLyrTblRec.Name = layerName;
                         acLyrTblRec.XData = rb;
+                        acLyrTbl.UpgradeOpen();
                         acLyrTbl.XData = rb;
 
                         // Add the new layer to the layer table.
-                        acLyrTbl.UpgradeOpen();
                         acLyrTbl.Add(acLyrTblRec);
                         acTrans.AddNewlyCreatedDBObject(acLyrTblRec, true);
 
