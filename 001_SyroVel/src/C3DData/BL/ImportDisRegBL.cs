@@ -89,10 +89,11 @@ namespace SyroVel.C3DData.BL
         {
             var settings = _vm.Settings;
 
-            // Both files are read to count lines, whether or not each one is selected. An empty or
-            // missing path makes ReadAllLines throw before the try block.
-            allLinesCount += System.IO.File.ReadAllLines(settings.DisFilePath).Count();
-            allLinesCount += System.IO.File.ReadAllLines(settings.RegFilePath).Count();
+            // Only the selected files are read to count lines, as in SetImportDisData.
+            if (settings.IsDisFile)
+                allLinesCount += System.IO.File.ReadAllLines(settings.DisFilePath).Count();
+            if (settings.IsRegFile)
+                allLinesCount += System.IO.File.ReadAllLines(settings.RegFilePath).Count();
             _vm.ProgressBarText = $"{allLinesCount} records {currCount}";
 
             bool returnValue = true;
@@ -122,7 +123,7 @@ namespace SyroVel.C3DData.BL
                 // This check uses the same fixed-width layout as DisToObjects. Here, however, the
                 // code is read as three characters (columns 41–43), and only lines longer than 43
                 // characters get their own code.
-                if (line.Length < 40 ||
+                if (line.Length < 41 ||
                     (!double.TryParse(line.Substring(11, 10).Trim(), out double xDis))
                     || (!double.TryParse(line.Substring(21, 10).Trim(), out double yDis))
                     || (!double.TryParse(line.Substring(31, 10).Trim(), out double zDis)))
@@ -159,7 +160,7 @@ namespace SyroVel.C3DData.BL
             string[] lines = System.IO.File.ReadAllLines(regFilePath);
             foreach (string line in lines)
             {
-                if (line.Length < 40 ||
+                if (line.Length < 41 ||
                     (!double.TryParse(line.Substring(11, 10).Trim(), out double xReg))
                     || (!double.TryParse(line.Substring(21, 10).Trim(), out double yReg))
                     || (!double.TryParse(line.Substring(31, 10).Trim(), out double zReg)))
@@ -205,11 +206,11 @@ namespace SyroVel.C3DData.BL
                 {
                     //if there are blank lines in the file continue to next line
                     if (string.IsNullOrEmpty(line)) continue;
-                    // A line is rejected when it is shorter than 40 characters or when any of the
+                    // A line is rejected when it is shorter than 41 characters or when any of the
                     // three fixed-width 10-character fields (columns 11, 21 and 31) fails to parse
                     // as a number. Rejected lines are logged and counted, and the import carries
                     // on with the next line.
-                    if (line.Length < Convert.ToChar(40) ||
+                    if (line.Length < 41 ||
                     (!double.TryParse(line.Substring(11, 10).Trim(), out double xDis))
                     || (!double.TryParse(line.Substring(21, 10).Trim(), out double yDis))
                     || (!double.TryParse(line.Substring(31, 10).Trim(), out double zDis)))
