@@ -338,6 +338,10 @@ public class C3DToolsTests
         File.WriteAllText(Path.Combine(dir, "Lane.pkt"), "");
         File.WriteAllText(Path.Combine(dir, "Lane", "Properties.Lane.xml"),
             "<package><subassembly><container><tool><images><image resourceId=\"lane.png\"/></images><description>Lane</description></tool><help>h</help></container></subassembly></package>");
+        // A package whose properties lack the tool elements is skipped; the others still come.
+        Directory.CreateDirectory(Path.Combine(dir, "Bad"));
+        File.WriteAllText(Path.Combine(dir, "Bad.pkt"), "");
+        File.WriteAllText(Path.Combine(dir, "Bad", "Properties.Bad.xml"), "<package/>");
         File.Delete(Path.Combine(AppPath.AppDataC3DILDir, SyroVel.Strings.Static.TP_DATA_FILE_NAME));
         new ShowTPCMD().ExecuteShowTPCMD();
         var tools = FindPalette(SyroVel.Strings.Static.TP_PALETTE_NAME);

@@ -295,8 +295,17 @@ namespace SyroVel.C3DData.BusinessLogic
                     // -> Description (2)
                     // -> Help (3)
 
-                    GetPackageConfiguration(foundCorridorFileName, out toprocess[0], out toprocess[1],
-                                             out toprocess[2]);
+                    try
+                    {
+                        GetPackageConfiguration(foundCorridorFileName, out toprocess[0], out toprocess[1],
+                                                 out toprocess[2]);
+                    }
+                    catch (System.Exception e)
+                    {
+                        // A properties file that lacks an element skips only its own package.
+                        _logger.Err("Corridor Properties XML not found " + e.Message + "</color><br/>");
+                        continue;
+                    }
 
                     // Try to Find the Image.* with extension XML in the same folder  (Images,Help etc).  
                     string searchimageName = Path.GetFileNameWithoutExtension(cl.Name);
