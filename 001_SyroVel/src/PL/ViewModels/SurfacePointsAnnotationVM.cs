@@ -224,8 +224,7 @@ namespace SyroVel.PL.ViewModels
 
 			using (AcDb.Transaction tr = _c3dSrv.StartTransaction(out bool isNewTransaction, false))
 			{
-				// Both surfaces are cast to TinSurface. Choosing any other surface type throws an
-				// InvalidCastException here.
+				// Both surfaces are cast to TinSurface; the lists and the pickers offer no other type.
 				AuCiDb.TinSurface designSurface = (AuCiDb.TinSurface)_c3dSrv.OpenSurface(designSurfaceName, AcDb.OpenMode.ForWrite);
 				AuCiDb.TinSurface existingSurface = (AuCiDb.TinSurface)_c3dSrv.OpenSurface(existingSurfaceName, AcDb.OpenMode.ForWrite);
 
@@ -395,7 +394,7 @@ namespace SyroVel.PL.ViewModels
 				AcDb.ObjectId sid = AcAp.DocumentManager.MdiActiveDocument.Editor.GetEntity("\nSelect design surface: ").ObjectId;
 				using (AcDb.Transaction tr = AcAp.DocumentManager.MdiActiveDocument.Database.TransactionManager.StartTransaction())
 				{
-					AuCiDb.Surface surface = tr.GetObject(sid, AcDb.OpenMode.ForRead) as AuCiDb.Surface;
+					AuCiDb.Surface surface = tr.GetObject(sid, AcDb.OpenMode.ForRead) as AuCiDb.TinSurface;
 					if (surface != null)
 					{
 						Settings.DesignSurface = new SurfacePointsAnnotationM(surface.Name);
@@ -419,12 +418,12 @@ namespace SyroVel.PL.ViewModels
 			Window.Close();
 			try
 			{
-				// Any failure, including a cancelled pick, is swallowed without logging. A
-				// non-surface pick leaves the setting unchanged.
+				// Any failure, including a cancelled pick, is swallowed without logging. A pick
+				// that is no TIN surface leaves the setting unchanged.
 				AcDb.ObjectId sid = AcAp.DocumentManager.MdiActiveDocument.Editor.GetEntity("\nSelect design surface: ").ObjectId;
 				using (AcDb.Transaction tr = AcAp.DocumentManager.MdiActiveDocument.Database.TransactionManager.StartTransaction())
 				{
-					AuCiDb.Surface surface = tr.GetObject(sid, AcDb.OpenMode.ForRead) as AuCiDb.Surface;
+					AuCiDb.Surface surface = tr.GetObject(sid, AcDb.OpenMode.ForRead) as AuCiDb.TinSurface;
 					if (surface != null)
 					{
 						Settings.ExistingSurface = new SurfacePointsAnnotationM(surface.Name);
