@@ -319,7 +319,6 @@ namespace SyroVel.PL.ViewModels
             catch (Exception ex)
             {
                 _logSrv.Err("UpdateSelectedFiles: " + ex.Message);
-                throw new Exception(ex.Message);
             }
             finally { IsDownloading = false; }
         }
