@@ -122,6 +122,11 @@ namespace SyroVel.C3DData.BL
                     iii++;
                 }
             }
+            // The extracted borders were added to the drawing only to be read here.
+            foreach (ObjectId oi in orb)
+            {
+                oi.GetObject(OpenMode.ForWrite).Erase();
+            }
             
             // Boundary definitions can hold several boundaries each, and every one is checked by
             // type. Types other than data clip and outer are ignored.
