@@ -1376,10 +1376,6 @@ namespace SyroVel.PL.ViewModels
             {
                 return intValue;
             }
-            else if (float.TryParse(strValue, out float floatValue))
-            {
-                return floatValue;
-            }
             else if (long.TryParse(strValue, out long longValue))
             {
                 return longValue;
