@@ -167,9 +167,6 @@ namespace SyroVel.PL.ViewModels
             ((System.Windows.Window)Window).Close();
 
             plines = selectPolyLines("Select Polylines to Move", "*POLYLINE", "*");
-            // SelectedLayer.Name is overwritten with the count of picked polylines. Zero is
-            // written when nothing was selected.
-            Settings.SelectedLayer.Name = (plines?.Length ?? 0).ToString();
             Settings.IsByLayer = false;
             Settings.IsManually = true;
             _plSrv.ShowConvertAxis(this);
