@@ -40,5 +40,7 @@ public class DllServiceTests
     {
         Assembly asm = typeof(App).Assembly;
         Assert.Equal($"Name: SyroVel{Environment.NewLine}Version: {asm.GetName().Version}{Environment.NewLine}Location: {asm.Location}", _dll.GetAssemblyInformation(asm));
+        // The other test command asks the same service for the same information.
+        new SyroVel.C3DData.Commands.MVVMTestC3DCmd().Execute();
     }
 }

@@ -5,7 +5,7 @@ namespace SyroVel.C3DData.Commands
 {
     public class MVVMTestC3DCmd : IC3DCmd
     {
-        private readonly IDllService _dllSrv;
+        private readonly IDllService _dllSrv = App.GetService<IDllService>();
         private readonly ILicService _licSrv;
         private readonly IDialogService _dlgSrv;
         public Version Version { get; set; }
