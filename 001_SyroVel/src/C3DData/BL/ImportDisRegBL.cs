@@ -38,7 +38,7 @@ namespace SyroVel.C3DData.BL
 
         #region public methods
         /// <summary>
-        /// Imports the displacement file and then the registration file, each on a worker thread,
+        /// Imports the displacement file and then the registration file, on the calling thread,
         /// in that order. It returns the running total of faulty lines, which is never reset, so
         /// repeated calls on the same instance keep adding to it.
         /// </summary>
@@ -46,12 +46,12 @@ namespace SyroVel.C3DData.BL
         {
             if (_vm.Settings.IsDisFile)
             {
-                await Task.Run(() => WrongFormattedLines += DisToObjects(_vm.Settings.DisFilePath, _vm.Settings.ImportDISFileOption, _vm.Settings.DisLayer));
+                WrongFormattedLines += DisToObjects(_vm.Settings.DisFilePath, _vm.Settings.ImportDISFileOption, _vm.Settings.DisLayer);
             }
 
             if (_vm.Settings.IsRegFile)
             {
-                await Task.Run(() => WrongFormattedLines += RegToObjects(_vm.Settings.RegFilePath, _vm.Settings.ImportREGFileOption, _vm.Settings.RegLayer));
+                WrongFormattedLines += RegToObjects(_vm.Settings.RegFilePath, _vm.Settings.ImportREGFileOption, _vm.Settings.RegLayer);
             }
             return WrongFormattedLines;
         }
@@ -75,7 +75,7 @@ namespace SyroVel.C3DData.BL
             bool returnValue = true;
             try
             {
-                await Task.Run(() => WrongFormattedLines += DisToObjects(settings.DisFilePath, settings.ImportDISFileOption, settings.DisLayer));
+                WrongFormattedLines += DisToObjects(settings.DisFilePath, settings.ImportDISFileOption, settings.DisLayer);
             }
             catch (Exception)
             {
@@ -99,7 +99,7 @@ namespace SyroVel.C3DData.BL
             bool returnValue = true;
             try
             {
-                await Task.Run(() => WrongFormattedLines += RegToObjects(settings.RegFilePath, settings.ImportREGFileOption, settings.RegLayer));
+                WrongFormattedLines += RegToObjects(settings.RegFilePath, settings.ImportREGFileOption, settings.RegLayer);
             }
             catch (Exception)
             {
@@ -444,11 +444,12 @@ namespace SyroVel.C3DData.BL
             }
         }
         /// <summary>
-        /// An empty collection makes no feature line. A single point is passed on unchanged.
+        /// A feature line needs at least two points, so, as for the polylines, a group with fewer
+        /// makes none.
         /// </summary>
         private void _CreateFeatureLineFromPoints(Point3dCollection points, LayerM cLayer = null)
         {
-            if (points.Count == 0)
+            if (points.Count < 2)
             {
                 return;
             }
