@@ -2608,7 +2608,8 @@ namespace SyroVel.PL.ViewModels
 
         /// <summary>
         /// Row letter from an index: 0 gives "A" and 3 gives "D". Values above 25 are reduced by 25
-        /// until they are 25 or less, so 30 gives "F". Only a single character is ever returned.
+        /// until they are 25 or less, and the number of reductions follows the letter, so 30 gives
+        /// "F1", as GridAnnotVM's row letters do.
         /// </summary>
         private string NumToAlpha(int number)
         {
@@ -2621,7 +2622,7 @@ namespace SyroVel.PL.ViewModels
             }
             if (j != 0)
             {
-                s = ((char)(i + 65)).ToString();
+                s = ((char)(i + 65)).ToString() + j;
             }
             else
             {
