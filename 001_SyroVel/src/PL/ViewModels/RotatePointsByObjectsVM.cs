@@ -364,10 +364,11 @@ namespace SyroVel.PL.ViewModels
                         if (intersectPoint2 != east1)
                         {
                             double kat = Math.Atan2(east1.Y - intersectPoint2.Y, east1.X - intersectPoint2.X);
-                            // Folds the direction into (-π/2, π/2] so labels never read upside
-                            // down. Atan2 gives (-π, π], so the upper bound test never trips; e.g.
-                            // a tangent at 2.5 rad becomes about -0.64 rad, while -2.5 rad is left
-                            // as is.
+                            // Atan2 gives (-π, π]; it is moved into [0, 2π), as in
+                            // RotatePointsByAlignmentVM, and angles in (π/2, 3π/2] are turned by π
+                            // so labels never read upside down; e.g. 2.5 rad becomes about
+                            // -0.64 rad and -2.5 rad about 0.64 rad.
+                            if (kat < 0) kat += 2 * Math.PI;
                             if (!(kat > Math.PI * 1.5) && kat > (Math.PI * 0.5))
                             {
                                 kat -= Math.PI;
