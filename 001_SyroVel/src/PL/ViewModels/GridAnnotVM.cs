@@ -529,7 +529,7 @@ namespace SyroVel.PL.ViewModels
             {
                 "Grid X spacing (m): " + gridPro.SpacingX.ToString(typ),
                 "Grid y apacing (m): " + gridPro.SpacingY.ToString(typ),
-                "Angle (degree)    : "+ gridPro.Orientation.ToString(typ),
+                "Angle (degree)    : "+ (gridPro.Orientation * 180 / Math.PI).ToString(typ),
                 "",
                 "Base Surface        : " +baseSurface.Name,
                 "To be Compared Surface:" + toCompareSurface.Name,
