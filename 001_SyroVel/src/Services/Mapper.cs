@@ -27,6 +27,7 @@ namespace SyroVel.Services
                             AlignmentM tmpAlignment = new AlignmentM();
                             tmpAlignment.Name = alignment.Name;
                             tmpAlignment.AutocadId = baseline.AlignmentId;
+                            tmpCorrridor.AlignmentsColl.Add(tmpAlignment);
                         }
                     }
                 }
