@@ -707,18 +707,17 @@ public class ViewPortCoordsFrameM : BaseM
         return ms2ps(pVp).Inverse();
     }
     /// <summary>
-    /// Rounded thousands, padded to three digits: 12345.6 gives "012". Convert.ToInt32 rounds
-    /// halves to even, so 12500 gives "012" and 13500 gives "014".
+    /// Thousands, truncated as yval's units are and padded to three digits: 12345.6 gives "012",
+    /// and 12600 gives "012".
     /// </summary>
     private string xval(double n)
     {
-        var r = System.Convert.ToInt32(n / 1000).ToString("000");
+        var r = System.Convert.ToInt32(Math.Truncate(n / 1000)).ToString("000");
         return r;
     }
 
     /// <summary>
-    /// Units within the thousand, truncated: 12345.6 gives "345". This part truncates while xval
-    /// rounds, so 12600 gives "013" and "600".
+    /// Units within the thousand, truncated: 12345.6 gives "345".
     /// </summary>
     private string yval(double n)
     {
