@@ -712,7 +712,7 @@ public class ViewPortCoordsFrameM : BaseM
     /// </summary>
     private string xval(double n)
     {
-        var r = System.Convert.ToInt32(Math.Truncate(n / 1000)).ToString("000");
+        var r = ((int)(n / 1000)).ToString("000");
         return r;
     }
 
